@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BallPositionManager : MonoBehaviour
+{
+
+
+    public void AddPositionToBall(Vector3 pos)
+    {
+        transform.position += pos;
+    }
+}

@@ -1,0 +1,21 @@
+/*
+ * Extends the Barebones base lobby, passing construction arguments straight through, and adds
+ * broadcasting a kick packet to every lobby member.
+ */
+using System.Collections.Generic;
+using Barebones.MasterServer;
+
+/// <summary>
+/// Created from BaseLobby.cs
+/// </summary>
+public class CustomBaseLobby : BaseLobby
+{
+    public CustomBaseLobby(int lobbyId, IEnumerable<LobbyTeam> teams, LobbiesModule module, LobbyConfig config) : base(lobbyId, teams, module, config)
+    {
+    }
+
+    public void OnMemberKick(LobbyKickMemberPacket packet)
+    {
+        Broadcast(Barebones.Networking.MessageHelper.Create((short)MsfOpCodes.LobbyKickMember,packet));
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PlayerReferences  {
+
+	public static GameObject localPlayer;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class PlayersReferences : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    private void Update()
+    {
+    }
+}

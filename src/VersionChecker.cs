@@ -1,0 +1,53 @@
+/*
+ * Asks the master server for its game version and compares it with the app's version, both parsed
+ * as floats. A mismatch shows an error dialog whose Update button opens the store page and then
+ * checks again. A failed request or an unparsable reply shows a dialog whose Try again button
+ * reruns Check.
+ */
+using Barebones.MasterServer;
+using Barebones.Networking;
+using UnityEngine;
+
+public class VersionChecker : MonoBehaviour
+{
+    private const short GetVersionOpCode = 7;
+
+    public static void Check()
+    {
+        Msf.Client.Connection.SendMessage(GetVersionOpCode, (status,message) =>
+        {
+            if(status == ResponseStatus.Success)
+            {
+                float versionFromServer = 0f;
+                if (float.TryParse(message.AsString(), out versionFromServer))
+                {
+                    Debug.Log("Kontrola verzie  " + Application.version + "(client) vs " + versionFromServer);
+                    float versionClient = float.Parse(Application.version);
+                    // Both sides are floats, so a server reply of "1.1" and an app version of
+                    // "1.10" count as equal and no dialog appears. Only a numeric difference
+                    // triggers the dialog.
+                    if (versionClient != versionFromServer)
+                    {
+                        Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateErrorWithCallback("Your actual version of the game does not match the version on server!\n\nPlease check for updates on Google Play!","Update",TlacidloUpdate));
+                                            
+                    }
+
+                }
+                else
+                {
+                    Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateErrorWithCallback("Incorrect info from the server", "Try again", Check));
+                }
+            }
+            else
+            {
+                Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateErrorWithCallback("Can't get info from the server","Try again",Check));
+            }
+          
+        });
+    }
+    public static void TlacidloUpdate()
+    {
+        Application.OpenURL("https://play.google.com/store/apps/details?id=com.ZenmeTor.GolfWithFriends");
+        Check();
+    }
+}
