@@ -32,7 +32,7 @@ public class BallTriggerEnter : MonoBehaviour
 
         if (col.transform.tag == "Fruit")
         {
-            player.CallCmdDestroyObject(col.transform.gameObject);
+            player.CmdDestroyObject(col.transform.gameObject);
             player.playerNetworkStats.FruitHited();
         }
 
@@ -69,7 +69,7 @@ public class BallTriggerEnter : MonoBehaviour
         if (slowing.rb.velocity.magnitude > 5)
         {
             soundManager.PlaySplashSound();
-            player.CallCmdShowSplash(this.transform.position);
+            player.CmdShowSplash(this.transform.position);
         }
         yield return new WaitForSeconds(3);
         player.GetComponent<PlayerSyncPosition>().ResetBallToLastPosition();

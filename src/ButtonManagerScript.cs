@@ -2,7 +2,6 @@ using UnityEngine;
 
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Barebones.MasterServer.Msf;
 
 public class ButtonManagerScript : MonoBehaviour
 {

@@ -254,8 +254,8 @@ public class ClickRenderLineScript : MonoBehaviour
         //strielanie lopticky
         if (shoot)
         {
-            playerStats.GetComponent<PlayerSyncPosition>().NetworkballLastPos = ball.transform.localPosition;
-            playerStats.GetComponent<PlayerSyncRotation>().NetworkballLastRot = ball.transform.localRotation;
+            playerStats.GetComponent<PlayerSyncPosition>().ballLastPos = ball.transform.localPosition;
+            playerStats.GetComponent<PlayerSyncRotation>().ballLastRot = ball.transform.localRotation;
             
             playerStats.AddOneStrokeOnActualLevel();
             float pridanaYSila = 0;

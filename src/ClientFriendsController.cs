@@ -110,20 +110,20 @@ public class ClientFriendsController : MonoBehaviour
     {
         var username = ReklamySkript.uzivatelskeMeno;
 
-        Msf.Connection.SetHandler((short)Opcodes.FriendOnlineStatusUpdate, OnFriendStatusChanged);
-        Msf.Connection.SetHandler((short)Opcodes.FriendAdded, OnAddFriend);
-        Msf.Connection.SetHandler((short)Opcodes.FriendRemoved, OnRemoveFriend);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHANGE_STATUS, OnFriendStatusChanged);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_REQUEST_ACCEPTED, OnAddFriend);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_REMOVE, OnRemoveFriend);
 
-        Msf.Connection.SetHandler((short)Opcodes.LobbyInviteSent, OnLobbyInvite);
-        Msf.Connection.SetHandler((short)Opcodes.FriendRequestReceived, OnFriendRequest);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_PARTY_INVITE, OnLobbyInvite);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_SEND_REQUEST, OnFriendRequest);
 
-        Msf.Connection.SetHandler((short)Opcodes.ChallengeReceived,OnChallengeReceived);
-        Msf.Connection.SetHandler((short)Opcodes.ChallengeAccepted,OnChallengeAccepted);
-        Msf.Connection.SetHandler((short)Opcodes.ChallengeDeclined,OnChallengeDeclined);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE,OnChallengeReceived);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT,OnChallengeAccepted);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE_DECLINE,OnChallengeDeclined);
 
-        Msf.Connection.SetHandler((short)Opcodes.ChallengeCancel, OnChallengeCanceled);
+        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE_CANCEL, OnChallengeCanceled);
 
-        var msg = Msf.Create.Message((short)Opcodes.GetFriendList, username);
+        var msg = Msf.Create.Message((short)MsgOperationCode.FRIENDS_REQUEST_LIST, username);
         Msf.Client.Connection.SendMessage(msg, (status, response) =>
         {
             if (status != ResponseStatus.Success)
@@ -138,7 +138,7 @@ public class ClientFriendsController : MonoBehaviour
             InitializeFriendList(friends, username);
         });
 
-        msg = Msf.Create.Message((short)Opcodes.GetFriendRequestList, username);
+        msg = Msf.Create.Message((short)MsgOperationCode.FRIENDS_REQUEST_INVITES, username);
         Msf.Client.Connection.SendMessage(msg, (status, response) =>
         {
             if (status != ResponseStatus.Success)
@@ -409,7 +409,7 @@ public class ClientFriendsController : MonoBehaviour
             Friend2 = username
         };
 
-        var msg = Msf.Create.Message((short)Opcodes.FriendRequestSent, packet);
+        var msg = Msf.Create.Message((short)MsgOperationCode.FRIENDS_SEND_REQUEST, packet);
         Msf.Client.Connection.SendMessage(msg, (status, response) =>
         {
             if (status != ResponseStatus.Success)

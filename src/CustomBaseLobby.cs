@@ -16,6 +16,6 @@ public class CustomBaseLobby : BaseLobby
 
     public void OnMemberKick(LobbyKickMemberPacket packet)
     {
-        Broadcast(Barebones.Networking.MessageHelper.Create((short)MsfOpCodes.LobbyKickMember,packet));
+        Broadcast(Barebones.Networking.MessageHelper.Create((short)MsgOperationCode.LOBBY_KICK_MEMBER,packet));
     }
 }

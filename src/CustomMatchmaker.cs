@@ -882,7 +882,9 @@ public class CustomMatchmaker : ServerModuleBehaviour
                 MachineId = match.MachineId,
                 AssignedPort = match.AssignedPort,
                 SpawnCode = match.SpawnCode,
-                GamePort = match.GamePort
+                GamePort = match.GamePort,
+                Type = match.Type,
+                QueueType = match.QueueType
             });
 
         foreach (var mmp in match.Players)

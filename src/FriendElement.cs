@@ -62,7 +62,7 @@ public class FriendElement : MonoBehaviour
             Friend2 = username
         };
 
-        IMessage message = Msf.Create.Message(MsfMessageCodes.FriendRemove, packet);
+        IMessage message = Msf.Create.Message(MsgOperationCode.FRIENDS_REMOVE, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) =>
         {
             if (status != ResponseStatus.Success)
@@ -95,7 +95,7 @@ public class FriendElement : MonoBehaviour
             LobbyName = Msf.Client.Lobbies.LastJoinedLobby.LobbyName
         };
 
-        IMessage message = Msf.Create.Message(MsfMessageCodes.LobbyInvite, packet);
+        IMessage message = Msf.Create.Message(MsgOperationCode.FRIENDS_PARTY_INVITE, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) =>
         {
             if (status != ResponseStatus.Success)

@@ -24,7 +24,7 @@ public class FruitTriggerEnter : NetworkBehaviour
 
         if (col.transform.tag == "Fruit")
         {
-            player.CallCmdDestroyObject(col.transform.gameObject);
+            player.CmdDestroyObject(col.transform.gameObject);
             player.playerNetworkStats.FruitHited();
         }
     }

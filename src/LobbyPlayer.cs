@@ -150,7 +150,7 @@ public class LobbyPlayer : MonoBehaviour
 			MemberName = RawData.Username
 		};
 
-		Msf.Client.Connection.SendMessage(MessageHelper.Create((short) OpCodes.LobbyKickMember, packet), (status, response) =>
+		Msf.Client.Connection.SendMessage(MessageHelper.Create((short) MsgOperationCode.LOBBY_KICK_MEMBER, packet), (status, response) =>
 		{
 			if (status != ResponseStatus.Success)
 			{
@@ -170,7 +170,7 @@ public class LobbyPlayer : MonoBehaviour
 		};
 
 		// Dispatch spravu so serverom + ocakavanie callbacku
-		Msf.Client.Connection.SendMessage(Msf.Create.Message(MessageOpCodes.FriendInviteRequest, request),
+		Msf.Client.Connection.SendMessage(Msf.Create.Message(MsgOperationCode.FRIENDS_SEND_REQUEST, request),
 			(status, response) =>
 			{
 				if (status != ResponseStatus.Success)

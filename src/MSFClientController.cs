@@ -350,8 +350,8 @@ public class MSFClientController : MonoBehaviour {
 
         Logger.Info(string.Format("Logged in: {0}", username));
         LobbyInfo.SetPreferences();
-        Msf.Client.Connection.SetHandler((short)MsgOperationType.GameServerMatchDetails, OnGameServerMatchDetails);
-        Msf.Client.Connection.SetHandler((short)MsgOperationType.EloRatingUpdate, OnEloRatingUpdated);
+        Msf.Client.Connection.SetHandler((short)MatchmakingMessages.NotifyGameServerDetails, OnGameServerMatchDetails);
+        Msf.Client.Connection.SetHandler((short)MsgOperationCode.ELO_RATING_UPDATE, OnEloRatingUpdated);
 
         var dict = Msf.Client.Auth.AccountInfo.Properties;
         statsManager.SetPlayerStats(
@@ -418,7 +418,7 @@ public class MSFClientController : MonoBehaviour {
         cancelButton.interactable = false;
         clientState = ClientState.AssignedGame;
 
-        if (details.Type == MatchType.Random || details.Type == MatchType.Challenge) {
+        if (details.Type == MatchType.Duel || details.Type == MatchType.Challenge) {
             GoToStateConnectingToGameServer(details);
         }
     }
@@ -475,7 +475,7 @@ public class MSFClientController : MonoBehaviour {
         Logger.Info("Requested game");
         clientState = ClientState.RequestedGame;
 
-        var message = MessageHelper.Create((short)MsgOperationType.RandomMatch, QueueTypeToggles.type.ToString());
+        var message = MessageHelper.Create((short)MatchmakingMessages.RequestStartGame, QueueTypeToggles.type.ToString());
         Msf.Connection.Peer.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Logger.Error("Not success request game. ["+response+"]");
@@ -497,7 +497,7 @@ public class MSFClientController : MonoBehaviour {
         Logger.Info("Requested queue leave");
         clientState = ClientState.RequestedQueueLeave;
 
-        var message = MessageHelper.Create((short)KnownOpType.QueueLeave, QueueTypeToggles.type.ToString());
+        var message = MessageHelper.Create((short)MatchmakingMessages.RequestLeaveQueue, QueueTypeToggles.type.ToString());
         Msf.Connection.Peer.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Logger.Error("Not success queue leave. [" + response + "]");
@@ -675,8 +675,8 @@ public class MSFClientController : MonoBehaviour {
 
         gameServerSocket.Connected += GoToStateConnectedToGameServer;
         gameServerSocket.Disconnected += GoToStateDisconnectedFromGameServer;
-        gameServerSocket.SetHandler(new PacketHandler((int)MsgOperationType.AsString, HandleGameServerMessage));
-		gameServerSocket.SetHandler(new PacketHandler((int)MsgOperationType.GameEnd, HandleGameEnd));
+        gameServerSocket.SetHandler(new PacketHandler((int)MsgOperationCode.GAME_SERVER_MESSAGE, HandleGameServerMessage));
+		gameServerSocket.SetHandler(new PacketHandler((int)MsgOperationCode.GAME_SERVER_GAME_END, HandleGameEnd));
     }
 
 	private void HandleGameEnd (IIncommingMessage message) {
@@ -764,7 +764,7 @@ public class MSFClientController : MonoBehaviour {
         packet.MapIndex = MapManager.singleton.currentlySelectedMap;
         packet.PocetJamiek = MapManager.singleton.pocetJamiek;
 
-        var message = Msf.Create.Message((short)KnownOpType.ChallengeRequest, packet);
+        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHALLENGE, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError("Something went wrong. Can't challenge friend, try again later"));
@@ -792,7 +792,7 @@ public class MSFClientController : MonoBehaviour {
     }
 
     void StartChallenge(ChallengePacket packet) {
-        var message = Msf.Create.Message((short)KnownOpType.ChallengeAccepted, packet);
+        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.AsString()));
@@ -816,7 +816,7 @@ public class MSFClientController : MonoBehaviour {
     }
 
     public void DeclineChallenge( ChallengePacket packet) {
-        var message = Msf.Create.Message((short)KnownOpType.ChallengeDecline, packet);
+        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHALLENGE_DECLINE, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.AsString()));
@@ -839,7 +839,7 @@ public class MSFClientController : MonoBehaviour {
         userPacket.Username = Msf.Client.Auth.AccountInfo.Username;
         userPacket.Status = status;
 
-        var message = Msf.Create.Message((short)MsgOperationType.FriendStateChange, userPacket);
+        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHANGE_STATUS, userPacket);
         Msf.Client.Connection.SendMessage(message, (responseStatus, response) => {
             if (responseStatus != ResponseStatus.Success && response != null) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.ToString()));

@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 using System;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using Logs = Barebones.MasterServer.Logs;
 
 public class PlayerNetworkManager : NetworkBehaviour
 {

@@ -40,7 +40,7 @@ public class RequestElement : MonoBehaviour {
             Friend2 = Msf.Client.Auth.AccountInfo.Username
         };
 
-        var msg = Msf.Create.Message(MsfOpCodes.AcceptFriend, packet);
+        var msg = Msf.Create.Message(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, packet);
         Msf.Client.Connection.SendMessage(msg, (status, response) => {
             if(status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.AsString()));
@@ -62,7 +62,7 @@ public class RequestElement : MonoBehaviour {
             Friend2 = Msf.Client.Auth.AccountInfo.Username
         };
 
-        var msg = Msf.Create.Message(MsfOpCodes.DeclineFriend, packet);
+        var msg = Msf.Create.Message(MsgOperationCode.FRIENDS_DECLINE_REQUEST, packet);
         Msf.Client.Connection.SendMessage(msg, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.AsString()));

@@ -77,17 +77,17 @@ public class RoundManager : NetworkBehaviour
             MSFClientController.singleton.FinishPromise();
         }
         players.Add(player);
-        player.playerNetworkStats.CallRpcSetLevelAndStartHole(level, startHole, isRandomObjects);
+        player.playerNetworkStats.RpcSetLevelAndStartHole(level, startHole, isRandomObjects);
         if (isRandomObjects)
         {
             int random = Random.Range(0, pocetRandomObjektov);
-            player.CallCmdChangeBallObjectIndex(random, false);
+            player.CmdChangeBallObjectIndex(random, false);
         }
         else
         {
-            player.CallCmdChangeBallObjectIndex(0, false);
+            player.CmdChangeBallObjectIndex(0, false);
         }
-        player.CallRpcChangePositionToSpawnPoint(false);
+        player.RpcChangePositionToSpawnPoint(false);
     }
 
     public void RemovePlayer(PlayerNetworkManager player)
@@ -120,11 +120,11 @@ public class RoundManager : NetworkBehaviour
             if (remainingTime > 0)
             {
                 remainingTime -= Time.deltaTime;
-                players[0].CallRpcUpdateRoundTime(remainingTime);
+                players[0].RpcUpdateRoundTime(remainingTime);
             }
             else
             {
-                players[0].CallRpcUpdateRoundTime(0);
+                players[0].RpcUpdateRoundTime(0);
                 CheckWhoDontCompletedRound();
                 RoundEnded();
             }
@@ -166,14 +166,14 @@ public class RoundManager : NetworkBehaviour
                 {
                     var stats = players[i].GetComponent<PlayerNetworkStats>();
 
-                    stats.CallCmdUpdateScoreOnActualLevel(0);
-                    stats.CallCmdSetMaxStrokesOnActualLevel();
+                    stats.CmdUpdateScoreOnActualLevel(0);
+                    stats.CmdSetMaxStrokesOnActualLevel();
 
                     playersNotFinished++;
                 }
             }
         }
-        if (matchType == MatchType.Duel && gameServer.queueType == QueueType._2PlayersQueue_1Hole)
+        if (matchType == MatchType.Duel && gameServer.queueType == QueueType.OneHole)
         {
             if (players.Count == playersNotFinished)
             {
@@ -203,7 +203,7 @@ public class RoundManager : NetworkBehaviour
                 }
             }
         }
-        if (matchType == MatchType.Duel && gameServer.queueType == QueueType._2PlayersQueue_1Hole)
+        if (matchType == MatchType.Duel && gameServer.queueType == QueueType.OneHole)
         {
             nobodyCompletedRound = nobodyCompleted;
         }
@@ -222,8 +222,8 @@ public class RoundManager : NetworkBehaviour
         {
             if (players[i] != null)
             {
-                players[i].NetworkroundCompleted = completed;
-                players[i].CallCmdProvideRoundCompletedToServer(completed);
+                players[i].roundCompleted = completed;
+                players[i].CmdProvideRoundCompletedToServer(completed);
             }
         }
     }
@@ -454,7 +454,7 @@ public class RoundManager : NetworkBehaviour
         }
         if (players.Count == 1)
         {
-            players[0].CallRpcShowEndRoundVypis(0);
+            players[0].RpcShowEndRoundVypis(0);
             return;
         }
         int player1Strokes = -2;
@@ -481,26 +481,26 @@ public class RoundManager : NetworkBehaviour
         //0-win, 1-lose, 2-draw
         if (nobodyCompletedRound)
         {
-            players[0].CallRpcShowEndRoundVypis(1);
-            players[1].CallRpcShowEndRoundVypis(1);
+            players[0].RpcShowEndRoundVypis(1);
+            players[1].RpcShowEndRoundVypis(1);
         }
         else if (player2Strokes < player1Strokes)
         {
             //player2 vyhral
-            players[0].CallRpcShowEndRoundVypis(1);
-            players[1].CallRpcShowEndRoundVypis(0);
+            players[0].RpcShowEndRoundVypis(1);
+            players[1].RpcShowEndRoundVypis(0);
         }
         else if (player2Strokes == player1Strokes)
         {
             //remiza
-            players[0].CallRpcShowEndRoundVypis(2);
-            players[1].CallRpcShowEndRoundVypis(2);
+            players[0].RpcShowEndRoundVypis(2);
+            players[1].RpcShowEndRoundVypis(2);
         }
         else
         {
             //player1 vyhral
-            players[0].CallRpcShowEndRoundVypis(0);
-            players[1].CallRpcShowEndRoundVypis(1);
+            players[0].RpcShowEndRoundVypis(0);
+            players[1].RpcShowEndRoundVypis(1);
         }
     }
 
@@ -508,7 +508,7 @@ public class RoundManager : NetworkBehaviour
     void GameEnd(bool disconnect)
     {
         gameEnded = true;
-        players[0].CallRpcUpdateRoundTime(-1);
+        players[0].RpcUpdateRoundTime(-1);
         string output = GameCompletedSetOnAllPlayers(disconnect);
         if (matchType != MatchType.Training)
         {
@@ -519,7 +519,7 @@ public class RoundManager : NetworkBehaviour
 	[Server]
     void ChangeScene()
     {
-        players[0].CallRpcHideEndRoundVypisy();
+        players[0].RpcHideEndRoundVypisy();
         if (players[0].playerNetworkStats.actualHoleIndex == startHole + pocetJamiek - 2)
         {
             GameEnd(false);
@@ -571,21 +571,28 @@ public class RoundManager : NetworkBehaviour
                     if (!wasSet[i] && players[i].connectionToClient.isReady)
                     {
                         int random = isRandomObjects? Random.Range(0, pocetRandomObjektov) : 0;
-                        players[i].CallCmdChangeBallObjectIndex(random, true);
-                        players[i].CallRpcZapniGravitaciu();
+                        players[i].CmdChangeBallObjectIndex(random, true);
+                        players[i].RpcZapniGravitaciu();
                         wasSet[i] = true;
                     }
 
                 }
-                players[i].CallCmdShowBall(true);
+                players[i].CmdShowBall(true);
             }
             yield return null;
         }
-        players[0].CallRpcShowScoreboard(false);
+        players[0].RpcShowScoreboard(false);
     }
 
     private void OnDestroy()
     {
         SceneManager.sceneLoaded -= OnSceneChanged;
+    }
+
+    public enum EndRoundVypis
+    {
+        Won = 0,
+        Lose = 1,
+        Tied = 2
     }
 }

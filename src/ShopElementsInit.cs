@@ -10,7 +10,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions.Examples;
-using DatabaseControl;
 
 public class ShopElementsInit : MonoBehaviour 
 {

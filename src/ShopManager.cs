@@ -5,7 +5,6 @@
  * matches the sibling indexes the tiles report.
  */
 using UnityEngine;
-using DatabaseControl;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions.Examples;
 

@@ -67,7 +67,7 @@ public class StatisticsManager : MonoBehaviour
 		if (!Barebones.MasterServer.Msf.Client.Connection.IsConnected)
 		{
 			Barebones.MasterServer.Msf.Events.Fire(Barebones.MasterServer.Msf.EventNames.ShowDialogBox, Barebones.MasterServer.DialogBoxData.CreateError("Not connnected to server"));
-			Barebones.Logs.Logs.Error("Not connected to server, can't get 'TOP PLAYERS'");
+			Barebones.MasterServer.Logs.Error("Not connected to server, can't get 'TOP PLAYERS'");
 			return;
 		}
 
@@ -79,14 +79,14 @@ public class StatisticsManager : MonoBehaviour
 				if (status != Barebones.Networking.ResponseStatus.Success)
 				{
 					Barebones.MasterServer.Msf.Events.Fire(Barebones.MasterServer.Msf.EventNames.ShowDialogBox, Barebones.MasterServer.DialogBoxData.CreateError("Something went wrong"));
-					Barebones.Logs.Logs.Error("Can't get top players from server, because response status is: " + status);
+					Barebones.MasterServer.Logs.Error("Can't get top players from server, because response status is: " + status);
 					return;
 				}
 
 				if (response == null)
 				{
 					Barebones.MasterServer.Msf.Events.Fire(Barebones.MasterServer.Msf.EventNames.ShowDialogBox, Barebones.MasterServer.DialogBoxData.CreateError("Something went wrong"));
-					Barebones.Logs.Logs.Error("Can't get top players from server, because response is NULL");
+					Barebones.MasterServer.Logs.Error("Can't get top players from server, because response is NULL");
 					return;
 				}
 

@@ -1,0 +1,102 @@
+/*
+ * The player's (or operator's) hands and eyes: carries out one typed line against the live scene.
+ * click <path> | type <path> <text> | key <KeyCode> | touch <phase> <x> <y> | wait <seconds> |
+ * show [path] | quit. A path names game objects from a root down, joined by '/'.
+ */
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Commands
+{
+    private readonly TextWriter output;
+
+    public Commands(TextWriter output)
+    {
+        this.output = output;
+    }
+
+    /// <summary>
+    /// Returns the seconds to wait before the next line, or -1 for quit.
+    /// </summary>
+    public double Execute(string line)
+    {
+        var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return 0;
+        try
+        {
+            switch (words[0])
+            {
+                case "click": Click(Find(words[1])); break;
+                case "type":
+                    Find(words[1]).GetComponent<InputField>().text = words.Length > 2 ? words[2] : "";
+                    break;
+                case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
+                case "touch":
+                    var xy = words[2].Split(' ');
+                    EngineHost.SetTouches(new[] { new Touch {
+                        phase = Enum.Parse<TouchPhase>(words[1], true),
+                        position = new Vector2(Number(xy[0]), Number(xy[1])) } });
+                    break;
+                case "wait": return Number(words[1]);
+                case "show":
+                    if (words.Length > 1) Show(Find(words[1]).transform, 0);
+                    else foreach (var root in EngineHost.RootObjects.ToList()) Show(root.transform, 0);
+                    break;
+                case "quit": return -1;
+                default: output.WriteLine("unknown command: " + words[0]); break;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentException || e is NullReferenceException)
+        {
+            output.WriteLine("cannot " + line + ": " + e.Message);
+        }
+        return 0;
+    }
+
+    private static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
+    }
+
+    public static GameObject Find(string path)
+    {
+        var names = path.Split('/');
+        var root = EngineHost.RootObjects.FirstOrDefault(o => o.name == names[0]);
+        var found = root == null ? null : names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
+        if (found == null)
+            throw new ArgumentException("no object at " + path);
+        return found.gameObject;
+    }
+
+    public static void Click(GameObject target)
+    {
+        var toggle = target.GetComponent<Toggle>();
+        if (toggle != null)
+            toggle.isOn = !toggle.isOn;
+        else
+            target.GetComponent<Button>().onClick.Invoke();
+    }
+
+    private void Show(Transform node, int depth)
+    {
+        var go = node.gameObject;
+        if (!go.activeInHierarchy)
+            return;
+        string state = "";
+        var text = go.GetComponent<Text>();
+        if (text != null) state += " \"" + text.text + "\"";
+        var field = go.GetComponent<InputField>();
+        if (field != null) state += " [" + field.text + "]";
+        var toggle = go.GetComponent<Toggle>();
+        if (toggle != null) state += toggle.isOn ? " (on)" : " (off)";
+        if (go.GetComponent<Button>() != null) state += " <button>";
+        output.WriteLine(new string(' ', depth * 2) + go.name + state);
+        for (int i = 0; i < node.childCount; i++)
+            Show(node.GetChild(i), depth + 1);
+    }
+}

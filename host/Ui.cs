@@ -1,0 +1,41 @@
+/*
+ * Small helpers the scene builders use to make game objects and UI elements in code.
+ */
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Ui
+{
+    /// <summary>
+    /// A new object under the parent; an inactive one gets its fields wired before Awake runs.
+    /// </summary>
+    public static GameObject Object(string name, Transform parent, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    public static Text Label(string name, Transform parent, string text = "")
+    {
+        var label = Object(name, parent).AddComponent<Text>();
+        label.text = text;
+        return label;
+    }
+
+    public static InputField Field(string name, Transform parent, string text = "")
+    {
+        var field = Object(name, parent).AddComponent<InputField>();
+        field.text = text;
+        return field;
+    }
+
+    public static Button Button(string name, Transform parent, string caption)
+    {
+        var button = Object(name, parent).AddComponent<Button>();
+        Label("Text", button.transform, caption);
+        return button;
+    }
+}
