@@ -24,7 +24,9 @@ public static class MasterScene
         master.AddComponent<LobbyFactoriesSetup>();
         master.AddComponent<RoomsModule>();
         master.AddComponent<SpawnersModule>();
-        SpawnersModule.SpawnCommand = settings.Spawn;
+        var spawn = (settings.Spawn ?? "").Split(' ', 2);
+        SpawnersModule.SpawnCommand = settings.Spawn == null ? null : spawn[0];
+        SpawnersModule.SpawnCommandArgs = spawn.Length > 1 ? spawn[1] : "";
         master.SetActive(true);
 
         var canvas = Ui.Object("Canvas", null);

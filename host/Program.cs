@@ -15,6 +15,7 @@ public static class Program
     {
         var settings = Settings.Parse(args);
         EngineHost.PlayerPrefsPath = settings.PrefsPath;
+        Application.quitting += () => Environment.Exit(0);
         switch (settings.Mode)
         {
             case "master":

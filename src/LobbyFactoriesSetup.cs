@@ -1,8 +1,10 @@
 /*
  * Registers a lobby factory named "Classic" with the scene's LobbiesModule on start; it builds
- * lobbies with LobbyFactories.Classic unless the shared static factory has already been set.
+ * lobbies with LobbyFactories.Classic unless the shared static factory has already been set. It
+ * also handles the lobby-kick code: the member's lobby broadcasts the kick to its members.
  */
 using Barebones.MasterServer;
+using Barebones.Networking;
 using UnityEngine;
 
 public class LobbyFactoriesSetup : MonoBehaviour
@@ -16,5 +18,17 @@ public class LobbyFactoriesSetup : MonoBehaviour
         if (_lobbyFactory == null)
             _lobbyFactory = LobbyFactories.Classic;
         lobbiesModule.AddFactory(new LobbyFactoryAnonymous("Classic", lobbiesModule, _lobbyFactory));
+        FindObjectOfType<MasterServerBehaviour>().SetHandler(MsgOperationCode.LOBBY_KICK_MEMBER, message =>
+        {
+            var packet = message.Deserialize(new LobbyKickMemberPacket());
+            var lobby = lobbiesModule.GetLobby(packet.LobbyID) as CustomBaseLobby;
+            if (lobby == null)
+            {
+                message.Respond("Lobby not found", ResponseStatus.Failed);
+                return;
+            }
+            lobby.OnMemberKick(packet);
+            message.Respond(ResponseStatus.Success);
+        });
     }
 }

@@ -35,6 +35,7 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 		}
 		else
 			singleton = this;
+		Msf.Connection.SetHandler(MsgOperationCode.LOBBY_KICK_MEMBER, message => KickPlayer(message.Deserialize(new LobbyKickMemberPacket()).MemberName));
 	}
 
 	private void InitializeCollections()

@@ -28,3 +28,32 @@ public class LeaderboardPacketTests
         Assert.Empty(read[2].topPlayers);
     }
 }
+
+[Collection("master")]
+public class LeaderboardTests
+{
+    public LeaderboardTests(Master master)
+    {
+        Master.ClearDatabase();
+    }
+
+    [Fact]
+    public void TheThreeBoardsHoldTheTopTenAndTheCallersOwnRank()
+    {
+        for (int i = 1; i <= 12; i++)
+            Master.Sql("INSERT INTO users SET username = @name, elo1 = @elo, elo9 = @elo9", ("@name", "p" + i), ("@elo", 2000 - i * 10), ("@elo9", 1000 + i));
+        using (var caller = Player.LogIn("p12"))
+        {
+            var reply = caller.Request(MessageHelper.Create((short)9, "p12"));
+            var boards = reply.DeserializeList<LeaderboardPacket>(() => new LeaderboardPacket()).ToList();
+
+            Assert.Equal(3, boards.Count);
+            Assert.Equal(Enumerable.Range(1, 10).Select(i => $"{i} p{i} {2000 - i * 10}"), boards[0].topPlayers.Select(p => $"{p.Position} {p.Username} {p.Rating}"));
+            Assert.Equal("12 p12 1880", $"{boards[0].localPlayer.Position} {boards[0].localPlayer.Username} {boards[0].localPlayer.Rating}");
+            Assert.Equal("p12", boards[1].topPlayers[0].Username);
+            Assert.Equal(1, boards[1].localPlayer.Position);
+            Assert.Equal(10, boards[2].topPlayers.Count);
+            Assert.Equal("p12", boards[2].localPlayer.Username);
+        }
+    }
+}
