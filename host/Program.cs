@@ -1,7 +1,7 @@
 /*
  * The start: does the part Unity plays for these scripts. It reads the settings from the command
  * line, builds the scene of the chosen part in code, runs the frame loop and feeds it the typed
- * input (see Commands). Parts: master, gameserver, client.
+ * input (see Commands). Parts: master.
  */
 using System;
 using System.Collections.Concurrent;
@@ -22,7 +22,7 @@ public static class Program
                 MasterScene.Build(settings);
                 break;
             default:
-                Console.WriteLine("usage: host master|gameserver|client [--port N] [--db CONNECTION] [--spawn COMMAND] [--master HOST:PORT] [--name PLAYER] [--prefs FILE]");
+                Console.WriteLine("usage: host master [--port N] [--db CONNECTION] [--spawn COMMAND] [--prefs FILE]");
                 return 2;
         }
         Run(Console.In);

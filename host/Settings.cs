@@ -9,9 +9,6 @@ public class Settings
     public int Port = 5000;
     public string Db = "Server=127.0.0.1;Database=minigolf;Uid=minigolf;Pwd=minigolf;Allow User Variables=True";
     public string Spawn;
-    public string MasterIp = "127.0.0.1";
-    public int MasterPort = 5000;
-    public string Name;
     public string PrefsPath = "player.prefs";
 
     public static Settings Parse(string[] args)
@@ -25,12 +22,6 @@ public class Settings
                 case "--port": s.Port = int.Parse(value); i++; break;
                 case "--db": s.Db = value; i++; break;
                 case "--spawn": s.Spawn = value; i++; break;
-                case "--master":
-                    var parts = value.Split(':');
-                    s.MasterIp = parts[0];
-                    if (parts.Length > 1) s.MasterPort = int.Parse(parts[1]);
-                    i++; break;
-                case "--name": s.Name = value; i++; break;
                 case "--prefs": s.PrefsPath = value; i++; break;
                 default:
                     if (s.Mode == "" && !args[i].StartsWith("-")) s.Mode = args[i];
