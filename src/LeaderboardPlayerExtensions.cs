@@ -2,25 +2,21 @@ using System.Collections.Generic;
 using Barebones.Networking;
 
 /// <summary>
-/// Reads and writes LeaderboardPlayer entries and lists of them; a flag before the name lets a
-/// null Username come back as null.
+/// Reads and writes LeaderboardPlayer entries and lists of them; a null Username comes back as
+/// null.
 /// </summary>
 public static class LeaderboardPlayerExtensions
 {
     public static void Write(this EndianBinaryWriter writer, LeaderboardPlayer player)
     {
         writer.Write(player.Position);
-        writer.Write(player.Username != null);
-        writer.Write(player.Username ?? string.Empty);
+        writer.Write(player.Username);
         writer.Write(player.Rating);
     }
 
     public static LeaderboardPlayer ReadLeaderboardPlayer(this EndianBinaryReader reader)
     {
-        var position = reader.ReadInt32();
-        var hasName = reader.ReadBoolean();
-        var name = reader.ReadString();
-        return new LeaderboardPlayer(position, hasName ? name : null, reader.ReadInt32());
+        return new LeaderboardPlayer(reader.ReadInt32(), reader.ReadString(), reader.ReadInt32());
     }
 
     public static void WriteList(this EndianBinaryWriter writer, List<LeaderboardPlayer> players)
