@@ -1,7 +1,8 @@
 /*
  * The player's (or operator's) hands and eyes: carries out one typed line against the live scene.
  * click <path> | type <path> <text> | key <KeyCode> | touch <phase> <x> <y> | wait <seconds> |
- * show [path] | quit. A path names game objects from a root down, joined by '/'.
+ * show [path] | quit. A path names game objects from a root down, joined by '/'; a part that names
+ * no child picks the first child showing that text (a list's row, e.g. a friend's name).
  */
 using System;
 using System.Globalization;
@@ -66,18 +67,46 @@ public class Commands
     public static GameObject Find(string path)
     {
         var names = path.Split('/');
-        var root = EngineHost.RootObjects.FirstOrDefault(o => o.name == names[0]);
-        var found = root == null ? null : names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
+        Transform found = null;
+        foreach (var root in EngineHost.RootObjects.Where(o => o.name == names[0]))
+        {
+            found = root.transform;
+            foreach (var name in names.Skip(1))
+            {
+                var parent = found;
+                found = parent.Find(name) ?? Enumerable.Range(0, parent.childCount).Select(parent.GetChild)
+                    .FirstOrDefault(row => Shows(row, name));
+                if (found == null) break;
+            }
+            if (found != null) break;
+        }
         if (found == null)
             throw new ArgumentException("no object at " + path);
         return found.gameObject;
     }
 
+    private static bool Shows(Transform node, string text)
+    {
+        var label = node.GetComponent<Text>();
+        if (label != null && label.text == text)
+            return true;
+        for (int i = 0; i < node.childCount; i++)
+            if (Shows(node.GetChild(i), text))
+                return true;
+        return false;
+    }
+
+    /// <summary>A Button's onClick, flips a Toggle, or a lobby's 3D button (OnPointerUp); a disabled one refuses.</summary>
     public static void Click(GameObject target)
     {
+        var selectable = target.GetComponent<Selectable>();
+        if (selectable != null && !selectable.interactable)
+            throw new ArgumentException(target.name + " is disabled");
         var toggle = target.GetComponent<Toggle>();
         if (toggle != null)
             toggle.isOn = !toggle.isOn;
+        else if (target.GetComponent<OnPointerUp>() != null)
+            target.GetComponent<OnPointerUp>().PointerUp();
         else
             target.GetComponent<Button>().onClick.Invoke();
     }
@@ -90,11 +119,15 @@ public class Commands
         string state = "";
         var text = go.GetComponent<Text>();
         if (text != null) state += " \"" + text.text + "\"";
+        var mesh = go.GetComponent<TextMesh>();
+        if (mesh != null) state += " \"" + mesh.text + "\"";
         var field = go.GetComponent<InputField>();
         if (field != null) state += " [" + field.text + "]";
         var toggle = go.GetComponent<Toggle>();
         if (toggle != null) state += toggle.isOn ? " (on)" : " (off)";
-        if (go.GetComponent<Button>() != null) state += " <button>";
+        var button = go.GetComponent<Button>();
+        if (button != null) state += button.interactable ? " <button>" : " <button disabled>";
+        if (go.GetComponent<OnPointerUp>() != null) state += " <button>";
         output.WriteLine(new string(' ', depth * 2) + go.name + state);
         for (int i = 0; i < node.childCount; i++)
             Show(node.GetChild(i), depth + 1);

@@ -1,7 +1,7 @@
 /*
  * The start: does the part Unity plays for these scripts. It reads the settings from the command
  * line, builds the scene of the chosen part in code, runs the frame loop and feeds it the typed
- * input (see Commands). Parts: master.
+ * input (see Commands). Parts: master, client.
  */
 using System;
 using System.Collections.Concurrent;
@@ -21,8 +21,13 @@ public static class Program
             case "master":
                 MasterScene.Build(settings);
                 break;
+            case "client":
+                ClientScene.Register(settings);
+                UnityEngine.SceneManagement.SceneManager.LoadScene(ClientScene.Name);
+                break;
             default:
-                Console.WriteLine("usage: host master [--port N] [--db CONNECTION] [--spawn COMMAND] [--prefs FILE]");
+                Console.WriteLine("usage: host master [--port N] [--db CONNECTION] [--spawn COMMAND] [--prefs FILE]\n" +
+                    "       host client [--master HOST:PORT] [--name NAME] [--prefs FILE]");
                 return 2;
         }
         Run(Console.In);

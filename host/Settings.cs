@@ -10,6 +10,9 @@ public class Settings
     public string Db = "Server=127.0.0.1;Database=minigolf;Uid=minigolf;Pwd=minigolf;Allow User Variables=True";
     public string Spawn;
     public string PrefsPath = "player.prefs";
+    public string MasterIp = "127.0.0.1";
+    public int MasterPort = 5000;
+    public string Name;
 
     public static Settings Parse(string[] args)
     {
@@ -23,6 +26,10 @@ public class Settings
                 case "--db": s.Db = value; i++; break;
                 case "--spawn": s.Spawn = value; i++; break;
                 case "--prefs": s.PrefsPath = value; i++; break;
+                case "--master":
+                    s.MasterIp = value.Split(':')[0]; s.MasterPort = int.Parse(value.Split(':')[1]); i++;
+                    break;
+                case "--name": s.Name = value; i++; break;
                 default:
                     if (s.Mode == "" && !args[i].StartsWith("-")) s.Mode = args[i];
                     break;

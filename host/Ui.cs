@@ -38,4 +38,26 @@ public static class Ui
         Label("Text", button.transform, caption);
         return button;
     }
+
+    public static Image Image(string name, Transform parent)
+    {
+        return Object(name, parent).AddComponent<Image>();
+    }
+
+    public static Toggle Toggle(string name, Transform parent, string caption, bool isOn = false)
+    {
+        var toggle = Object(name, parent).AddComponent<Toggle>();
+        Label("Text", toggle.transform, caption);
+        toggle.isOn = isOn;
+        return toggle;
+    }
+
+    /// <summary>
+    /// A window as the menu opens it: an inactive holder (the part that is shown and hidden) and
+    /// its "Window" child, the rect the menu keeps on its window stack.
+    /// </summary>
+    public static RectTransform Window(string name, Transform parent)
+    {
+        return (RectTransform)Object("Window", Object(name, parent, false).transform).transform;
+    }
 }

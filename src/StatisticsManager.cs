@@ -141,8 +141,8 @@ public class StatisticsManager : MonoBehaviour
 		bool isLocalPlayer = false;
 		
 		
-		// Always reads exactly five entries from topPlayers.
-		for (int i = 0; i < 5; i++)
+		// Reads at most five entries from topPlayers.
+		for (int i = 0; i < 5 && i < leaderboardPacket.topPlayers.Count; i++)
 		{
 			LeaderboardPlayer player = leaderboardPacket.topPlayers[i];
 			

@@ -87,7 +87,13 @@ namespace UnityEngine
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public float stateLength = 1f;
         string state; float enteredAt;
-        public void SetTrigger(string name) { state = name; enteredAt = Time.time; }
+        // Where a state's clip leaves the object's anchored position (the scene's animation data); reached when triggered.
+        public readonly Dictionary<string, Vector2> clipEndPositions = new Dictionary<string, Vector2>();
+        public void SetTrigger(string name)
+        {
+            state = name; enteredAt = Time.time;
+            if (clipEndPositions.TryGetValue(name, out var end)) ((RectTransform)transform).anchoredPosition = end;
+        }
         public void SetBool(string name, bool value) => bools[name] = value;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { state = Time.time - enteredAt < stateLength ? state : null };

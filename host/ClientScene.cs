@@ -1,0 +1,359 @@
+/*
+ * The client's menu scene "NewMenu", built in code: the menu canvas (panels, windows, friends,
+ * leaderboards, lobbies, challenge popups, dialogs and the row prefabs), the master-server client,
+ * the ads and sign-in object, the menu camera, the lobby's spawn points and the UNET manager.
+ * A game's end loads "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop
+ * the rebuilt duplicates. Each area has its own method, so later menu features add theirs beside.
+ */
+using Barebones.MasterServer;
+using GooglePlayGames;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class ClientScene
+{
+    public const string Name = "NewMenu";
+
+    /// <summary>
+    /// Registers the menu scene (the caller loads it) with the client's settings: the master's
+    /// address and the Play Games stand-in's signed-in name; builds the game's prefabs once.
+    /// </summary>
+    public static void Register(Settings settings)
+    {
+        PlayGamesPlatform.PlayerName = settings.Name;
+        GameScene.Build();
+        EngineHost.RegisterScene(Name, () => Build(settings));
+    }
+
+    private static void Build(Settings settings)
+    {
+        var canvas = Ui.Object("Canvas", null);
+        var menu = canvas.AddComponent<MenuPanelManager>();
+        menu.MenuParent = Ui.Object("Menu", canvas.transform);
+        var prefabs = Ui.Object("Prefabs", canvas.transform, false).transform;
+        var spawnPoints = SpawnPoints();
+
+        Panels(menu);
+        Maps(menu);
+        Statistics(menu, prefabs);
+        Lobbies(menu, prefabs, spawnPoints);
+        var friends = Friends(menu, prefabs, spawnPoints);
+        OnlinePlayers(friends, prefabs);
+        Challenges(menu, friends);
+        Dialogs(menu, canvas.transform);
+        Client(settings, menu, friends);
+        World();
+    }
+
+    private static T Get<T>(GameObject root, string path) where T : Component
+    {
+        return root.transform.Find(path).GetComponent<T>();
+    }
+
+    private static Button Get(GameObject root, string path)
+    {
+        return Get<Button>(root, path);
+    }
+
+    private static GameObject Panel(string name, Transform parent)
+    {
+        var panel = Ui.Object(name, parent, false);
+        panel.AddComponent<Animator>();
+        return panel;
+    }
+
+    /// <summary>The full-screen panels, the queue panel and the duel (ranked queue) window.</summary>
+    private static void Panels(MenuPanelManager menu)
+    {
+        var parent = menu.MenuParent.transform;
+        menu.MainPanel = Ui.Object("MainPanel", parent);
+        menu.PlayPanel = Panel("PlayPanel", parent);
+        menu.StatisticsPanel = Panel("StatisticsPanel", parent);
+        menu.LobbyPanel = Panel("LobbyPanel", parent);
+        menu.ShopPanel = Panel("ShopPanel", parent);
+        menu.ShopPanelBalls = Panel("Balls", menu.ShopPanel.transform);
+        menu.ShopPanelTrails = Panel("Trails", menu.ShopPanel.transform);
+        menu.OptionsPanel = Panel("OptionsPanel", parent);
+
+        var main = menu.MainPanel.transform;
+        main.gameObject.AddComponent<OnEnableMainPanel>().reward = Ui.Object("DailyReward", parent, false).AddComponent<DailyRewardManager>();
+        Ui.Button("Play", main, "Play").onClick.AddListener(() => menu.SlideInPanel(menu.PlayPanel));
+        Ui.Button("Statistics", main, "Statistics").onClick.AddListener(() => menu.SlideInPanel(menu.StatisticsPanel));
+        Ui.Button("GoOnline", main, "Go online").gameObject.SetActive(false);
+        menu.QueuePanel = Ui.Object("Queue", main, false);
+        Ui.Label("Time", menu.QueuePanel.transform);
+        Ui.Button("Leave", menu.QueuePanel.transform, "Leave");
+
+        var play = menu.PlayPanel.transform;
+        Ui.Button("BackButton", play, "Back").onClick.AddListener(() => menu.SlideOutPanel(menu.PlayPanel));
+        Ui.Button("Duel", play, "Duel").onClick.AddListener(menu.ShowDuelWindow);
+
+        menu.DuelWindow = Ui.Window("Duel", parent);
+        var toggles = menu.DuelWindow.gameObject.AddComponent<QueueTypeToggles>();
+        toggles.gameTypeText = Ui.Label("GameType", menu.DuelWindow, "1  Hole");
+        Ui.Toggle("OneHole", menu.DuelWindow, "1", true).onValueChanged.AddListener(toggles.On1HoleClick);
+        Ui.Toggle("NineHoles", menu.DuelWindow, "9").onValueChanged.AddListener(toggles.On9HoleClick);
+        Ui.Toggle("EighteenHoles", menu.DuelWindow, "18").onValueChanged.AddListener(toggles.On18HoleClick);
+        Ui.Button("Play", menu.DuelWindow, "Play");
+        Ui.Button("CloseButton", menu.DuelWindow, "Close");
+    }
+
+    /// <summary>The map choice the lobby and challenge windows read (map, start hole, hole count).</summary>
+    private static void Maps(MenuPanelManager menu)
+    {
+        var maps = Ui.Object("Maps", menu.MenuParent.transform).AddComponent<MapManager>();
+        var window = Ui.Window("MapPanel", menu.MenuParent.transform);
+        maps.mapPanel = window.parent.gameObject;
+        maps.mapParent = Ui.Object("List", window).transform;
+        for (int i = 0; i < 3; i++)
+            Ui.Image("Map" + i, maps.mapParent);
+        maps.mapButtonImg = new Image[0];
+        maps.holePickersParent = new Transform[0];
+        maps.holePickersBtn = new Image[0];
+    }
+
+    /// <summary>Games, wins, win rate and the three leaderboards (1, 9 and 18 holes).</summary>
+    private static void Statistics(MenuPanelManager menu, Transform prefabs)
+    {
+        var panel = menu.StatisticsPanel.transform;
+        var stats = panel.gameObject.AddComponent<StatisticsManager>();
+        Ui.Button("BackButton", panel, "Back").onClick.AddListener(() => menu.SlideOutPanel(menu.StatisticsPanel));
+        stats.totalGamesText = Ui.Label("Games", panel, "0");
+        stats.winsText = Ui.Label("Wins", panel, "0");
+        stats.percentageWinText = Ui.Label("WinRate", panel, "0");
+        stats.refreshButton = Ui.Button("Refresh", panel, "Refresh").gameObject;
+        stats.refreshButton.GetComponent<Button>().onClick.AddListener(stats.OnRefreshClick);
+        stats.refreshingImage = Ui.Image("Refreshing", panel).gameObject.AddComponent<RotatingImage>();
+        Ui.Button("Top1", panel, "1 hole").onClick.AddListener(stats.OnTop1Click);
+        Ui.Button("Top9", panel, "9 holes").onClick.AddListener(stats.OnTop9Click);
+        Ui.Button("Top18", panel, "18 holes").onClick.AddListener(stats.OnTop18Click);
+        stats.topPanels = new[] { Ui.Object("Table1", panel).transform, Ui.Object("Table9", panel, false).transform, Ui.Object("Table18", panel, false).transform };
+
+        var entry = Ui.Object("Entry", prefabs);
+        entry.AddComponent<Image>();
+        entry.AddComponent<LayoutElement>();
+        var row = entry.AddComponent<StatisticsPlayerEntry>();
+        row.positionText = Ui.Label("Position", entry.transform);
+        row.nameText = Ui.Label("Name", entry.transform);
+        row.eloText = Ui.Label("Elo", entry.transform);
+        stats.playerEntryPrefab = entry;
+    }
+
+    /// <summary>The game list, the create-lobby window and the lobby panel with its player prefab.</summary>
+    private static void Lobbies(MenuPanelManager menu, Transform prefabs, Transform spawnPoints)
+    {
+        var games = Ui.Object("Games", menu.PlayPanel.transform);
+        var list = games.AddComponent<ServerListUI>();
+        Ui.Button("Refresh", games.transform, "Refresh").onClick.AddListener(list.OnRefreshClick);
+        Ui.Button("Create", games.transform, "Create").onClick.AddListener(list.OnCreateGameClick);
+        list.NoServersText = Ui.Label("NoGames", games.transform, "No games").gameObject;
+        list.loading = Ui.Label("Loading", games.transform, "Loading...").gameObject;
+        list.serverList = (RectTransform)Ui.Object("List", games.transform).transform;
+
+        var item = Ui.Object("Game", prefabs).AddComponent<ServerListItemUI>();
+        item.Name = Ui.Label("Name", item.transform);
+        item.Players = Ui.Label("Players", item.transform);
+        item.LockImage = Ui.Object("Lock", item.transform, false);
+        item.MapImg = Ui.Image("Map", item.transform);
+        item.RandomImg = Ui.Image("Random", item.transform);
+        item.JoinButton = Ui.Button("Join", item.transform, "Join");
+        list.ItemPrefab = item.gameObject;
+
+        list.createWindow = Ui.Window("CreateLobby", menu.MenuParent.transform);
+        var create = list.createWindow.gameObject.AddComponent<CreateServerUI>();
+        create.Name = Ui.Field("Name", list.createWindow);
+        RandomButton(list.createWindow);
+        Ui.Button("Create", list.createWindow, "Create").onClick.AddListener(create.OnCreateClick);
+        var window = list.createWindow;
+        Ui.Button("CloseButton", window, "Close").onClick.AddListener(() => menu.HideWindow(window));
+
+        var lobby = menu.LobbyPanel.transform;
+        var players = lobby.gameObject.AddComponent<LobbyPlayerList>();
+        players.leaveButton = Ui.Button("BackButton", lobby, "Leave");
+        players.leaveButton.onClick.AddListener(players.OnBackClick);
+        players.lobbyName = Ui.Label("LobbyName", lobby, "Lobby");
+        players.gameStatus = Ui.Label("Status", lobby);
+        players.ReadyToggle = Ui.Toggle("Ready", lobby, "Ready");
+        players.ReadyToggle.onValueChanged.AddListener(players.OnReadyClick);
+        players.map = Ui.Image("Map", lobby);
+        players.random = Ui.Image("Random", lobby);
+        players.chat = Ui.Object("Chat", lobby).AddComponent<LobbyChatUi>();
+        players.playerList = spawnPoints;
+
+        var member = Ui.Object("LobbyPlayer", prefabs).AddComponent<LobbyPlayer>();
+        member.playerName = Ui.Object("Name", member.transform).AddComponent<TextMesh>();
+        member.masterIcon = Ui.Object("Master", member.transform, false);
+        member.statusIndicator = Ui.Object("Ready", member.transform).AddComponent<SpriteRenderer>();
+        member.popupButtons = Ui.Object("Popup", member.transform);
+        member.removePlayerButton = SpriteButton("Kick", member.popupButtons.transform);
+        member.removePlayerButton.onPointerUp.AddListener(member.OnKickClick);
+        member.addFriendButton = SpriteButton("AddFriend", member.popupButtons.transform);
+        member.addFriendButton.onPointerUp.AddListener(member.OnAddFriendClick);
+        players.userPrefab = member.gameObject;
+    }
+
+    private static OnPointerUp SpriteButton(string name, Transform parent)
+    {
+        var button = Ui.Object(name, parent);
+        button.AddComponent<SpriteRenderer>();
+        var onUp = button.AddComponent<OnPointerUp>();
+        onUp.onPointerUp = new UnityEngine.Events.UnityEvent();
+        return onUp;
+    }
+
+    private static void RandomButton(Transform parent)
+    {
+        var button = Ui.Button("Random", parent, "Random");
+        var random = button.gameObject.AddComponent<RandomToggle>();
+        random.buttonImage = button.gameObject.AddComponent<Image>();
+        button.onClick.AddListener(random.OnClick);
+    }
+
+    /// <summary>The friends list with its requests, the add-friend button and the own status.</summary>
+    private static ClientFriendsController Friends(MenuPanelManager menu, Transform prefabs, Transform spawnPoints)
+    {
+        var friends = Ui.Object("Friends", menu.MenuParent.transform).AddComponent<ClientFriendsController>();
+        var t = friends.transform;
+        friends.usernameText = Ui.Label("Username", t);
+        friends.statusText = Ui.Label("Status", t);
+        friends.onlineText = Ui.Label("Online", t, "Friends (0/0)");
+        friends.onlineCircleText = Ui.Label("OnlineCount", t, "0");
+        friends.requestsText = Ui.Label("Requests", t, "Requests (0)");
+        friends.requestsCircleText = Ui.Label("Count", Ui.Object("RequestsBadge", t, false).transform, "0");
+        friends.addFriendButton = Ui.Button("Add", t, "Add friend");
+        friends.addFriendButton.onClick.AddListener(friends.OnAddPlayerUsernameClick);
+        friends.friendsParent = Ui.Object("List", t).transform;
+        friends.requestParent = Ui.Object("RequestList", t, false).transform;
+        friends.lobbyPanel = spawnPoints;
+
+        var friend = Ui.Object("Friend", prefabs).AddComponent<FriendElement>();
+        friend.gameObject.AddComponent<Button>().onClick.AddListener(friend.OnFriendClick);
+        friend.usernameText = Ui.Label("Name", friend.transform);
+        friend.onlineImg = Ui.Image("Status", friend.transform);
+        friend.buttonsPanel = Ui.Object("Buttons", friend.transform, false);
+        friend.challengeButton = Ui.Button("Challenge", friend.buttonsPanel.transform, "Challenge");
+        friend.challengeButton.onClick.AddListener(friend.OnChallengeClick);
+        friend.inviteButton = Ui.Button("Invite", friend.buttonsPanel.transform, "Invite");
+        friend.inviteButton.onClick.AddListener(friend.OnInviteClick);
+        Ui.Button("Remove", friend.buttonsPanel.transform, "Remove").onClick.AddListener(friend.OnRemoveClick);
+        friends.friendElementPrefab = friend.gameObject;
+
+        var request = Ui.Object("Request", prefabs).AddComponent<RequestElement>();
+        request.usernameText = Ui.Label("Name", request.transform);
+        Ui.Button("Accept", request.transform, "Accept").onClick.AddListener(request.OnAcceptClick);
+        Ui.Button("Decline", request.transform, "Decline").onClick.AddListener(request.OnDeclineClick);
+        friends.requestElementPrefab = request.gameObject;
+        return friends;
+    }
+
+    /// <summary>The list of online players (opened from the friends area), each row with a challenge button.</summary>
+    private static void OnlinePlayers(ClientFriendsController friends, Transform prefabs)
+    {
+        var panel = Ui.Object("OnlinePlayers", friends.transform, false);
+        var online = panel.AddComponent<OnlinePlayersManager>();
+        Ui.Button("ShowOnline", friends.transform, "Online players").onClick.AddListener(() => panel.SetActive(true));
+        Ui.Button("CloseButton", panel.transform, "Close").onClick.AddListener(() => panel.SetActive(false));
+        Ui.Button("Refresh", panel.transform, "Refresh").onClick.AddListener(online.Refresh);
+        online.onlineCount = Ui.Label("Count", panel.transform);
+        online.loadingPanel = Ui.Label("Loading", panel.transform, "Loading...").gameObject;
+        online.noPlayersPanel = Ui.Label("NoPlayers", panel.transform, "No players online").gameObject;
+        online.scrollView = Ui.Object("List", panel.transform).transform;
+
+        var user = Ui.Object("User", prefabs).AddComponent<UserElement>();
+        Ui.Image("Background", user.transform);
+        user.usernameText = Ui.Label("Name", user.transform);
+        Ui.Button("Challenge", user.transform, "Challenge").onClick.AddListener(user.Challenge);
+        online.onlinePlayerPrefab = user.gameObject;
+    }
+
+    /// <summary>The challenge window, the sender's waiting panel and the popup for challenges and lobby invites.</summary>
+    private static void Challenges(MenuPanelManager menu, ClientFriendsController friends)
+    {
+        var window = Ui.Window("Challenge", menu.MenuParent.transform);
+        var challenge = friends.challengePanel = window.parent.gameObject.AddComponent<CreateGamePanel>();
+        challenge.Title = Ui.Label("Title", window);
+        RandomButton(window);
+        challenge.createButton = Ui.Button("Create", window, "Challenge");
+        challenge.buttonText = Get<Text>(challenge.createButton.gameObject, "Text");
+        Ui.Button("CloseButton", window, "Close").onClick.AddListener(() => menu.HideWindow(window));
+
+        var waiting = friends.waitingPanel = challenge.waitingPanel = Ui.Object("Waiting", menu.MenuParent.transform, false).AddComponent<WaitingPanel>();
+        waiting.text = Ui.Label("Text", waiting.transform);
+        Ui.Button("Cancel", waiting.transform, "Cancel").onClick.AddListener(challenge.CancelChallenge);
+        Ui.Button("CloseButton", waiting.transform, "Close").onClick.AddListener(waiting.Close);
+
+        var popup = friends.popupPanel = Ui.Object("Popup", menu.transform).AddComponent<PopupPanelManager>();
+        var slide = popup.gameObject.AddComponent<Animator>();
+        var hidden = new Vector2(0, Screen.height);
+        ((RectTransform)popup.transform).anchoredPosition = hidden;
+        slide.clipEndPositions["dole"] = Vector2.zero;
+        slide.clipEndPositions["hore"] = hidden;
+        popup.playerNameText = Ui.Label("Player", popup.transform);
+        popup.inviteText = Ui.Label("Invite", popup.transform);
+        popup.lobbyPanel = Ui.Object("Lobby", popup.transform);
+        popup.lobbyNameText = Ui.Label("Name", popup.lobbyPanel.transform);
+        popup.challengePanel = Ui.Object("Challenge", popup.transform);
+        popup.mapImage = Ui.Image("Map", popup.challengePanel.transform);
+        popup.randomImage = Ui.Image("Random", popup.challengePanel.transform);
+        popup.holeText = Ui.Label("Hole", popup.challengePanel.transform);
+        popup.acceptButton = Ui.Button("Accept", popup.transform, "Accept");
+        popup.declineButton = Ui.Button("Decline", popup.transform, "Decline");
+    }
+
+    /// <summary>The framework's dialog box and loading indicator, outside the menu so they show during games.</summary>
+    private static void Dialogs(MenuPanelManager menu, Transform canvas)
+    {
+        menu.dialogBox = Ui.Object("DialogBox", canvas).AddComponent<DialogBoxUi>();
+        menu.loading = Ui.Object("Loading", canvas).AddComponent<LoadingUi>();
+    }
+
+    /// <summary>The master-server client: connect, sign in, log in, queue, lobbies and challenges.</summary>
+    private static void Client(Settings settings, MenuPanelManager menu, ClientFriendsController friends)
+    {
+        var client = Ui.Object("MSF", null).AddComponent<MSFClientController>();
+        client.ServerIp = settings.MasterIp;
+        client.ServerPort = settings.MasterPort;
+        client.GUIPrefab = GameScene.GuiPrefab;
+        client.statsManager = menu.StatisticsPanel.GetComponent<StatisticsManager>();
+        client.challengeWaitingPanel = friends.waitingPanel;
+        client.loadingPanel = menu.loading.gameObject;
+        client.createWindow = Get<RectTransform>(menu.MenuParent, "CreateLobby/Window");
+        client.goOnlineButton = Get(menu.MainPanel, "GoOnline");
+        client.PlayPanelsButton = Get(menu.MainPanel, "Play");
+        client.queueWaitingText = Get<Text>(menu.QueuePanel, "Time");
+        client.cancelButton = Get(menu.QueuePanel, "Leave");
+        client.cancelButton.onClick.AddListener(client.OnLeaveQueueClick);
+        Get(menu.DuelWindow.gameObject, "Play").onClick.AddListener(client.OnPlayClick);
+        var close = Get(menu.DuelWindow.gameObject, "CloseButton");
+        close.onClick.AddListener(client.OnBackButtonDuelClick);
+        close.onClick.AddListener(menu.HideDuelWindow);
+        client.onlineButtons = new[] { Get(menu.PlayPanel, "Duel"), Get(menu.PlayPanel, "Games/Create"), Get(menu.PlayPanel, "Games/Refresh") };
+        client.SetOnlineButtonsInteractable(false);
+    }
+
+    /// <summary>The lobby's places for its members' balls; the local player takes the last one.</summary>
+    private static Transform SpawnPoints()
+    {
+        var points = Ui.Object("SpawnPoints", null).transform;
+        for (int i = 0; i < 6; i++)
+            Ui.Object("Spot" + i, points);
+        return points;
+    }
+
+    /// <summary>Ads and Play Games sign-in, the menu camera with its points, the UNET manager.</summary>
+    private static void World()
+    {
+        Ui.Object("Ads", null).AddComponent<ReklamySkript>();
+
+        var camera = Ui.Object("MenuCamera", null);
+        camera.AddComponent<Animator>();
+        var kamera = camera.AddComponent<Kamera3DMenu>();
+        var points = Ui.Object("CameraPoints", null).transform;
+        kamera.lobbyPointForCamera = Ui.Object("Lobby", points).transform;
+        kamera.shopPointForCamera = Ui.Object("Shop", points).transform;
+
+        var network = Ui.Object("NetworkManager", null).AddComponent<UnetNetworkManager>();
+        network.playerPrefab = GameScene.PlayerPrefab;
+        network.roundManagerPrefab = GameScene.RoundManagerPrefab;
+    }
+}
