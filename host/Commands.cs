@@ -32,9 +32,9 @@ public class Commands
         {
             switch (words[0])
             {
-                case "click": Click(Find(words[1])); break;
+                case "click": EngineHost.Act(() => Click(Find(words[1]))); break;
                 case "type":
-                    Find(words[1]).GetComponent<InputField>().text = words.Length > 2 ? words[2] : "";
+                    EngineHost.Act(() => Find(words[1]).GetComponent<InputField>().text = words.Length > 2 ? words[2] : "");
                     break;
                 case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
                 case "touch":
@@ -128,6 +128,8 @@ public class Commands
         var button = go.GetComponent<Button>();
         if (button != null) state += button.interactable ? " <button>" : " <button disabled>";
         if (go.GetComponent<OnPointerUp>() != null) state += " <button>";
+        var image = go.GetComponent<Image>();
+        if (image != null && image.sprite != null) state += " {" + image.sprite.name + "}";
         output.WriteLine(new string(' ', depth * 2) + go.name + state);
         for (int i = 0; i < node.childCount; i++)
             Show(node.GetChild(i), depth + 1);

@@ -204,7 +204,7 @@ namespace UnityEngine
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
                 case Delegate d:  // listeners on objects inside the clone are retargeted to their clones
                     return Delegate.Combine(d.GetInvocationList().Select(p => p.Target != null && map.TryGetValue(p.Target, out var nt)
-                        ? Delegate.CreateDelegate(p.GetType(), nt, p.Method) : p).ToArray());
+                        ? Delegate.CreateDelegate(p.GetType(), nt, p.Method) : Closure(p, map)).ToArray());
                 case Array a:
                     var na = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++) na.SetValue(CloneValue(a.GetValue(i), map, engine), i);
@@ -226,6 +226,25 @@ namespace UnityEngine
                 return n;
             }
             return v;
+        }
+
+        // A listener with arguments (a closure, as the inspector's calls with an argument) gets a copy whose captured objects are the clone's.
+        static Delegate Closure(Delegate p, Dictionary<object, object> map)
+        {
+            if (p.Target == null || !p.Target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) return p;
+            var target = RuntimeHelpers.GetUninitializedObject(p.Target.GetType());
+            foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                f.SetValue(target, f.GetValue(p.Target) is Object o && map.TryGetValue(o, out var m) ? m : f.GetValue(p.Target));
+            return Delegate.CreateDelegate(p.GetType(), target, p.Method);
+        }
+
+        // Runs the host's input as a frame's input handling does: Instantiate wakes objects at once, scene loads wait for the frame's end.
+        internal static void Act(Action action)
+        {
+            if (inFrame) { action(); return; }
+            inFrame = true; mainThread = Environment.CurrentManagedThreadId;
+            try { action(); }
+            finally { inFrame = false; }
         }
 
         // ---- coroutines ----

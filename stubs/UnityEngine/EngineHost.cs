@@ -19,6 +19,8 @@ namespace UnityEngine
         public static string PlayerPrefsPath { get => path; set { path = value; PlayerPrefs.Unload(); } }
         static string path = "player.prefs";
         // Input.GetKeyDown(key) is true in the next frame.
+        // Runs a typed click or text as the frame's input handling would (objects made wake at once, scene loads wait for the frame's end).
+        public static void Act(Action action) => Engine.Act(action);
         public static void PressKey(KeyCode key) => Input.Press(key);
         public static void SetTouches(Touch[] touches) => Input.SetTouches(touches);
         // Destroys all objects and clears scene, time, input and coroutine state (between tests); registered scenes stay.
