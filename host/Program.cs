@@ -1,7 +1,7 @@
 /*
  * The start: does the part Unity plays for these scripts. It reads the settings from the command
  * line, builds the scene of the chosen part in code, runs the frame loop and feeds it the typed
- * input (see Commands). Parts: master, client.
+ * input (see Commands). Parts: master, client, gameserver (started by the master's spawner).
  */
 using System;
 using System.Collections.Concurrent;
@@ -25,9 +25,15 @@ public static class Program
                 ClientScene.Register(settings);
                 UnityEngine.SceneManagement.SceneManager.LoadScene(ClientScene.Name);
                 break;
+            case "gameserver":
+                // Its standard input is the master's: it reads none.
+                GameServerScene.Build();
+                Run(System.IO.TextReader.Null);
+                return 0;
             default:
                 Console.WriteLine("usage: host master [--port N] [--db CONNECTION] [--spawn COMMAND] [--prefs FILE]\n" +
-                    "       host client [--master HOST:PORT] [--name NAME] [--prefs FILE]");
+                    "       host client [--master HOST:PORT] [--name NAME] [--prefs FILE]\n" +
+                    "       host gameserver SPAWN-ARGUMENTS (the spawner's)");
                 return 2;
         }
         Run(Console.In);

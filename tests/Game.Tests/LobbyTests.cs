@@ -12,7 +12,7 @@ public class LobbyTests
         Master.RecordSpawns();
     }
 
-    private static JoinedLobby Create(Player owner)
+    internal static JoinedLobby Create(Player owner)
     {
         JoinedLobby lobby = null;
         new MsfLobbiesClient(owner.Socket).CreateAndJoin("Classic", new Dictionary<string, string>
@@ -24,7 +24,7 @@ public class LobbyTests
         return lobby;
     }
 
-    private static JoinedLobby Join(MsfLobbiesClient client, int id)
+    internal static JoinedLobby Join(MsfLobbiesClient client, int id)
     {
         JoinedLobby lobby = null;
         client.JoinLobby(id, (joined, error) => lobby = joined);

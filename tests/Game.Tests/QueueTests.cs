@@ -17,7 +17,7 @@ public class QueueTests
         Master.RecordSpawns();
     }
 
-    private static Player Queued(string name, int elo1, QueueType queue = QueueType.OneHole)
+    internal static Player Queued(string name, int elo1, QueueType queue = QueueType.OneHole)
     {
         Master.Sql("INSERT INTO users SET username = @name, elo1 = @elo", ("@name", name), ("@elo", elo1));
         var player = Player.LogIn(name).Listen((short)MatchmakingMessages.NotifyGameServerDetails, 8);
@@ -43,7 +43,7 @@ public class QueueTests
         return server;
     }
 
-    private static GameServerMatchDetailsPacket Details(Player player)
+    internal static GameServerMatchDetailsPacket Details(Player player)
     {
         Master.Until(() => player.Received((short)MatchmakingMessages.NotifyGameServerDetails, () => new GameServerMatchDetailsPacket()).Count == 1);
         return player.Received((short)MatchmakingMessages.NotifyGameServerDetails, () => new GameServerMatchDetailsPacket())[0];

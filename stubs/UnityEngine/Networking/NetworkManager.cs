@@ -15,6 +15,7 @@ namespace UnityEngine.Networking
         public string networkAddress = "localhost";
         public int networkPort = 7777;
         public GameObject playerPrefab;
+        public static string networkSceneName = "";
 
         NetworkConnection clientConnection;
         static int nextConnectionId = 1;
@@ -49,8 +50,9 @@ namespace UnityEngine.Networking
             {
                 try { conn.socket.Connect(address, port); }
                 catch (Exception) { Post(() => ClientClosed(conn)); return; }
-                Post(() => { if (clientConnection == conn) OnClientConnect(conn); });
-                ReadUntilClosed(conn.socket);
+                Post(() => { if (clientConnection == conn) { ClientScene.connection = conn; OnClientConnect(conn); } });
+                // The server writes the name of its scene on connect and on each change; the client follows it.
+                ReadUntilClosed(conn.socket, name => Post(() => { if (clientConnection == conn) ClientChangeScene(name); }));
                 Post(() => ClientClosed(conn));
             });
         }
@@ -65,7 +67,8 @@ namespace UnityEngine.Networking
         {
             if (clientConnection == null) { ClientScene.ready = false; return; }
             clientConnection.socket.Close();
-            clientConnection = null;
+            if (clientConnection.player != null) Destroy(clientConnection.player);
+            clientConnection = ClientScene.connection = null;
         }
 
         public void StopServer()
@@ -87,7 +90,34 @@ namespace UnityEngine.Networking
             if (NetworkServer.localConnection != null) NetworkServer.localConnection.isReady = false;
             SceneManager.sceneLoaded -= SceneLoaded;
             SceneManager.sceneLoaded += SceneLoaded;
+            networkSceneName = newSceneName;
+            foreach (var conn in NetworkServer.connections) SendScene(conn);
             SceneManager.LoadScene(newSceneName);
+        }
+
+        static void SendScene(NetworkConnection conn)
+        {
+            if (conn.socket == null) return;
+            var line = System.Text.Encoding.UTF8.GetBytes(networkSceneName + "\n");
+            try { conn.socket.GetStream().Write(line, 0, line.Length); } catch (Exception) { }
+        }
+
+        void ClientChangeScene(string name)
+        {
+            ClientScene.ready = true;
+            networkSceneName = name;
+            SceneManager.sceneLoaded -= ClientSceneLoaded;
+            SceneManager.sceneLoaded += ClientSceneLoaded;
+            SceneManager.LoadScene(name);
+        }
+
+        // The remote client's own player: its changes to its [SyncVar] fields are what its commands would tell the server.
+        void ClientSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            SceneManager.sceneLoaded -= ClientSceneLoaded;
+            var conn = ClientScene.connection;
+            if (conn == null || conn.player != null || !autoCreatePlayer || playerPrefab == null) return;
+            AddPlayer(conn);
         }
 
         public virtual void OnServerConnect(NetworkConnection conn) { }
@@ -115,8 +145,9 @@ namespace UnityEngine.Networking
             var player = (GameObject)Instantiate(playerPrefab);
             DontDestroyOnLoad(player);
             conn.player = player;
-            if (conn == NetworkServer.localConnection)
-                foreach (var behaviour in player.GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnStartLocalPlayer();
+            if (conn != NetworkServer.localConnection && conn != ClientScene.connection) return;
+            SyncVars.Sent(conn);
+            foreach (var behaviour in player.GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnStartLocalPlayer();
         }
 
         void ServerAccepted(TcpListener listener, TcpClient socket)
@@ -126,7 +157,8 @@ namespace UnityEngine.Networking
             NetworkServer.connections.Add(conn);
             OnServerConnect(conn);
             AddPlayer(conn);
-            Run(() => { ReadUntilClosed(socket); Post(() => ServerClosed(conn)); });
+            SendScene(conn);
+            Run(() => { ReadUntilClosed(socket, line => Post(() => SyncVars.Received(conn, line))); Post(() => ServerClosed(conn)); });
         }
 
         void ServerClosed(NetworkConnection conn)
@@ -140,15 +172,21 @@ namespace UnityEngine.Networking
         {
             if (clientConnection != conn) return;
             clientConnection = null;
+            ClientScene.connection = null;
+            if (conn.player != null) Destroy(conn.player);
             conn.socket.Close();
             OnClientDisconnect(conn);
         }
 
         // Socket threads only wait on sockets; what they learn runs on the main thread before a frame.
-        static void ReadUntilClosed(TcpClient socket)
+        static void ReadUntilClosed(TcpClient socket, Action<string> line)
         {
-            var buffer = new byte[256];
-            try { while (socket.GetStream().Read(buffer, 0, buffer.Length) > 0) { } }
+            try
+            {
+                var reader = new System.IO.StreamReader(socket.GetStream());
+                string read;
+                while ((read = reader.ReadLine()) != null) line(read);
+            }
             catch (Exception) { }
         }
 
@@ -163,6 +201,7 @@ namespace UnityEngine.Networking
         {
             Action work;
             while (mainThread.TryDequeue(out work)) work();
+            if (ClientScene.connection != null) SyncVars.Send(ClientScene.connection);
         }
 
         static void HookFrames()

@@ -44,6 +44,7 @@ namespace UnityEngine.Networking
         public bool isReady;
         internal GameObject player;
         internal TcpClient socket;
+        internal readonly Dictionary<string, string> syncVarsSent = new Dictionary<string, string>();
         public NetworkConnection(int id) { connectionId = id; }
     }
 
@@ -60,8 +61,11 @@ namespace UnityEngine.Networking
         internal static NetworkConnection OwnerOf(Transform t)
         {
             for (; t != null; t = t.parent)
+            {
                 foreach (var conn in connections)
                     if (conn.player == t.gameObject) return conn;
+                if (ClientScene.connection != null && ClientScene.connection.player == t.gameObject) return ClientScene.connection;
+            }
             return null;
         }
     }
@@ -69,13 +73,15 @@ namespace UnityEngine.Networking
     public static class ClientScene
     {
         public static bool ready { get; internal set; }
+        // A remote client's connection to its server.
+        internal static NetworkConnection connection;
     }
 
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool isServer { get { return NetworkServer.active; } }
-        public bool isClient { get { return NetworkServer.localConnection != null; } }
-        public bool isLocalPlayer { get { var c = NetworkServer.OwnerOf(transform); return c != null && c == NetworkServer.localConnection; } }
+        public bool isClient { get { return NetworkServer.localConnection != null || ClientScene.connection != null; } }
+        public bool isLocalPlayer { get { var c = NetworkServer.OwnerOf(transform); return c != null && (c == NetworkServer.localConnection || c == ClientScene.connection); } }
         public NetworkConnection connectionToClient { get { return NetworkServer.OwnerOf(transform); } }
 
         public virtual void OnStartLocalPlayer() { }

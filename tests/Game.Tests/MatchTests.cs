@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using Barebones.MasterServer;
+using Barebones.Networking;
+using Xunit;
+
+/// <summary>
+/// Online matches on real game servers: the spawner starts the built `host gameserver` as the
+/// master started as README says does, and the players reach it as the client does.
+/// </summary>
+[Collection("master")]
+public class MatchTests
+{
+    public MatchTests(Master master)
+    {
+        Master.ClearDatabase();
+        SpawnersModule.SpawnCommand = Path.Combine(AppContext.BaseDirectory, "host");
+        SpawnersModule.SpawnCommandArgs = "gameserver";
+    }
+
+    /// <summary>
+    /// A player's two connections to its game server: the game server's socket (AssignedPort),
+    /// which gets "Start Game" and the game's end, and the UNET client (GamePort), which tells
+    /// the server what the client's player sets.
+    /// </summary>
+    private class InGame : IDisposable
+    {
+        public readonly IClientSocket Socket = new ClientSocketTcp();
+        public readonly List<IIncommingMessage> Messages = new List<IIncommingMessage>();
+        private readonly TcpClient unet;
+
+        public InGame(string name, string address, int assignedPort, int gamePort)
+        {
+            Socket.SetHandler(MsgOperationCode.GAME_SERVER_MESSAGE, message => Messages.Add(message));
+            Socket.SetHandler(MsgOperationCode.GAME_SERVER_GAME_END, message => Messages.Add(message));
+            Socket.Connect(address, assignedPort);
+            Master.Until(() => Socket.IsConnected);
+            unet = new TcpClient(address, gamePort);
+            // What the client's player sets by its commands when it starts: its name and empty score lists.
+            var zeros = string.Join(",", Enumerable.Repeat(0, 19));
+            unet.GetStream().Write(Encoding.UTF8.GetBytes("PlayerNetworkStats playerName " + name + "\n"
+                + "PlayerNetworkStats totalStrokes " + zeros + "\nPlayerNetworkStats totalScore " + zeros + "\n"));
+        }
+
+        public bool Started => Messages.Any(m => m.OpCode == MsgOperationCode.GAME_SERVER_MESSAGE && m.AsString() == "Start Game");
+
+        public GameEndPacket End => Messages.Where(m => m.OpCode == MsgOperationCode.GAME_SERVER_GAME_END).Select(m => m.Deserialize(new GameEndPacket())).FirstOrDefault();
+
+        public void Dispose()
+        {
+            unet.Close();
+            Socket.Disconnect();
+        }
+
+        public static InGame Join(Player player, string name)
+        {
+            var details = QueueTests.Details(player);
+            return new InGame(name, details.MachineId, details.AssignedPort, details.GamePort);
+        }
+    }
+
+    [Fact]
+    public void QueuedPlayersPlayADuelOnASpawnedGameServerAndTheOneWhoStaysWinsTheRating()
+    {
+        using (var ivy = QueueTests.Queued("Ivy", 1000))
+        using (var jon = QueueTests.Queued("Jon", 1000))
+        using (var ivysGame = InGame.Join(ivy, "Ivy"))
+        using (var jonsGame = InGame.Join(jon, "Jon"))
+        {
+            Master.Until(() => ivysGame.Started && jonsGame.Started, 15);
+            ivysGame.Dispose();
+            Master.Until(() => jonsGame.End != null && ivy.Pushed.Count == 2 && jon.Pushed.Count == 2, 30);
+            Assert.True(jonsGame.End.Success);
+            Assert.Equal("Jon", jonsGame.End.Winner);
+            Assert.Equal(1015, Master.Sql("SELECT elo1 FROM users WHERE username = 'Jon'"));
+            Assert.Equal(985, Master.Sql("SELECT elo1 FROM users WHERE username = 'Ivy'"));
+            Assert.Equal(1, Master.Sql("SELECT won_games FROM users WHERE username = 'Jon'"));
+            Assert.Equal(1, Master.Sql("SELECT total_games FROM users WHERE username = 'Ivy'"));
+            Assert.Equal(985, ivy.Received(8, () => new EloRatingPacket())[0].Elo1);
+        }
+    }
+
+    [Fact]
+    public void AnAcceptedChallengesPlayersBothJoinItsGameServerAndTheGameStarts()
+    {
+        using (var kim = Player.LogIn("Kim").Listen((short)MatchmakingMessages.NotifyGameServerDetails))
+        using (var lea = Player.LogIn("Lea").Listen((short)MatchmakingMessages.NotifyGameServerDetails))
+        {
+            lea.Request(MessageHelper.Create(MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT,
+                new ChallengePacket { UserFrom = "Kim", UserTo = "Lea", MapIndex = 1, HoleIndex = 2, PocetJamiek = 1 }));
+            using (var kimsGame = InGame.Join(kim, "Kim"))
+            using (var leasGame = InGame.Join(lea, "Lea"))
+                Master.Until(() => kimsGame.Started && leasGame.Started, 60);
+        }
+    }
+
+    [Fact]
+    public void ALobbysGameStartsWhenAllItsMembersAreInAndIsOverWhenTheyLeave()
+    {
+        var names = new[] { "Ann", "Ben", "Cid" };
+        var players = names.Select(name => Player.LogIn(name)).ToList();
+        var lobbies = new List<JoinedLobby> { LobbyTests.Create(players[0]) };
+        foreach (var player in players.Skip(1))
+            lobbies.Add(LobbyTests.Join(new MsfLobbiesClient(player.Socket), lobbies[0].Id));
+        Master.Until(() => lobbies[0].Members.Count == 3);
+        lobbies.ForEach(lobby => lobby.SetReadyStatus(true));
+        Master.Until(() => lobbies.All(lobby => lobby.State == LobbyState.GameInProgress), 30);
+
+        var games = new List<InGame>();
+        for (int i = 0; i < names.Length; i++)
+        {
+            RoomAccessPacket access = null;
+            lobbies[i].GetLobbyRoomAccess((got, error) => access = got);
+            Master.Until(() => access != null);
+            games.Add(new InGame(names[i], access.RoomIp, access.AssignedPort, access.RoomPort));
+        }
+        Master.Until(() => games.All(game => game.Started), 60);
+
+        games.ForEach(game => game.Dispose());
+        Master.Until(() => lobbies[0].State == LobbyState.GameOver, 30);
+        players.ForEach(player => player.Dispose());
+    }
+}
