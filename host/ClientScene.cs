@@ -91,11 +91,29 @@ public static class ClientScene
         menu.DuelWindow = Ui.Window("Duel", parent);
         var toggles = menu.DuelWindow.gameObject.AddComponent<QueueTypeToggles>();
         toggles.gameTypeText = Ui.Label("GameType", menu.DuelWindow, "1  Hole");
-        Ui.Toggle("OneHole", menu.DuelWindow, "1", true).onValueChanged.AddListener(toggles.On1HoleClick);
-        Ui.Toggle("NineHoles", menu.DuelWindow, "9").onValueChanged.AddListener(toggles.On9HoleClick);
-        Ui.Toggle("EighteenHoles", menu.DuelWindow, "18").onValueChanged.AddListener(toggles.On18HoleClick);
+        var one = Ui.Toggle("OneHole", menu.DuelWindow, "1", true);
+        var nine = Ui.Toggle("NineHoles", menu.DuelWindow, "9");
+        var eighteen = Ui.Toggle("EighteenHoles", menu.DuelWindow, "18");
+        one.onValueChanged.AddListener(toggles.On1HoleClick);
+        nine.onValueChanged.AddListener(toggles.On9HoleClick);
+        eighteen.onValueChanged.AddListener(toggles.On18HoleClick);
+        ToggleGroup(one, nine, eighteen);
         Ui.Button("Play", menu.DuelWindow, "Play");
         Ui.Button("CloseButton", menu.DuelWindow, "Close");
+    }
+
+    /// <summary>One of the toggles is on, as in a toggle group: turning one on turns the others off.</summary>
+    private static void ToggleGroup(params Toggle[] toggles)
+    {
+        foreach (var toggle in toggles)
+            toggle.onValueChanged.AddListener(on =>
+            {
+                foreach (var other in toggles)
+                    if (on && other != toggle)
+                        other.isOn = false;
+                if (!System.Array.Exists(toggles, t => t.isOn))
+                    toggle.isOn = true;
+            });
     }
 
     /// <summary>The map choice the lobby and challenge windows read (map, start hole, hole count).</summary>
@@ -184,6 +202,8 @@ public static class ClientScene
         member.playerName = Ui.Object("Name", member.transform).AddComponent<TextMesh>();
         member.masterIcon = Ui.Object("Master", member.transform, false);
         member.statusIndicator = Ui.Object("Ready", member.transform).AddComponent<SpriteRenderer>();
+        member.statusReady = Ui.Placeholder("ready");
+        member.statusNotReady = Ui.Placeholder("not ready");
         member.popupButtons = Ui.Object("Popup", member.transform);
         member.removePlayerButton = SpriteButton("Kick", member.popupButtons.transform);
         member.removePlayerButton.onPointerUp.AddListener(member.OnKickClick);
@@ -206,6 +226,8 @@ public static class ClientScene
         var button = Ui.Button("Random", parent, "Random");
         var random = button.gameObject.AddComponent<RandomToggle>();
         random.buttonImage = button.gameObject.AddComponent<Image>();
+        random.onSprite = Ui.Placeholder("random");
+        random.offSprite = Ui.Placeholder("not random");
         button.onClick.AddListener(random.OnClick);
     }
 

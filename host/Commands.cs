@@ -111,6 +111,11 @@ public class Commands
             target.GetComponent<Button>().onClick.Invoke();
     }
 
+    private static string Html(Color32 c)
+    {
+        return "#" + c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + (c.a < 255 ? c.a.ToString("X2") : "");
+    }
+
     private void Show(Transform node, int depth)
     {
         var go = node.gameObject;
@@ -119,6 +124,10 @@ public class Commands
         string state = "";
         var text = go.GetComponent<Text>();
         if (text != null) state += " \"" + text.text + "\"";
+        var graphic = go.GetComponent<Graphic>();
+        if (graphic != null && graphic.color != Color.white) state += " " + Html(graphic.color);
+        var sprite = go.GetComponent<Image>()?.sprite ?? go.GetComponent<SpriteRenderer>()?.sprite;
+        if (sprite != null) state += " <" + sprite.name + ">";
         var mesh = go.GetComponent<TextMesh>();
         if (mesh != null) state += " \"" + mesh.text + "\"";
         var field = go.GetComponent<InputField>();

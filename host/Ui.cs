@@ -60,4 +60,10 @@ public static class Ui
     {
         return (RectTransform)Object("Window", Object(name, parent, false).transform).transform;
     }
+
+    /// <summary>A blank sprite in place of missing art, named so `show` tells which one is shown.</summary>
+    public static Sprite Placeholder(string name)
+    {
+        return new Sprite { name = name };
+    }
 }

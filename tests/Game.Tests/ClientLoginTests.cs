@@ -7,8 +7,11 @@ using Xunit;
 [Collection("master")]
 public class ClientLoginTests
 {
+    private readonly Master master;
+
     public ClientLoginTests(Master master)
     {
+        this.master = master;
         Master.ClearDatabase();
     }
 
@@ -26,6 +29,51 @@ public class ClientLoginTests
             Assert.False(Client.Shown(Client.Menu + "MainPanel/GoOnline"));
             Assert.Null(Client.Dialog);
             Assert.Null(Client.Loading);
+        }
+    }
+
+    [Fact]
+    public void AnUnreachableMasterOffersRetryAndPlayOfflineWhichDisablesTheOnlineButtons()
+    {
+        using (Client.Start("cBen", Master.Port + 1))
+        {
+            Master.Until(() => Client.Loading == "Connecting to the server");
+            Client.Answer("Can't connect to server", "Play offline");
+            Assert.False(Commands.Find(Client.Menu + "PlayPanel/Duel").GetComponent<Button>().interactable);
+            Assert.True(Client.Shown(Client.Menu + "MainPanel/GoOnline"));
+            Assert.Null(Client.Loading);
+        }
+    }
+
+    [Fact]
+    public void SignInWithoutAPlayGamesNameOffersRetryThatLogsInOnceSignedIn()
+    {
+        using (Client.Start(null))
+        {
+            Master.Until(() => Client.Dialog == "Authentication on google play services failed");
+            Assert.Equal("Offline", Client.Text("Canvas/DialogBox/Button2/Text"));
+            GooglePlayGames.PlayGamesPlatform.PlayerName = "cCid";
+            Client.Answer("Authentication on google play services failed", "Retry");
+            Master.Until(() => Client.Text(Client.Menu + "Friends/Username") == "cCid");
+        }
+    }
+
+    [Fact]
+    public void ANameLoggedInElsewhereIsRefusedWithTheMastersMessage()
+    {
+        using (Player.LogIn("cDan"))
+        using (Client.Start("cDan"))
+            Client.Answer("You are already logged in...", "Play offline");
+    }
+
+    [Fact]
+    public void WhenTheMasterDropsTheClientTheDialogOffersToConnectAgain()
+    {
+        using (Client.LogIn("cEve"))
+        {
+            master.Module<CustomAuthModule>().GetLoggedInUser("cEve").Peer.Disconnect("gone");
+            Client.Answer("Disconnected from server", "Connect");
+            Master.Until(() => Msf.Client.Auth.IsLoggedIn && Client.Loading == null && Client.Dialog == null);
         }
     }
 }
