@@ -1,7 +1,8 @@
 /*
  * The client's menu scene "NewMenu", built in code: the menu canvas (panels, windows, friends,
  * leaderboards, lobbies, challenge popups, dialogs and the row prefabs), the master-server client,
- * the ads and sign-in object, the menu camera, the lobby's spawn points and the UNET manager.
+ * the ads and sign-in object, the menu camera, the lobby's spawn points and the UNET manager with
+ * its client controller (a game server's details connect it).
  * A game's end loads "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop
  * the rebuilt duplicates. Each area has its own method, so later menu features add theirs beside.
  */
@@ -336,6 +337,8 @@ public static class ClientScene
         client.ServerIp = settings.MasterIp;
         client.ServerPort = settings.MasterPort;
         client.GUIPrefab = GameScene.GuiPrefab;
+        // Loaded while the UNET client connects; the game server's level follows.
+        client.connectionScene = new SceneField("Connecting");
         client.statsManager = menu.StatisticsPanel.GetComponent<StatisticsManager>();
         client.challengeWaitingPanel = friends.waitingPanel;
         client.loadingPanel = menu.loading.gameObject;
@@ -377,5 +380,8 @@ public static class ClientScene
         var network = Ui.Object("NetworkManager", null).AddComponent<UnetNetworkManager>();
         network.playerPrefab = GameScene.PlayerPrefab;
         network.roundManagerPrefab = GameScene.RoundManagerPrefab;
+        var unetClient = network.gameObject.AddComponent<UnetClientController>();
+        unetClient.ClientController = Object.FindObjectOfType<MSFClientController>();
+        unetClient.unetNetworkManager = network;
     }
 }
