@@ -10,6 +10,7 @@ using Barebones.MasterServer;
 using GooglePlayGames;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions.Examples;
 
 public static class ClientScene
 {
@@ -41,6 +42,7 @@ public static class ClientScene
         var friends = Friends(menu, prefabs, spawnPoints);
         OnlinePlayers(friends, prefabs);
         Challenges(menu, friends);
+        Training(menu);
         Dialogs(menu, canvas.transform);
         Client(settings, menu, friends);
         World();
@@ -321,6 +323,84 @@ public static class ClientScene
         popup.holeText = Ui.Label("Hole", popup.challengePanel.transform);
         popup.acceptButton = Ui.Button("Accept", popup.transform, "Accept");
         popup.declineButton = Ui.Button("Decline", popup.transform, "Decline");
+    }
+
+    /// <summary>
+    /// Training: the Play panel's Training button opens the create window (the challenge window
+    /// as CreateGamePanel.ShowTraining sets it) with its hole picker (a hole and its stars, or all
+    /// 18); the shop tiles the game's ball is dressed from, the fruit balance, the controls setting.
+    /// </summary>
+    private static void Training(MenuPanelManager menu)
+    {
+        var window = Get<RectTransform>(menu.MenuParent, "Challenge/Window");
+        var create = window.parent.GetComponent<CreateGamePanel>();
+        Ui.Button("Training", menu.PlayPanel.transform, "Training").onClick.AddListener(create.ShowTraining);
+        var maps = Get<MapManager>(menu.MenuParent, "Maps");
+        var picker = Ui.Button("Holes", window, "ALL").gameObject.AddComponent<HoleButtonOnEnable>();
+        var holes = Ui.Window("HolePicker", menu.MenuParent.transform);
+        picker.holesParent = holes;
+        picker.GetComponent<Button>().onClick.AddListener(() => menu.ShowWindow(holes));
+        Sprite full = new Sprite { name = "star" }, empty = new Sprite { name = "empty" };
+        for (int hole = 1; hole <= 19; hole++)
+        {
+            int start = hole == 19 ? 1 : hole, count = hole == 19 ? 18 : 1;
+            var button = Ui.Button(hole == 19 ? "All" : "Hole" + hole, holes, hole == 19 ? "All" : "Hole " + hole);
+            button.gameObject.AddComponent<Image>();
+            button.onClick.AddListener(() => { maps.SetStartHole(start); maps.SetPocetJamiek(count); picker.CustomOnEnable(); menu.HideWindow(holes); });
+            var stars = Ui.Object("Stars", button.transform, false);
+            for (int i = 0; i < 3; i++)
+                Ui.Image("Star" + (i + 1), stars.transform);
+            var init = stars.AddComponent<HoleElementInit>();
+            init.plnaHviezda = full;
+            init.prazdnaHviezda = empty;
+            stars.SetActive(hole < 19);
+        }
+
+        var shop = Ui.Object("Shop", null, false).AddComponent<ShopManager>();
+        shop.ballsParent = Tiles("Balls", shop.transform, "defaultBall");
+        shop.trailsParent = Tiles("Trails", shop.transform, "defaultTrail");
+        var preview = Ui.Object("ShopBall", shop.transform);
+        preview.AddComponent<MeshRenderer>();
+        preview.AddComponent<LineRenderer>();
+        preview.AddComponent<Menu3DShopBall>();
+        shop.gameObject.SetActive(true);
+
+        var fruits = Ui.Object("Fruits", menu.MenuParent.transform, false).AddComponent<CurrencyManager>();
+        fruits.fruitsText = Ui.Label("Count", fruits.transform);
+        fruits.menu = menu.MenuParent.transform;
+        fruits.gameObject.SetActive(true);
+        var daily = Get<DailyRewardManager>(menu.MenuParent, "DailyReward");
+        daily.rewards = new[] { 20, 40, 60, 80, 100 };
+        daily.fruitsText = fruits.fruitsText;
+        var days = Ui.Object("Days", daily.transform).transform;
+        Ui.Label("Title", days, "Daily reward");
+        for (int day = 1; day <= 5; day++)
+            Ui.Label("Day" + day, days, "Day " + day).gameObject.AddComponent<DailyRewardRef>().claimed = Ui.Object("Claimed", days.GetChild(day), false);
+        var claim = Ui.Button("Claim", daily.transform, "Claim").onClick;
+        claim.AddListener(daily.GiveReward);
+        claim.AddListener(() => daily.gameObject.SetActive(false));
+
+        var controls = Ui.Object("Controls", menu.OptionsPanel.transform, false).AddComponent<ControlsController>();
+        controls.options = new[] { "Drag", "Buttons" };
+        controls.text = Ui.Label("Scheme", controls.transform);
+        Ui.Button("Next", controls.transform, ">").onClick.AddListener(controls.NextOptionClick);
+        controls.gameObject.SetActive(true);
+        Ui.Button("Options", menu.MainPanel.transform, "Options").onClick.AddListener(() => menu.SlideInPanel(menu.OptionsPanel));
+        Ui.Button("BackButton", menu.OptionsPanel.transform, "Back").onClick.AddListener(() => menu.SlideOutPanel(menu.OptionsPanel));
+    }
+
+    private static GameObject Tiles(string name, Transform parent, string tile)
+    {
+        var tiles = Ui.Object(name, parent);
+        tiles.AddComponent<SideScrollView>();
+        var element = Ui.Object(tile, tiles.transform).AddComponent<ShopElementsInit>();
+        element.stringName = tile;
+        element.isBall = tile == "defaultBall";
+        element.costText = Ui.Label("Cost", element.transform);
+        element.selected = Ui.Object("Selected", element.transform);
+        element.locked = Ui.Object("Locked", element.transform);
+        element.gameObject.AddComponent<InfoTextureColor>().color = Color.white;
+        return tiles;
     }
 
     /// <summary>The framework's dialog box and loading indicator, outside the menu so they show during games.</summary>

@@ -152,7 +152,8 @@ public static class GameScene
         var scoreboard = Group("Scoreboard", t, false);
         refs.scoreBoardRef = scoreboard;
         buttons.ScoreBoard = scoreboard.gameObject;
-        scoreRows.playersScoreBoardParent1 = Ui.Object("Rows", scoreboard.transform);
+        // The rows stay active while the scoreboard window is hidden: their texts are found and updated on every stroke.
+        scoreRows.playersScoreBoardParent1 = Ui.Object("ScoreRows", t);
         refs.trainingTextLBRef = Ui.Label("Training", scoreboard.transform);
         var close = Ui.Button("Close", scoreboard.transform, "Close").onClick;
         close.AddListener(buttons.CloseScoreBoard);

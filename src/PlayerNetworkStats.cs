@@ -305,8 +305,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
             return;
         }
 
-        totalScore[actualHoleIndex] = totalScore[actualHoleIndex] + 40;
-        CmdUpdateScoreOnActualLevel(totalScore[actualHoleIndex]);
+        CmdUpdateScoreOnActualLevel(totalScore[actualHoleIndex] + 40);
     }
 
     private void ResetFruitsOnActualLevel()
