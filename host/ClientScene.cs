@@ -419,6 +419,7 @@ public static class ClientScene
         client.GUIPrefab = GameScene.GuiPrefab;
         // Loaded while the UNET client connects; the game server's level follows.
         client.connectionScene = new SceneField("Connecting");
+        client.GameStarted += client.HideMenu;
         client.statsManager = menu.StatisticsPanel.GetComponent<StatisticsManager>();
         client.challengeWaitingPanel = friends.waitingPanel;
         client.loadingPanel = menu.loading.gameObject;
