@@ -55,6 +55,13 @@ public class Client : IDisposable
         Assert.Equal("", output.ToString());
     }
 
+    /// <summary>Two players who are friends already.</summary>
+    public static void Befriend(string a, string b)
+    {
+        Master.Sql("INSERT INTO users (username) VALUES (@a), (@b)", ("@a", a), ("@b", b));
+        Master.Sql("INSERT INTO friends SELECT x.id, y.id FROM users x, users y WHERE x.username = @a AND y.username = @b", ("@a", a), ("@b", b));
+    }
+
     public static string Text(string path) => Commands.Find(path).GetComponent<Text>().text;
 
     public static bool Shown(string path)
