@@ -10,7 +10,6 @@ using Barebones.MasterServer;
 using GooglePlayGames;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions.Examples;
 
 public static class ClientScene
 {
@@ -42,7 +41,12 @@ public static class ClientScene
         var friends = Friends(menu, prefabs, spawnPoints);
         OnlinePlayers(friends, prefabs);
         Challenges(menu, friends);
-        Training(menu);
+        MapButtons(menu, friends);
+        Shop(menu);
+        var fruits = Fruits(menu, prefabs);
+        DailyReward(menu, fruits);
+        Options(menu);
+        Navigation(menu);
         Dialogs(menu, canvas.transform);
         Client(settings, menu, friends);
         World();
@@ -119,7 +123,7 @@ public static class ClientScene
             });
     }
 
-    /// <summary>The map choice the lobby and challenge windows read (map, start hole, hole count).</summary>
+    /// <summary>The map choice the lobby and challenge windows read (map, start hole, hole count): the map window and the hole picker.</summary>
     private static void Maps(MenuPanelManager menu)
     {
         var maps = Ui.Object("Maps", menu.MenuParent.transform).AddComponent<MapManager>();
@@ -127,10 +131,239 @@ public static class ClientScene
         maps.mapPanel = window.parent.gameObject;
         maps.mapParent = Ui.Object("List", window).transform;
         for (int i = 0; i < 3; i++)
-            Ui.Image("Map" + i, maps.mapParent);
-        maps.mapButtonImg = new Image[0];
-        maps.holePickersParent = new Transform[0];
-        maps.holePickersBtn = new Image[0];
+        {
+            var map = Ui.Image("Map" + i, maps.mapParent);
+            map.sprite = new Sprite { name = "map" + i };
+            int index = i;
+            var button = map.gameObject.AddComponent<Button>();
+            button.onClick.AddListener(() => maps.OnMapClickIndex(index));
+            button.onClick.AddListener(() => maps.OnMapClickSprite(map));
+        }
+        Ui.Button("CloseButton", window, "Close").onClick.AddListener(() => maps.ShowMapPanel(false));
+        maps.holePickersParent = new[] { HolePicker(menu, maps) };
+    }
+
+    /// <summary>The hole picker: holes 1 to 18 with the stars stored for each, and All (the 18 holes).</summary>
+    private static Transform HolePicker(MenuPanelManager menu, MapManager maps)
+    {
+        var window = Ui.Window("HolePicker", menu.MenuParent.transform);
+        var full = new Sprite { name = "star" };
+        var empty = new Sprite { name = "empty" };
+        for (int k = 1; k <= 19; k++)
+        {
+            var hole = Ui.Button(k < 19 ? "Hole" + k : "All", window, k < 19 ? "Hole " + k : "All");
+            hole.gameObject.AddComponent<Image>();
+            int start = k < 19 ? k : 1, count = k < 19 ? 1 : 18;
+            hole.onClick.AddListener(() =>
+            {
+                maps.SetStartHole(start);
+                maps.SetPocetJamiek(count);
+                HoleButtonOnEnable.HBOE.CustomOnEnable();
+                menu.HideWindow(window);
+            });
+            if (k == 19)
+                break;
+            var stars = Ui.Object("Stars", hole.transform).AddComponent<HoleElementInit>();
+            stars.plnaHviezda = full;
+            stars.prazdnaHviezda = empty;
+            for (int i = 1; i <= 3; i++)
+                Ui.Image("Star" + i, stars.transform);
+        }
+        Ui.Button("CloseButton", window, "Close").onClick.AddListener(() => menu.HideWindow(window));
+        return window;
+    }
+
+    /// <summary>
+    /// The map and hole buttons of the training/challenge and create-lobby windows, and the play
+    /// panel's Training button (the window works offline).
+    /// </summary>
+    private static void MapButtons(MenuPanelManager menu, ClientFriendsController friends)
+    {
+        var maps = menu.MenuParent.GetComponentInChildren<MapManager>();
+        var holes = maps.holePickersParent[0];
+        var windows = new[] { Get<RectTransform>(menu.MenuParent, "Challenge/Window"), Get<RectTransform>(menu.MenuParent, "CreateLobby/Window") };
+        maps.mapButtonImg = new Image[windows.Length];
+        maps.holePickersBtn = new Image[windows.Length];
+        for (int i = 0; i < windows.Length; i++)
+        {
+            var map = maps.mapButtonImg[i] = Ui.Image("Map", windows[i]);
+            map.sprite = maps.mapParent.GetChild(0).GetComponent<Image>().sprite;
+            map.gameObject.AddComponent<Button>().onClick.AddListener(() => maps.ShowMapPanel(true));
+            var hole = Ui.Button("Holes", windows[i], "ALL");
+            hole.gameObject.AddComponent<HoleButtonOnEnable>().holesParent = holes;
+            maps.holePickersBtn[i] = hole.GetComponent<Image>();
+            hole.onClick.AddListener(() => menu.ShowWindow((RectTransform)holes));
+        }
+        Ui.Button("Training", menu.PlayPanel.transform, "Training").onClick.AddListener(friends.challengePanel.ShowTraining);
+    }
+
+    /// <summary>
+    /// The shop: ball and trail tiles (locked, unlocked or selected from PlayerPrefs), their tabs,
+    /// the unlock window and the 3D preview ball. The shop starts shown so its tiles start; the
+    /// menu hides it once a ball and a trail are selected.
+    /// </summary>
+    private static void Shop(MenuPanelManager menu)
+    {
+        var shop = menu.ShopPanel;
+        var manager = shop.AddComponent<ShopManager>();
+        shop.AddComponent<LobbyInfo>();
+        Ui.Button("Shop", menu.MainPanel.transform, "Shop").onClick.AddListener(() => { menu.OpenShop(shop); menu.ShowBallsPanel(); });
+        Ui.Button("BackButton", shop.transform, "Back").onClick.AddListener(() => menu.CloseShop(shop));
+        var tabs = shop.AddComponent<TabButtonScript>();
+        var ballsTab = Ui.Button("BallsTab", shop.transform, "Balls");
+        var trailsTab = Ui.Button("TrailsTab", shop.transform, "Trails");
+        ballsTab.onClick.AddListener(menu.ShowBallsPanel);
+        trailsTab.onClick.AddListener(menu.ShowTrailsPanel);
+        foreach (var (tab, other) in new[] { (ballsTab, trailsTab), (trailsTab, ballsTab) })
+        {
+            tab.onClick.AddListener(() => tabs.ChangeToActive(tab.transform.GetChild(0).gameObject));
+            tab.onClick.AddListener(() => tabs.ChangeToNOTActive(other.transform.GetChild(0).gameObject));
+        }
+        manager.ballsParent = Tiles(menu.ShopPanelBalls.transform, true, ("defaultBall", 0, Color.white), ("colorBallRed", 50, Color.red),
+            ("colorBallBlue", 80, new Color(0, 0, 1)), ("colorBallGreen", 120, Color.green), ("footballBall", 250, Color.white));
+        manager.trailsParent = Tiles(menu.ShopPanelTrails.transform, false, ("defaultTrail", 0, Color.white), ("redTrail", 60, Color.red),
+            ("yellowTrail", 150, new Color(1, 0.92f, 0.016f)));
+        shop.SetActive(true);
+        menu.ShopPanelBalls.SetActive(true);
+        menu.ShopPanelTrails.SetActive(true);
+
+        var window = Ui.Window("UnlockPanel", menu.MenuParent.transform);
+        var unlock = manager.unlockPanel = window.parent.gameObject.AddComponent<UnlockPanel>();
+        unlock.panelManager = menu;
+        unlock.image = Ui.Image("Image", window);
+        unlock.unlockButton = Ui.Button("Unlock", window, "Unlock!");
+        Ui.Button("CloseButton", window, "Close").onClick.AddListener(() => menu.HideWindow(window));
+
+        var ball = Ui.Object("ShopBall", null);
+        ball.AddComponent<MeshRenderer>();
+        ball.AddComponent<LineRenderer>();
+        ball.AddComponent<Menu3DShopBall>();
+    }
+
+    /// <summary>A shop list (a SideScrollView) of tiles named by their PlayerPrefs key, each with its cost and overlays.</summary>
+    private static GameObject Tiles(Transform panel, bool balls, params (string name, int cost, Color color)[] items)
+    {
+        var list = Ui.Object("List", panel);
+        list.AddComponent<UnityEngine.UI.Extensions.Examples.SideScrollView>();
+        foreach (var (name, cost, color) in items)
+        {
+            var image = Ui.Image(name, list.transform);
+            image.color = color;
+            var info = image.gameObject.AddComponent<InfoTextureColor>();
+            info.color = color;
+            info.image = image;
+            var tile = image.gameObject.AddComponent<ShopElementsInit>();
+            tile.stringName = name;
+            tile.cost = cost;
+            tile.isBall = balls;
+            tile.costText = Ui.Label("Cost", image.transform);
+            tile.locked = Ui.Label("Locked", image.transform, "Locked").gameObject;
+            tile.selected = Ui.Label("Selected", image.transform, "Selected").gameObject;
+            tile.selected.SetActive(false);
+            image.gameObject.AddComponent<Button>().onClick.AddListener(tile.OnClick);
+        }
+        return list;
+    }
+
+    /// <summary>The fruit count (seeded with 100) and the animation prefab that shows each change.</summary>
+    private static CurrencyManager Fruits(MenuPanelManager menu, Transform prefabs)
+    {
+        var currency = Ui.Object("Fruits", menu.MenuParent.transform).AddComponent<CurrencyManager>();
+        currency.transform.position = new Vector3(1700, 1000, 0);  // the basket in the screen's top right, where added fruits fly
+        currency.fruitsText = Ui.Label("Count", currency.transform);
+        currency.animka = currency.gameObject.AddComponent<Animation>();
+        currency.menu = menu.MenuParent.transform;
+        menu.MenuParent.AddComponent<FruitsOnEnable>();
+
+        var animation = Ui.Object("FruitsAnimation", prefabs).AddComponent<FruitsAnimationController>();
+        animation.text = Ui.Label("Text", animation.transform);
+        animation.text.gameObject.AddComponent<Animation>();
+        animation.kosik = currency.gameObject;
+        animation.addColor = Color.green;
+        animation.removeColor = Color.red;
+        animation.fruits = new[] { Ui.Image("Apple", animation.transform).gameObject, Ui.Image("Pear", animation.transform).gameObject };
+        foreach (var fruit in animation.fruits)
+            fruit.AddComponent<FruitController>();
+        currency.fruitAnimationControllerPrefab = animation.gameObject;
+        return currency;
+    }
+
+    /// <summary>The daily reward panel the main panel opens: five days, each marked when claimed, and Claim.</summary>
+    private static void DailyReward(MenuPanelManager menu, CurrencyManager currency)
+    {
+        var reward = menu.MainPanel.GetComponent<OnEnableMainPanel>().reward;
+        reward.rewards = new[] { 20, 40, 60, 80, 100 };
+        reward.fruitsText = currency.fruitsText;
+        var days = Ui.Object("Days", reward.transform).transform;
+        Ui.Label("Title", days, "Daily reward");
+        for (int i = 0; i < reward.rewards.Length; i++)
+        {
+            var day = Ui.Label("Day" + (i + 1), days, "Day " + (i + 1) + ": " + reward.rewards[i]).gameObject.AddComponent<DailyRewardRef>();
+            day.claimed = Ui.Label("Claimed", day.transform, "Claimed").gameObject;
+            day.claimed.SetActive(false);
+        }
+        var claim = Ui.Button("Claim", reward.transform, "Claim");
+        claim.onClick.AddListener(reward.GiveReward);
+        claim.onClick.AddListener(() => reward.gameObject.SetActive(false));
+    }
+
+    /// <summary>
+    /// The settings, each kept in PlayerPrefs: controls and camera sensitivity on the options
+    /// panel, sound and music on the main panel (their flags are read when it shows), the music player.
+    /// </summary>
+    private static void Options(MenuPanelManager menu)
+    {
+        var options = menu.OptionsPanel.transform;
+        Ui.Button("Options", menu.MainPanel.transform, "Options").onClick.AddListener(() => menu.SlideInPanel(menu.OptionsPanel));
+        Ui.Button("BackButton", options, "Back").onClick.AddListener(() => menu.SlideOutPanel(menu.OptionsPanel));
+        var controls = Ui.Object("Controls", options).AddComponent<ControlsController>();
+        controls.options = new[] { "Drag", "Buttons" };
+        controls.text = Ui.Label("Scheme", controls.transform);
+        Ui.Button("Previous", controls.transform, "<").onClick.AddListener(controls.PreviousOptionClick);
+        Ui.Button("Next", controls.transform, ">").onClick.AddListener(controls.NextOptionClick);
+
+        var slider = Ui.Object("Sensitivity", options).AddComponent<Slider>();
+        slider.minValue = 1;
+        slider.maxValue = 100;
+        var sensitivity = slider.gameObject.AddComponent<CameraSensitivityControl>();
+        sensitivity.slider = slider;
+        sensitivity.valueText = Ui.Label("Value", slider.transform);
+        slider.onValueChanged.AddListener(sensitivity.OnSensitivityChanged);
+
+        var main = menu.MainPanel.transform;
+        var sound = Ui.Button("Sound", main, "Sound").gameObject.AddComponent<SoundMute>();
+        sound.buttonImage = sound.gameObject.AddComponent<Image>();
+        sound.mutedSprite = new Sprite { name = "muted" };
+        sound.unMutedSprite = new Sprite { name = "on" };
+        sound.GetComponent<Button>().onClick.AddListener(sound.MuteSoundClick);
+        var music = Ui.Button("Music", main, "Music").gameObject.AddComponent<MusicMute>();
+        music.buttonImage = music.gameObject.AddComponent<Image>();
+        music.mutedSprite = sound.mutedSprite;
+        music.unMutedSprite = sound.unMutedSprite;
+        music.GetComponent<Button>().onClick.AddListener(music.MuteMusicClick);
+
+        var player = Ui.Object("MusicPlayer", null).AddComponent<MusicPlayer>();
+        player.pocetPesniciek = 5;
+        player.audioSource = player.gameObject.AddComponent<AudioSource>();
+        player.gameObject.AddComponent<GraphicSettings>();
+    }
+
+    /// <summary>The quit window (Escape on the main panel), the Play Games leaderboard buttons and the on-screen error log.</summary>
+    private static void Navigation(MenuPanelManager menu)
+    {
+        var window = Ui.Window("Quit", menu.MenuParent.transform);
+        Ui.Label("Message", window, "Do you want to quit?");
+        Ui.Button("Yes", window, "Yes").onClick.AddListener(Application.Quit);
+        Ui.Button("CloseButton", window, "No").onClick.AddListener(() => menu.HideWindow(window));
+        var main = menu.MainPanel.transform;
+        Ui.Button("QuitButton", main, "Quit").onClick.AddListener(() => menu.ShowQuitPanel(window));
+        Ui.Button("Leaderboards", main, "Leaderboards").onClick.AddListener(main.GetComponent<OnEnableMainPanel>().ZobrazLeaderboard);
+        Ui.Button("PlayGames", menu.StatisticsPanel.transform, "Play Games").onClick.AddListener(() => ReklamySkript.instance.ZobrazSkore());
+
+        menu.gameObject.AddComponent<EventSystemChecker>();
+        menu.gameObject.AddComponent<MainCanvasScript>();
+        menu.gameObject.AddComponent<PopupButtonsControll>();
+        menu.gameObject.AddComponent<DebugLog>().debugText = Ui.Label("Errors", menu.transform);
     }
 
     /// <summary>Games, wins, win rate and the three leaderboards (1, 9 and 18 holes).</summary>
@@ -325,84 +558,6 @@ public static class ClientScene
         popup.declineButton = Ui.Button("Decline", popup.transform, "Decline");
     }
 
-    /// <summary>
-    /// Training: the Play panel's Training button opens the create window (the challenge window
-    /// as CreateGamePanel.ShowTraining sets it) with its hole picker (a hole and its stars, or all
-    /// 18); the shop tiles the game's ball is dressed from, the fruit balance, the controls setting.
-    /// </summary>
-    private static void Training(MenuPanelManager menu)
-    {
-        var window = Get<RectTransform>(menu.MenuParent, "Challenge/Window");
-        var create = window.parent.GetComponent<CreateGamePanel>();
-        Ui.Button("Training", menu.PlayPanel.transform, "Training").onClick.AddListener(create.ShowTraining);
-        var maps = Get<MapManager>(menu.MenuParent, "Maps");
-        var picker = Ui.Button("Holes", window, "ALL").gameObject.AddComponent<HoleButtonOnEnable>();
-        var holes = Ui.Window("HolePicker", menu.MenuParent.transform);
-        picker.holesParent = holes;
-        picker.GetComponent<Button>().onClick.AddListener(() => menu.ShowWindow(holes));
-        Sprite full = new Sprite { name = "star" }, empty = new Sprite { name = "empty" };
-        for (int hole = 1; hole <= 19; hole++)
-        {
-            int start = hole == 19 ? 1 : hole, count = hole == 19 ? 18 : 1;
-            var button = Ui.Button(hole == 19 ? "All" : "Hole" + hole, holes, hole == 19 ? "All" : "Hole " + hole);
-            button.gameObject.AddComponent<Image>();
-            button.onClick.AddListener(() => { maps.SetStartHole(start); maps.SetPocetJamiek(count); picker.CustomOnEnable(); menu.HideWindow(holes); });
-            var stars = Ui.Object("Stars", button.transform, false);
-            for (int i = 0; i < 3; i++)
-                Ui.Image("Star" + (i + 1), stars.transform);
-            var init = stars.AddComponent<HoleElementInit>();
-            init.plnaHviezda = full;
-            init.prazdnaHviezda = empty;
-            stars.SetActive(hole < 19);
-        }
-
-        var shop = Ui.Object("Shop", null, false).AddComponent<ShopManager>();
-        shop.ballsParent = Tiles("Balls", shop.transform, "defaultBall");
-        shop.trailsParent = Tiles("Trails", shop.transform, "defaultTrail");
-        var preview = Ui.Object("ShopBall", shop.transform);
-        preview.AddComponent<MeshRenderer>();
-        preview.AddComponent<LineRenderer>();
-        preview.AddComponent<Menu3DShopBall>();
-        shop.gameObject.SetActive(true);
-
-        var fruits = Ui.Object("Fruits", menu.MenuParent.transform, false).AddComponent<CurrencyManager>();
-        fruits.fruitsText = Ui.Label("Count", fruits.transform);
-        fruits.menu = menu.MenuParent.transform;
-        fruits.gameObject.SetActive(true);
-        var daily = Get<DailyRewardManager>(menu.MenuParent, "DailyReward");
-        daily.rewards = new[] { 20, 40, 60, 80, 100 };
-        daily.fruitsText = fruits.fruitsText;
-        var days = Ui.Object("Days", daily.transform).transform;
-        Ui.Label("Title", days, "Daily reward");
-        for (int day = 1; day <= 5; day++)
-            Ui.Label("Day" + day, days, "Day " + day).gameObject.AddComponent<DailyRewardRef>().claimed = Ui.Object("Claimed", days.GetChild(day), false);
-        var claim = Ui.Button("Claim", daily.transform, "Claim").onClick;
-        claim.AddListener(daily.GiveReward);
-        claim.AddListener(() => daily.gameObject.SetActive(false));
-
-        var controls = Ui.Object("Controls", menu.OptionsPanel.transform, false).AddComponent<ControlsController>();
-        controls.options = new[] { "Drag", "Buttons" };
-        controls.text = Ui.Label("Scheme", controls.transform);
-        Ui.Button("Next", controls.transform, ">").onClick.AddListener(controls.NextOptionClick);
-        controls.gameObject.SetActive(true);
-        Ui.Button("Options", menu.MainPanel.transform, "Options").onClick.AddListener(() => menu.SlideInPanel(menu.OptionsPanel));
-        Ui.Button("BackButton", menu.OptionsPanel.transform, "Back").onClick.AddListener(() => menu.SlideOutPanel(menu.OptionsPanel));
-    }
-
-    private static GameObject Tiles(string name, Transform parent, string tile)
-    {
-        var tiles = Ui.Object(name, parent);
-        tiles.AddComponent<SideScrollView>();
-        var element = Ui.Object(tile, tiles.transform).AddComponent<ShopElementsInit>();
-        element.stringName = tile;
-        element.isBall = tile == "defaultBall";
-        element.costText = Ui.Label("Cost", element.transform);
-        element.selected = Ui.Object("Selected", element.transform);
-        element.locked = Ui.Object("Locked", element.transform);
-        element.gameObject.AddComponent<InfoTextureColor>().color = Color.white;
-        return tiles;
-    }
-
     /// <summary>The framework's dialog box and loading indicator, outside the menu so they show during games.</summary>
     private static void Dialogs(MenuPanelManager menu, Transform canvas)
     {
@@ -452,6 +607,8 @@ public static class ClientScene
         Ui.Object("Ads", null).AddComponent<ReklamySkript>();
 
         var camera = Ui.Object("MenuCamera", null);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
         camera.AddComponent<Animator>();
         var kamera = camera.AddComponent<Kamera3DMenu>();
         var points = Ui.Object("CameraPoints", null).transform;

@@ -1,6 +1,6 @@
 /*
  * The player's (or operator's) hands and eyes: carries out one typed line against the live scene.
- * click <path> | type <path> <text> | key <KeyCode> | touch <phase> <x> <y> | wait <seconds> |
+ * click <path> | type <path> <text or slider value> | key <KeyCode> | touch <phase> <x> <y> | wait <seconds> |
  * show [path] | quit. A path names game objects from a root down, joined by '/'; a part that names
  * no child picks the first child showing that text (a list's row, e.g. a friend's name).
  */
@@ -34,7 +34,7 @@ public class Commands
             {
                 case "click": EngineHost.Act(() => Click(Find(words[1]))); break;
                 case "type":
-                    EngineHost.Act(() => Find(words[1]).GetComponent<InputField>().text = words.Length > 2 ? words[2] : "");
+                    EngineHost.Act(() => Type(Find(words[1]), words.Length > 2 ? words[2] : ""));
                     break;
                 case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
                 case "touch":
@@ -57,6 +57,16 @@ public class Commands
             output.WriteLine("cannot " + line + ": " + e.Message);
         }
         return 0;
+    }
+
+    /// <summary>An InputField's text, or a Slider's value.</summary>
+    private static void Type(GameObject target, string text)
+    {
+        var slider = target.GetComponent<Slider>();
+        if (slider != null)
+            slider.value = Number(text);
+        else
+            target.GetComponent<InputField>().text = text;
     }
 
     private static float Number(string text)
@@ -132,6 +142,8 @@ public class Commands
         if (mesh != null) state += " \"" + mesh.text + "\"";
         var field = go.GetComponent<InputField>();
         if (field != null) state += " [" + field.text + "]";
+        var slider = go.GetComponent<Slider>();
+        if (slider != null) state += " [" + slider.value.ToString(CultureInfo.InvariantCulture) + "]";
         var toggle = go.GetComponent<Toggle>();
         if (toggle != null) state += toggle.isOn ? " (on)" : " (off)";
         var button = go.GetComponent<Button>();

@@ -34,12 +34,12 @@ public class UnlockPanel : MonoBehaviour
 
 		if (currentFruits >= cost) 
 		{
-			unlockButton.GetComponentInChildren<Text>().text = "Unlock!";
+			unlockButton.GetComponentInChildren<Text>(true).text = "Unlock!";
 			unlockButton.interactable = true;
 		} 
 		else 
 		{
-			unlockButton.GetComponentInChildren<Text>().text = "Not enought fruits!";
+			unlockButton.GetComponentInChildren<Text>(true).text = "Not enought fruits!";
 			unlockButton.interactable = false;
 		}
 
