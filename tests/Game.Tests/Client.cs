@@ -47,6 +47,17 @@ public class Client : IDisposable
         return new Client();
     }
 
+    /// <summary>The menu without a master: a first start finds no master (port 1) and plays offline.</summary>
+    public static Client Offline()
+    {
+        if (!built)
+        {
+            Start(null, 1);
+            Answer("Can't connect to server", "Play offline");
+        }
+        return new Client();
+    }
+
     /// <summary>Carries out a typed line; the line must reach its object.</summary>
     public static void Do(string line)
     {

@@ -1,0 +1,219 @@
+using System;
+using System.Diagnostics;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions.Examples;
+using Xunit;
+
+/// <summary>The menu's own jobs, offline: shop, fruits, daily reward, settings, Escape, the hole picker.</summary>
+[Collection("master")]
+public class MenuTests : IDisposable
+{
+    private const string Menu = Client.Menu;
+    private readonly Client client;
+
+    public MenuTests(Master master)
+    {
+        client = Client.Offline();
+        PlayerPrefs.SetString(PlayerPrefsConstants.LAST_DAY, Convert.ToString(DateTime.Now));
+        Commands.Find(Menu + "DailyReward").SetActive(false);
+        Master.Frames(2);
+    }
+
+    public void Dispose() => client.Dispose();
+
+    private static void OpenShop(int fruits)
+    {
+        PlayerPrefs.SetInt(PlayerPrefsConstants.FRUITS, fruits);
+        Client.Do("click " + Menu + "MainPanel/Shop");
+        Master.Frames(2);
+    }
+
+    private static void Close(string window, string button = "BackButton")
+    {
+        Client.Do("click " + window + "/" + button);
+        Master.Until(() => !Client.Shown(window));
+    }
+
+    /// <summary>Opens the shop with this many fruits and clicks a locked ball: the unlock window's button says this.</summary>
+    private static void Offer(string ball, int fruits, string button)
+    {
+        PlayerPrefs.SetInt(ball, 0);
+        OpenShop(fruits);
+        Client.Do("click " + Menu + "ShopPanel/Balls/List/" + ball);
+        Assert.Equal(button, Client.Text(Menu + "UnlockPanel/Window/Unlock/Text"));
+    }
+
+    [Fact]
+    public void UnlockingABallWithEnoughFruitsSpendsThemAndStoresItAsBought()
+    {
+        Offer("colorBallRed", 100, "Unlock!");
+        Client.Do("click " + Menu + "UnlockPanel/Window/Unlock");
+        Assert.Equal("50", Client.Text(Menu + "Fruits/Count"));
+        Assert.Equal(50, PlayerPrefs.GetInt(PlayerPrefsConstants.FRUITS));
+        Assert.Equal(1, PlayerPrefs.GetInt("colorBallRed"));
+        Assert.False(Client.Shown(Menu + "UnlockPanel"));
+        Assert.False(Client.Shown(Menu + "ShopPanel/Balls/List/colorBallRed/Locked"));
+        Assert.Equal("-50", Client.Text(Menu + "FruitsAnimation(Clone)/Text"));
+        Close(Menu + "ShopPanel");
+    }
+
+    [Fact]
+    public void WithoutEnoughFruitsTheUnlockButtonRefuses()
+    {
+        Offer("colorBallGreen", 30, "Not enought fruits!");
+        Assert.False(Commands.Find(Menu + "UnlockPanel/Window/Unlock").GetComponent<Button>().interactable);
+        Close(Menu + "UnlockPanel", "Window/CloseButton");
+        Assert.True(Client.Shown(Menu + "ShopPanel"));
+        Assert.Equal(30, PlayerPrefs.GetInt(PlayerPrefsConstants.FRUITS));
+        Assert.Equal(0, PlayerPrefs.GetInt("colorBallGreen"));
+        Close(Menu + "ShopPanel");
+        Assert.True(Client.Shown(Menu + "MainPanel"));
+    }
+
+    [Fact]
+    public void ABoughtBallIsSelectedOnClickAndThePreviousOneDemoted()
+    {
+        PlayerPrefs.SetInt("defaultBall", 1);
+        PlayerPrefs.SetInt("colorBallBlue", 1);
+        OpenShop(0);
+        Client.Do("click " + Menu + "ShopPanel/Balls/List/defaultBall");
+        var previous = ShopElementsInit.currentBall;
+        Client.Do("click " + Menu + "ShopPanel/Balls/List/colorBallBlue");
+        Assert.Equal(2, PlayerPrefs.GetInt("colorBallBlue"));
+        Assert.Equal(1, PlayerPrefs.GetInt(previous.stringName));
+        Assert.False(previous.selected.activeSelf);
+        Assert.True(Client.Shown(Menu + "ShopPanel/Balls/List/colorBallBlue/Selected"));
+        Assert.Equal(2, PlayerPrefs.GetInt(PlayerPrefsConstants.SELECTED_BALL));
+        Assert.Equal("2", LobbyInfo.properties[LobbyInfo.BALL_INDEX_PROPERTY]);
+        Assert.Equal(2, Commands.Find(Menu + "ShopPanel/Balls/List").GetComponent<SideScrollView>().SelectedIndex);
+        Assert.Equal(new Color(0, 0, 1), Menu3DShopBall.ball.GetComponent<Renderer>().material.color);
+        Close(Menu + "ShopPanel");
+    }
+
+    /// <summary>Shown on the first run (streak 1) and a day later (streak kept); after two days the streak starts again; not twice a day.</summary>
+    [Theory]
+    [InlineData(null, 0, 1, 20)]
+    [InlineData(1, 3, 3, 60)]
+    [InlineData(2, 4, 1, 20)]
+    [InlineData(0, 2, 2, 0)]
+    public void TheDailyRewardShowsByTheDaysSinceTheLastClaim(int? daysAgo, int streak, int day, int reward)
+    {
+        if (daysAgo == null)
+            PlayerPrefs.DeleteAll();
+        else
+            PlayerPrefs.SetString(PlayerPrefsConstants.LAST_DAY, Convert.ToString(DateTime.Now.AddDays(-daysAgo.Value)));
+        PlayerPrefs.SetInt(PlayerPrefsConstants.REWARD_DAYS_STREAK, streak);
+        PlayerPrefs.SetInt(PlayerPrefsConstants.FRUITS, 100);
+        Master.Frames(25);
+        if (reward == 0)
+        {
+            Assert.False(Client.Shown(Menu + "DailyReward"));
+            return;
+        }
+        Assert.True(Client.Shown(Menu + "DailyReward"));
+        Assert.True(Client.Shown(Menu + "DailyReward/Window/Day" + day + "/Claimed"));
+        Client.Do("click " + Menu + "DailyReward/Window/Claim");
+        Assert.Equal((100 + reward).ToString(), Client.Text(Menu + "Fruits/Count"));
+        Assert.Equal(day + 1, PlayerPrefs.GetInt(PlayerPrefsConstants.REWARD_DAYS_STREAK));
+        Master.Frames(25);
+        Assert.False(Client.Shown(Menu + "DailyReward"));
+    }
+
+    [Fact]
+    public void TheHolePickerShowsTheStarsStoredForEachHoleOfTheChosenMap()
+    {
+        PlayerPrefs.SetInt("Level0_Hole3", 2);
+        PlayerPrefs.SetInt("Level1_Hole3", 3);
+        Client.Do("click " + Menu + "MainPanel/Play");
+        Client.Do("click " + Menu + "PlayPanel/Training");
+        PickHole(new[] { "star", "star", "empty" }, "Hole3", "3", (3, 1));
+        PickMap("Map1");
+        PickHole(new[] { "star", "star", "star" }, "All", "ALL", (1, 18));
+        PickMap("Map0");
+        Close(Menu + "Challenge", "Window/CloseButton");
+        Close(Menu + "PlayPanel");
+    }
+
+    /// <summary>Opens the training window's hole picker, reads hole 3's stars, picks a hole and reads the choice.</summary>
+    private static void PickHole(string[] stars, string hole, string label, (int, int) choice)
+    {
+        Client.Do("click " + Menu + "Challenge/Window/Hole");
+        Master.Frames(25);
+        Assert.Equal(stars, Stars(3));
+        Client.Do("click " + Menu + "HolePicker/Window/List/" + hole);
+        Assert.False(Client.Shown(Menu + "HolePicker"));
+        Assert.Equal(label, Client.Text(Menu + "Challenge/Window/Hole/Text"));
+        Assert.Equal(choice, (MapManager.singleton.startHole, MapManager.singleton.pocetJamiek));
+    }
+
+    private static void PickMap(string map)
+    {
+        Client.Do("click " + Menu + "Challenge/Window/Map");
+        Client.Do("click " + Menu + "MapPanel/Window/List/" + map);
+        Assert.False(Client.Shown(Menu + "MapPanel"));
+        Assert.Equal(map.ToLower(), Commands.Find(Menu + "Challenge/Window/Map").GetComponent<Image>().sprite.name);
+    }
+
+    private static string[] Stars(int hole)
+    {
+        return Array.ConvertAll(Commands.Find(Menu + "HolePicker/Window/List/Hole" + hole + "/Stars").GetComponentsInChildren<Image>(false), i => i.sprite.name);
+    }
+
+    [Fact]
+    public void FruitsGainedWhileTheMenuIsHiddenAreAnimatedWhenItShowsAgain()
+    {
+        Master.Until(() => !Client.Shown(Menu + "FruitsAnimation(Clone)"));
+        MenuPanelManager.singleton.HideMenu();
+        CurrencyManager.instance.AddFruits(10);
+        Assert.False(Client.Shown(Menu + "FruitsAnimation(Clone)"));
+        MenuPanelManager.singleton.ShowMenu();
+        Master.Until(() => Client.Shown(Menu + "FruitsAnimation(Clone)"));
+        Assert.Equal("+10", Client.Text(Menu + "FruitsAnimation(Clone)/Text"));
+    }
+
+    /// <summary>Two runs of `host client` on one PlayerPrefs file: the second shows the first one's settings.</summary>
+    [Fact]
+    public void EachSettingSurvivesARestartOfTheClient()
+    {
+        var prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "minigolf-test-settings.prefs");
+        System.IO.File.Delete(prefs);
+        Run(prefs, "click Canvas/Menu/MainPanel/Options\nclick Canvas/Menu/OptionsPanel/Controls/Next\n" +
+            "type Canvas/Menu/OptionsPanel/Sensitivity 70\nclick Canvas/Menu/MainPanel/Sound\nclick Canvas/Menu/MainPanel/Music\nquit\n");
+        var shown = Run(prefs, "wait 0.2\nshow Canvas/Menu/MainPanel\nclick Canvas/Menu/MainPanel/Options\nwait 0.2\nshow Canvas/Menu/OptionsPanel\nquit\n");
+        Assert.Contains("Sound <button> {muted}", shown);
+        Assert.Contains("Music <button> {muted}", shown);
+        Assert.Contains("Scheme \"Buttons\"", shown);
+        Assert.Contains("Sensitivity [70]", shown);
+        Assert.Contains("Value \"70\"", shown);
+    }
+
+    /// <summary>In `host client` (its menu the active scene): Escape closes the top window, goes back from a panel, and on the main panel opens the quit window.</summary>
+    [Fact]
+    public void EscapeClosesAWindowGoesBackOrOpensTheQuitWindow()
+    {
+        var prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "minigolf-test-escape.prefs");
+        System.IO.File.WriteAllText(prefs, "fruits=10\nlastDay=" + Uri.EscapeDataString(Convert.ToString(DateTime.Now)) + "\n");
+        var shown = Run(prefs, "key Escape\nwait 0.2\nshow Canvas/Menu/Quit\nkey Escape\nwait 0.2\nshow Canvas/Menu/Quit\n" +
+            "click Canvas/Menu/MainPanel/Shop\nclick Canvas/Menu/ShopPanel/Balls/List/colorBallRed\nshow Canvas/Menu/UnlockPanel\n" +
+            "key Escape\nwait 0.2\nshow Canvas/Menu/UnlockPanel\nshow Canvas/Menu/ShopPanel\n" +
+            "key Escape\nwait 0.3\nshow Canvas/Menu/ShopPanel\nshow Canvas/Menu/MainPanel\nquit\n");
+        var shownWindows = Array.FindAll(shown.Split('\n'), line => Array.IndexOf(new[] { "Quit", "UnlockPanel", "ShopPanel", "MainPanel" }, line) >= 0);
+        Assert.Equal(new[] { "Quit", "UnlockPanel", "ShopPanel", "MainPanel" }, shownWindows);
+    }
+
+    private static string Run(string prefs, string input)
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+        foreach (var arg in new[] { typeof(ClientScene).Assembly.Location, "client", "--master", "127.0.0.1:1", "--prefs", prefs })
+            start.ArgumentList.Add(arg);
+        using (var process = Process.Start(start))
+        {
+            process.StandardInput.Write(input);
+            process.StandardInput.Close();
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(30000));
+            return output;
+        }
+    }
+}
