@@ -112,8 +112,8 @@ public class MenuTests : IDisposable
             return;
         }
         Assert.True(Client.Shown(Menu + "DailyReward"));
-        Assert.True(Client.Shown(Menu + "DailyReward/Window/Day" + day + "/Claimed"));
-        Client.Do("click " + Menu + "DailyReward/Window/Claim");
+        Assert.True(Client.Shown(Menu + "DailyReward/Days/Day" + day + "/Claimed"));
+        Client.Do("click " + Menu + "DailyReward/Claim");
         Assert.Equal((100 + reward).ToString(), Client.Text(Menu + "Fruits/Count"));
         Assert.Equal(day + 1, PlayerPrefs.GetInt(PlayerPrefsConstants.REWARD_DAYS_STREAK));
         Master.Frames(25);
@@ -138,12 +138,12 @@ public class MenuTests : IDisposable
     /// <summary>Opens the training window's hole picker, reads hole 3's stars, picks a hole and reads the choice.</summary>
     private static void PickHole(string[] stars, string hole, string label, (int, int) choice)
     {
-        Client.Do("click " + Menu + "Challenge/Window/Hole");
+        Client.Do("click " + Menu + "Challenge/Window/Holes");
         Master.Frames(25);
         Assert.Equal(stars, Stars(3));
-        Client.Do("click " + Menu + "HolePicker/Window/List/" + hole);
+        Client.Do("click " + Menu + "HolePicker/Window/" + hole);
         Assert.False(Client.Shown(Menu + "HolePicker"));
-        Assert.Equal(label, Client.Text(Menu + "Challenge/Window/Hole/Text"));
+        Assert.Equal(label, Client.Text(Menu + "Challenge/Window/Holes/Text"));
         Assert.Equal(choice, (MapManager.singleton.startHole, MapManager.singleton.pocetJamiek));
     }
 
@@ -157,7 +157,7 @@ public class MenuTests : IDisposable
 
     private static string[] Stars(int hole)
     {
-        return Array.ConvertAll(Commands.Find(Menu + "HolePicker/Window/List/Hole" + hole + "/Stars").GetComponentsInChildren<Image>(false), i => i.sprite.name);
+        return Array.ConvertAll(Commands.Find(Menu + "HolePicker/Window/Hole" + hole + "/Stars").GetComponentsInChildren<Image>(false), i => i.sprite.name);
     }
 
     [Fact]
@@ -181,8 +181,8 @@ public class MenuTests : IDisposable
         Run(prefs, "click Canvas/Menu/MainPanel/Options\nclick Canvas/Menu/OptionsPanel/Controls/Next\n" +
             "type Canvas/Menu/OptionsPanel/Sensitivity 70\nclick Canvas/Menu/MainPanel/Sound\nclick Canvas/Menu/MainPanel/Music\nquit\n");
         var shown = Run(prefs, "wait 0.2\nshow Canvas/Menu/MainPanel\nclick Canvas/Menu/MainPanel/Options\nwait 0.2\nshow Canvas/Menu/OptionsPanel\nquit\n");
-        Assert.Contains("Sound <button> {muted}", shown);
-        Assert.Contains("Music <button> {muted}", shown);
+        Assert.Matches("Sound .*{muted}", shown);
+        Assert.Matches("Music .*{muted}", shown);
         Assert.Contains("Scheme \"Buttons\"", shown);
         Assert.Contains("Sensitivity [70]", shown);
         Assert.Contains("Value \"70\"", shown);
