@@ -348,7 +348,7 @@ public static class ClientScene
         player.gameObject.AddComponent<GraphicSettings>();
     }
 
-    /// <summary>The quit window (Escape on the main panel), the Play Games leaderboard buttons and the on-screen error log.</summary>
+    /// <summary>The quit window (Escape on the main panel), the Play Games leaderboard buttons, the on-screen error log and the lobby member's popup helpers.</summary>
     private static void Navigation(MenuPanelManager menu)
     {
         var window = Ui.Window("Quit", menu.MenuParent.transform);
@@ -364,6 +364,9 @@ public static class ClientScene
         menu.gameObject.AddComponent<MainCanvasScript>();
         menu.gameObject.AddComponent<PopupButtonsControll>();
         menu.gameObject.AddComponent<DebugLog>().debugText = Ui.Label("Errors", menu.transform);
+        var member = menu.LobbyPanel.GetComponent<LobbyPlayerList>().userPrefab.GetComponent<LobbyPlayer>();
+        member.popupButtons.AddComponent<PopupButtonsOnEnable>();
+        member.playerName.gameObject.AddComponent<TextMeshSetuper>();
     }
 
     /// <summary>Games, wins, win rate and the three leaderboards (1, 9 and 18 holes).</summary>
