@@ -17,6 +17,8 @@ public class MenuTests : IDisposable
         client = Client.Offline();
         PlayerPrefs.SetString(PlayerPrefsConstants.LAST_DAY, Convert.ToString(DateTime.Now));
         Commands.Find(Menu + "DailyReward").SetActive(false);
+        MenuPanelManager.singleton.ShowMenu();
+        MenuPanelManager.singleton.SwitchToMainPanel();
         Master.Frames(2);
     }
 
