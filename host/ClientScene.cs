@@ -1,6 +1,7 @@
 /*
  * The client's menu scene "NewMenu", built in code: the menu canvas (panels, windows, friends,
- * leaderboards, lobbies, challenge popups, dialogs and the row prefabs), the master-server client,
+ * leaderboards, lobbies, challenge popups, dialogs and the row prefabs; the shop, fruits, daily
+ * reward, settings, quit window, map and hole pickers), the music player, the master-server client,
  * the ads and sign-in object, the menu camera, the lobby's spawn points and the UNET manager with
  * its client controller (a game server's details connect it).
  * A game's end loads "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop
