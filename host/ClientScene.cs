@@ -439,6 +439,8 @@ public static class ClientScene
         players.playerList = spawnPoints;
 
         var member = Ui.Object("LobbyPlayer", prefabs).AddComponent<LobbyPlayer>();
+        member.gameObject.AddComponent<MeshRenderer>();
+        member.gameObject.AddComponent<LineRenderer>();
         member.playerName = Ui.Object("Name", member.transform).AddComponent<TextMesh>();
         member.masterIcon = Ui.Object("Master", member.transform, false);
         member.statusIndicator = Ui.Object("Ready", member.transform).AddComponent<SpriteRenderer>();

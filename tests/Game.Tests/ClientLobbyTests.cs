@@ -68,11 +68,15 @@ public class ClientLobbyTests
         using (Client.LogIn("cAnn"))
         {
             JoinedLobby lobby = null;
-            new MsfLobbiesClient(bob.Socket).CreateAndJoin("Classic", new Dictionary<string, string>
+            bool set = false;
+            var bobs = new MsfLobbiesClient(bob.Socket);
+            bobs.CreateAndJoin("Classic", new Dictionary<string, string>
             {
                 { MsfDictKeys.LobbyName, "blobby" }, { CustomSpawner.LEVEL, "2" }, { CustomSpawner.IS_RANDOM, "True" }
             }, (joined, error) => lobby = joined);
             Master.Until(() => lobby != null);
+            bobs.SetMyProperties(new Dictionary<string, string> { { LobbyInfo.BALL_INDEX_PROPERTY, "0" }, { LobbyInfo.TRAIL_INDEX_PROPERTY, "0" } }, (ok, error) => set = ok);
+            Master.Until(() => set);
 
             Client.Do("click " + Client.Menu + "MainPanel/Play");
             Master.Until(() => Client.Shown(Client.Menu + "PlayPanel/Games/List/blobby"));
