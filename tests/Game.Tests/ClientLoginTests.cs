@@ -33,6 +33,29 @@ public class ClientLoginTests
     }
 
     [Fact]
+    public void AVersionOtherThanTheMastersOpensTheUpdateDialogWhichChecksAgain()
+    {
+        const string mismatch = "Your actual version of the game does not match the version on server!\n\nPlease check for updates on Google Play!";
+        var versions = master.Module<VersionControll>();
+        versions.version = 2f;
+        try
+        {
+            using (Client.LogIn("cFay"))
+            {
+                Master.Until(() => Client.Dialog == mismatch);
+                versions.version = 1f;
+                Client.Answer(mismatch, "Update");
+                Master.Frames(10);
+                Assert.Null(Client.Dialog);
+            }
+        }
+        finally
+        {
+            versions.version = 1f;
+        }
+    }
+
+    [Fact]
     public void AnUnreachableMasterOffersRetryAndPlayOfflineWhichDisablesTheOnlineButtons()
     {
         using (Client.Start("cBen", Master.Port + 1))
