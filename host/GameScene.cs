@@ -274,7 +274,8 @@ public static class GameScene
         Box("Track", course, new Vector3(0, -0.5f, 25), new Vector3(10, 1, 60), "Draha", false);
         Box("Ramp", course, new Vector3(0, 0, 50), new Vector3(10, 1, 6), "Draha", false).transform.rotation = Quaternion.Euler(-20, 0, 0);
         Box("Ground", course, new Vector3(15, -1.5f, 25), new Vector3(20, 1, 60), "Ground", false);
-        var holeObject = Box("Hole", course, new Vector3(0, 0.5f, 30), new Vector3(2, 1, 2), "Hole", true);
+        // Odd and even holes lie apart, so a ball left in one hole is not in the next one's.
+        var holeObject = Box("Hole", course, new Vector3(0, 0.5f, hole % 2 == 1 ? 30 : 22), new Vector3(2, 1, 2), "Hole", true);
         var flag = Ui.Object("Flag", holeObject.transform);
         flag.AddComponent<TextMesh>().text = "Par " + LevelPairs.levelPairs[level, hole - 1];
         flag.AddComponent<Animator>();
@@ -295,6 +296,7 @@ public static class GameScene
         water.layer = 4;
         water.AddComponent<MeshFilter>();
         water.AddComponent<WaterAnimka>();
+        Box("Pond", course, new Vector3(-10, -3, 10), new Vector3(10, 1, 30), "Water", false);
         Ui.Object("WaterSplash", course).AddComponent<WaterSplashManager>().splashPrefab = particles;
         Box("Sand", course, new Vector3(3.5f, 0.25f, 15), new Vector3(3, 0.5f, 6), "Sand", true);
         var bounds = Box("Bounds", course, new Vector3(0, 10, 25), new Vector3(60, 30, 80), "Untagged", true);

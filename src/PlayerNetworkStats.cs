@@ -286,7 +286,8 @@ public partial class PlayerNetworkStats : NetworkBehaviour
         {
             return;
         }
-        actualHoleIndex = hole;
+        // With a local client (host mode) the SyncVar's hook runs on the change, as the network setter does.
+        if (isClient) OnHoleIndexChanged(hole); else actualHoleIndex = hole;
     }
 
     [Client]

@@ -1,0 +1,152 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>Training on a hole from the menu's Create: shots by drag and by buttons, the hole, its stars and fruits, the hazards and the round's end.</summary>
+[Collection("training")]
+public class TrainingTests
+{
+    private const string Gui = Training.Gui;
+
+    [Fact]
+    public void ADragShotThroughTheFruitHolesTheBallForThreeStarsAndFruitsThenThePickerShowsThem()
+    {
+        using (Training.Create("Hole2"))
+        {
+            int fruits = CurrencyManager.ZistiStavOvocia();
+            Training.Drag(0, -200);
+            Master.Until(() => !Client.Shown("Course/Fruit"));
+            Master.Until(() => Client.Shown(Gui + "EndStars"));
+            Assert.Equal(3, Training.Stars());
+            Assert.Equal("1", Client.Text(Gui + "EndStars/Strokes"));
+            Assert.Equal("50 + 40 (90)", Client.Text(Gui + "EndStars/Fruits"));
+            Assert.Equal("1", Client.Text(Gui + "ScoreRows/PlayerScoreBoard/Holes/2"));
+            Assert.Equal(3, PlayerPrefs.GetInt("Level0_Hole2"));
+            Assert.Equal(fruits + 18, CurrencyManager.ZistiStavOvocia());
+
+            Client.Do("click " + Gui + "EndStars/MainMenu");
+            Master.Until(() => Client.Shown("Canvas/Menu/MainPanel") && !Client.Shown("GUI(Clone)"));
+            Assert.Equal((fruits + 18).ToString(), Client.Text("Canvas/Menu/Fruits/Count"));
+            Client.Do("click Canvas/Menu/MainPanel/Play");
+            Client.Do("click Canvas/Menu/PlayPanel/Training");
+            Client.Do("click Canvas/Menu/Challenge/Window/Holes");
+            Assert.Equal("star", Commands.Find("Canvas/Menu/HolePicker/Window/Hole2/Stars/Star3").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Client.Do("click Canvas/Menu/HolePicker/Window/Hole1");
+            Client.Do("click Canvas/Menu/Challenge/Window/CloseButton");
+            Client.Do("click Canvas/Menu/PlayPanel/BackButton");
+        }
+    }
+
+    [Fact]
+    public void TheButtonsAimAndShootAndTheStrokeCounterAndScoreRowGrow()
+    {
+        using (Training.Create(controls: 1))
+        {
+            Assert.True(Client.Shown(Gui + "Controls/Shoot"));
+            Client.Do("click " + Gui + "Controls/Reset");
+            Client.Do("click " + Gui + "Controls/PowerUp");
+            Client.Do("click " + Gui + "Controls/Shoot");
+            Master.Until(() => Client.Text(Gui + "Hud/Strokes") == "1");
+            Assert.False(Client.Shown(Gui + "Controls"));
+            Assert.Equal("1", Client.Text(Gui + "ScoreRows/PlayerScoreBoard/Holes/Total"));
+            Master.Until(() => Client.Shown(Gui + "EndStars"));
+            Assert.Equal(3, Training.Stars());
+        }
+    }
+
+    [Fact]
+    public void TheWaterSplashesAndTakesTheBallBackToWhereItWasShot()
+    {
+        using (Training.Create())
+        {
+            var start = Training.Ball.position;
+            Training.Drag(200, 0);
+            Master.Until(() => GameObject.Find("Particles(Clone)") != null);
+            Assert.False(ClickRenderLineScript.singleton.enabled);
+            Master.Until(() => ClickRenderLineScript.singleton.enabled);
+            Assert.True((Training.Ball.position - start).magnitude < 0.1f);
+            Assert.Equal("1", Client.Text(Gui + "Hud/Strokes"));
+        }
+    }
+
+    [Fact]
+    public void OutOfBoundsTakesTheBallBack()
+    {
+        using (Training.Create())
+        {
+            Training.Drag(0, 200);
+            Master.Until(() => Training.Ball.position.z < -5);
+            Master.Until(() => Training.Ball.position.y > 0 && Training.Ball.position.z > -1);
+            Training.Rest();
+            Assert.True(Training.Ball.position.magnitude < 1);
+        }
+    }
+
+    [Theory]
+    [InlineData(2, 2)]
+    [InlineData(3, 1)]
+    public void StarsCountTheStrokesAgainstThePar(int strokes, int stars)
+    {
+        using (Training.Create())
+        {
+            for (int i = 1; i < strokes; i++)
+            {
+                Training.Drag(0, -20);
+                Training.Rest();
+            }
+            Training.Drag(0, -200);
+            Assert.Equal(stars, Training.Stars());
+            Assert.Equal(strokes.ToString(), Client.Text(Gui + "EndStars/Strokes"));
+        }
+    }
+
+    [Fact]
+    public void TheLastAllowedStrokeEndsTheHoleWithoutStars()
+    {
+        using (Training.Create())
+        {
+            RoundManager.singleton.maxStrokesPerRound = 2;
+            Training.Drag(0, -20);
+            Training.Rest();
+            Training.Drag(0, -20);
+            Master.Until(() => Client.Shown(Gui + "Banners/Outofstrokes"));
+            Assert.Equal(0, Training.Stars());
+            Assert.Equal("3", Client.Text(Gui + "EndStars/Strokes"));
+        }
+    }
+
+    [Fact]
+    public void RestartPlaysTheHoleAgainAndAStarredHoleGivesNoFruitsTwice()
+    {
+        using (Training.Create())
+        {
+            Training.Drag(0, -200);
+            Assert.Equal(3, Training.Stars());
+            Client.Do("click " + Gui + "EndStars/Restart");
+            Master.Until(() => !Client.Shown(Gui + "EndStars"));
+            Assert.Equal("0", Client.Text(Gui + "Hud/Strokes"));
+            Training.Rest();
+            Training.Drag(0, -200);
+            Assert.Equal(3, Training.Stars());
+            Assert.Equal("0 + 0 (0)", Client.Text(Gui + "EndStars/Fruits"));
+        }
+    }
+
+    [Fact]
+    public void MoreHolesGoOnToTheNextHoleAndEndWithTheGamePanel()
+    {
+        using (Training.Create("All"))
+        {
+            RoundManager.singleton.pocetJamiek = 2;
+            Training.Drag(0, -200);
+            Master.Until(() => Client.Shown(Gui + "Hud") && Client.Text(Gui + "Hud/Hole") == "2");
+            Assert.Equal("2", Client.Text(Gui + "Hud/Par"));
+            Training.Rest();
+            Training.Drag(0, -200);
+            Master.Until(() => Client.Shown(Gui + "EndGame"));
+            Assert.Equal("Game completed", Client.Text(Gui + "EndGame/Title"));
+            Assert.Equal("2", Client.Text(Gui + "EndGame/Strokes"));
+            Assert.Equal("2", Client.Text(Gui + "EndGame/Best"));
+            Assert.Equal("150 + 0 (150)", Client.Text(Gui + "EndGame/Fruits"));
+        }
+    }
+}
