@@ -232,9 +232,9 @@ namespace UnityEngine
         static Delegate Closure(Delegate p, Dictionary<object, object> map)
         {
             if (p.Target == null || !p.Target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) return p;
-            var target = RuntimeHelpers.GetUninitializedObject(p.Target.GetType());
+            var target = map[p.Target] = RuntimeHelpers.GetUninitializedObject(p.Target.GetType());
             foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                f.SetValue(target, f.GetValue(p.Target) is Object o && map.TryGetValue(o, out var m) ? m : f.GetValue(p.Target));
+                f.SetValue(target, f.GetValue(p.Target) is var v && (v is Object || v is Delegate) ? CloneValue(v, map, true) : v);
             return Delegate.CreateDelegate(p.GetType(), target, p.Method);
         }
 
