@@ -196,6 +196,7 @@ public static class ClientScene
             hole.onClick.AddListener(() => menu.ShowWindow((RectTransform)holes));
         }
         Ui.Button("Training", menu.PlayPanel.transform, "Training").onClick.AddListener(friends.challengePanel.ShowTraining);
+        Ui.Button("TestLevel", menu.PlayPanel.transform, "Test level").onClick.AddListener(() => UnetNetworkManager.sSingleton.StartTest("Level0_Hole1"));
     }
 
     /// <summary>

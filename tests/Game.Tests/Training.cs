@@ -16,6 +16,28 @@ public class Training : IDisposable
 
     public static Training Create(string hole = "Hole1", int controls = 0)
     {
+        Menu();
+        if (ControlsController.actualControlsIndex != controls)
+            Client.Do("click Canvas/Menu/OptionsPanel/Controls/Next");
+        Client.Do("click Canvas/Menu/MainPanel/Play");
+        Client.Do("click Canvas/Menu/PlayPanel/Training");
+        Client.Do("click Canvas/Menu/Challenge/Window/Holes");
+        Client.Do("click Canvas/Menu/HolePicker/Window/" + hole);
+        return Start("click Canvas/Menu/Challenge/Window/Create");
+    }
+
+    /// <summary>Carries out the line that starts the level and waits for the ball to rest at its start.</summary>
+    public static Training Start(string line)
+    {
+        Client.Do(line);
+        Master.Until(() => RoundManager.singleton != null && RoundManager.singleton.players != null && RoundManager.singleton.players.Count == 1);
+        Rest();
+        return new Training();
+    }
+
+    /// <summary>The menu after Play offline, built at the first call.</summary>
+    public static void Menu()
+    {
         if (!built)
         {
             built = true;
@@ -28,16 +50,6 @@ public class Training : IDisposable
             Client.Do("click Canvas/DialogBox/Button2");
             Client.Do("click Canvas/Menu/DailyReward/Claim");
         }
-        if (ControlsController.actualControlsIndex != controls)
-            Client.Do("click Canvas/Menu/OptionsPanel/Controls/Next");
-        Client.Do("click Canvas/Menu/MainPanel/Play");
-        Client.Do("click Canvas/Menu/PlayPanel/Training");
-        Client.Do("click Canvas/Menu/Challenge/Window/Holes");
-        Client.Do("click Canvas/Menu/HolePicker/Window/" + hole);
-        Client.Do("click Canvas/Menu/Challenge/Window/Create");
-        Master.Until(() => RoundManager.singleton != null && RoundManager.singleton.players != null && RoundManager.singleton.players.Count == 1);
-        Rest();
-        return new Training();
     }
 
     public static Transform Ball => PlayerReferences.localPlayer.transform.Find("Ball");

@@ -54,6 +54,19 @@ public class TrainingTests
     }
 
     [Fact]
+    public void TheTestLevelButtonPlaysTheLevelWithoutItsLimits()
+    {
+        Training.Menu();
+        Client.Do("click Canvas/Menu/MainPanel/Play");
+        using (Training.Start("click Canvas/Menu/PlayPanel/TestLevel"))
+        {
+            Assert.Equal(1000, RoundManager.singleton.maxStrokesPerRound);
+            Assert.StartsWith("16:", Client.Text(Gui + "Hud/Time"));
+            Assert.Equal("1", Client.Text(Gui + "Hud/Hole"));
+        }
+    }
+
+    [Fact]
     public void TheWaterSplashesAndTakesTheBallBackToWhereItWasShot()
     {
         using (Training.Create())
