@@ -331,6 +331,10 @@ public static class ClientScene
         sensitivity.slider = slider;
         sensitivity.valueText = Ui.Label("Value", slider.transform);
         slider.onValueChanged.AddListener(sensitivity.OnSensitivityChanged);
+        var label = slider.gameObject.AddComponent<SliderHandler>();
+        label.slider = slider;
+        label.valueText = sensitivity.valueText;
+        slider.onValueChanged.AddListener(_ => label.OnValeuChanged());
 
         var main = menu.MainPanel.transform;
         var sound = Ui.Button("Sound", main, "Sound").gameObject.AddComponent<SoundMute>();
@@ -474,7 +478,7 @@ public static class ClientScene
         button.onClick.AddListener(random.OnClick);
     }
 
-    /// <summary>The friends list with its requests, the add-friend button and the own status.</summary>
+    /// <summary>The friends list with its requests (its header collapses both), the add-friend button and the own status.</summary>
     private static ClientFriendsController Friends(MenuPanelManager menu, Transform prefabs, Transform spawnPoints)
     {
         var friends = Ui.Object("Friends", menu.MenuParent.transform).AddComponent<ClientFriendsController>();
@@ -489,6 +493,10 @@ public static class ClientScene
         friends.addFriendButton.onClick.AddListener(friends.OnAddPlayerUsernameClick);
         friends.friendsParent = Ui.Object("List", t).transform;
         friends.requestParent = Ui.Object("RequestList", t, false).transform;
+        var header = friends.onlineText.gameObject.AddComponent<CollapsePanel>();
+        header.arrow = Ui.Image("Arrow", header.transform);
+        header.panels = new[] { friends.friendsParent.gameObject, friends.requestParent.gameObject };
+        header.gameObject.AddComponent<Button>().onClick.AddListener(header.OnClick);
         friends.lobbyPanel = spawnPoints;
 
         var friend = Ui.Object("Friend", prefabs).AddComponent<FriendElement>();
@@ -511,18 +519,29 @@ public static class ClientScene
         return friends;
     }
 
-    /// <summary>The list of online players (opened from the friends area), each row with a challenge button.</summary>
+    /// <summary>
+    /// The window of online players (opened from the friends area; dragged, or closed by a touch
+    /// outside it), each row with a challenge button; its list keeps its size and its scroll at the top.
+    /// </summary>
     private static void OnlinePlayers(ClientFriendsController friends, Transform prefabs)
     {
-        var panel = Ui.Object("OnlinePlayers", friends.transform, false);
+        var panel = Ui.Window("OnlinePlayers", friends.transform).gameObject;
+        var backdrop = panel.transform.parent.gameObject;
         var online = panel.AddComponent<OnlinePlayersManager>();
-        Ui.Button("ShowOnline", friends.transform, "Online players").onClick.AddListener(() => panel.SetActive(true));
-        Ui.Button("CloseButton", panel.transform, "Close").onClick.AddListener(() => panel.SetActive(false));
+        panel.AddComponent<HidePanelClickOutside>();
+        panel.AddComponent<Prototype.NetworkLobby.DraggablePanel>();
+        Ui.Button("ShowOnline", friends.transform, "Online players").onClick.AddListener(() => backdrop.SetActive(true));
+        Ui.Button("CloseButton", panel.transform, "Close").onClick.AddListener(() => backdrop.SetActive(false));
         Ui.Button("Refresh", panel.transform, "Refresh").onClick.AddListener(online.Refresh);
         online.onlineCount = Ui.Label("Count", panel.transform);
         online.loadingPanel = Ui.Label("Loading", panel.transform, "Loading...").gameObject;
         online.noPlayersPanel = Ui.Label("NoPlayers", panel.transform, "No players online").gameObject;
         online.scrollView = Ui.Object("List", panel.transform).transform;
+        online.scrollView.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 10;
+        online.scrollView.gameObject.AddComponent<AutoSizeContent>();
+        var scroll = online.scrollView.gameObject.AddComponent<AutoScroll>();
+        scroll.scroll = panel.AddComponent<ScrollRect>();
+        scroll.position = 1;
 
         var user = Ui.Object("User", prefabs).AddComponent<UserElement>();
         Ui.Image("Background", user.transform);
@@ -570,6 +589,7 @@ public static class ClientScene
     {
         menu.dialogBox = Ui.Object("DialogBox", canvas).AddComponent<DialogBoxUi>();
         menu.loading = Ui.Object("Loading", canvas).AddComponent<LoadingUi>();
+        Ui.Image("Spinner", menu.loading.transform).gameObject.AddComponent<RotateArroundImage>();
     }
 
     /// <summary>The master-server client: connect, sign in, log in, queue, lobbies and challenges.</summary>

@@ -325,6 +325,7 @@ namespace UnityEngine
                     try { Each("FixedUpdate"); Physics.Step(Time.fixedDeltaTime); RunCoroutines(true); }
                     finally { Time.EndFixed(); }
                 }
+                Drag();
                 Each("Update");
                 foreach (var i in invokes.ToArray())
                     if (Time.time >= i.at && invokes.Remove(i) && i.owner.go.activeInHierarchy) Call(i.owner, i.name);
@@ -335,6 +336,18 @@ namespace UnityEngine
                 while (loads.Count > 0) { var l = loads[0]; loads.RemoveAt(0); LoadNow(l.name, l.mode, l.op); }
             }
             finally { inFrame = false; }
+        }
+        // The event system's drag: the first touch's Began picks the live IDragHandler whose rect holds it, each Moved drags it.
+        static MonoBehaviour dragged;
+        static void Drag()
+        {
+            if (Input.touchCount == 0) return;
+            var t = Input.GetTouch(0);
+            if (t.phase == TouchPhase.Began)
+                dragged = behaviours.FirstOrDefault(b => b.live && b is EventSystems.IDragHandler && b.transform is RectTransform r
+                    && RectTransformUtility.RectangleContainsScreenPoint(r, t.position));
+            else if (t.phase == TouchPhase.Moved && dragged != null && dragged.live)
+                ((EventSystems.IDragHandler)dragged).OnDrag(new EventSystems.PointerEventData(null) { position = t.position, delta = t.deltaPosition });
         }
         static void Each(string message)
         {

@@ -123,13 +123,22 @@ namespace UnityEngine
 
     // Fed by EngineHost: a pressed key is down for the next frame; touches stay until changed, Began/Moved last one frame
     // (then the finger rests), Ended/Canceled fingers are lifted after one frame. The first touch also drives the mouse.
+    // A Moved touch given without a delta moves from the finger's last position.
     public static class Input
     {
         static readonly HashSet<KeyCode> queued = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         static Touch[] set = new Touch[0], current = new Touch[0];
         static Vector3 mouse;
         internal static void Press(KeyCode k) { lock (queued) queued.Add(k); }
-        internal static void SetTouches(Touch[] t) { lock (queued) set = (Touch[])(t ?? new Touch[0]).Clone(); }
+        internal static void SetTouches(Touch[] t)
+        {
+            lock (queued)
+                set = (t ?? new Touch[0]).Select((n, i) =>
+                {
+                    if (n.phase == TouchPhase.Moved && n.deltaPosition == Vector2.zero && i < set.Length) n.deltaPosition = n.position - set[i].position;
+                    return n;
+                }).ToArray();
+        }
         internal static void BeginFrame()
         {
             lock (queued)

@@ -34,7 +34,7 @@ public class ClientFriendsTests
                 bob.Request(MessageHelper.Create(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, new FriendsPacket { Friend1 = "cAnn", Friend2 = "cBob" }));
                 Master.Until(() => Client.Text(Friends + "Online") == "Friends (1/1)");
                 Assert.Equal("1", Client.Text(Friends + "OnlineCount"));
-                Assert.True(Client.Shown(Friends + "List/cBob"));
+                Assert.Equal("cBob", Client.Text(Friends + "List/cBob/Name"));
             }
             Master.Until(() => Client.Text(Friends + "Online") == "Friends (0/1)");
             using (Player.LogIn("cBob"))
@@ -55,8 +55,8 @@ public class ClientFriendsTests
             Assert.Equal("2", Client.Text(Friends + "RequestsBadge/Count"));
 
             Client.Do("click " + Friends + "RequestList/cCid/Accept");
-            Master.Until(() => Client.Text(Friends + "Requests") == "Requests (1)" && Client.Shown(Friends + "List/cCid"));
-            Assert.Equal("Friends (1/1)", Client.Text(Friends + "Online"));
+            Master.Until(() => Client.Text(Friends + "Requests") == "Requests (1)" && Client.Text(Friends + "Online") == "Friends (1/1)");
+            Assert.Equal("cCid", Client.Text(Friends + "List/cCid/Name"));
             Client.Do("click " + Friends + "RequestList/cDan/Decline");
             Master.Until(() => !Client.Shown(Friends + "RequestList/cDan"));
             Assert.Equal(0L, Master.Sql("SELECT COUNT(*) FROM requests"));
@@ -90,14 +90,14 @@ public class ClientFriendsTests
         using (Client.LogIn("cAnn"))
         {
             Client.Do("click " + Friends + "ShowOnline");
-            Master.Until(() => Client.Shown(Friends + "OnlinePlayers/List/cBob/Challenge"));
-            Assert.Equal("(1)", Client.Text(Friends + "OnlinePlayers/Count"));
-            Assert.False(Client.Shown(Friends + "OnlinePlayers/NoPlayers"));
-            Client.Do("click " + Friends + "OnlinePlayers/List/cBob/Challenge");
+            Master.Until(() => Client.Shown(Friends + "OnlinePlayers/Window/List/cBob/Challenge"));
+            Assert.Equal("(1)", Client.Text(Friends + "OnlinePlayers/Window/Count"));
+            Assert.False(Client.Shown(Friends + "OnlinePlayers/Window/NoPlayers"));
+            Client.Do("click " + Friends + "OnlinePlayers/Window/List/cBob/Challenge");
             Master.Until(() => Client.Shown(Client.Menu + "Challenge/Window"));
             Assert.Equal("Challenge cBob", Client.Text(Client.Menu + "Challenge/Window/Title"));
             Client.Do("click " + Client.Menu + "Challenge/Window/CloseButton");
-            Client.Do("click " + Friends + "OnlinePlayers/CloseButton");
+            Client.Do("click " + Friends + "OnlinePlayers/Window/CloseButton");
         }
     }
 }

@@ -174,6 +174,24 @@ public class MenuTests : IDisposable
         Assert.Equal("+10", Client.Text(Menu + "FruitsAnimation(Clone)/Text"));
     }
 
+    /// <summary>The friends header's arrow: collapsed hides the friends and request lists, expanded shows only the ones holding rows.</summary>
+    [Fact]
+    public void TheFriendsHeaderCollapsesItsListsAndExpandsOnlyTheFilledOnes()
+    {
+        var row = Ui.Object("Row", Commands.Find(Menu + "Friends/List").transform);
+        var shown = new bool[2];
+        for (int i = 0; i < 2; i++)
+        {
+            Client.Do("click " + Menu + "Friends/Online");
+            shown[i] = Client.Shown(Menu + "Friends/List");
+            Assert.Equal(shown[i] ? 0 : 90, Mathf.RoundToInt(Commands.Find(Menu + "Friends/Online/Arrow").transform.eulerAngles.z));
+            Assert.False(Client.Shown(Menu + "Friends/RequestList"));
+        }
+        Assert.NotEqual(shown[0], shown[1]);
+        UnityEngine.Object.Destroy(row);
+        Master.Frames(1);
+    }
+
     /// <summary>Two runs of `host client` on one PlayerPrefs file: the second shows the first one's settings.</summary>
     [Fact]
     public void EachSettingSurvivesARestartOfTheClient()
