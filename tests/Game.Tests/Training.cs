@@ -1,8 +1,23 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("TrainingLast", "Game.Tests")]
+
+/// <summary>
+/// Runs the training collection last: its menu's objects stay subscribed to the framework's
+/// static connection events, so a menu built after it would hear them twice.
+/// </summary>
+public class TrainingLast : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+        collections.OrderBy(c => c.DisplayName == "training");
+}
 
 /// <summary>
 /// A training as the player makes it: the client's menu scene as the host builds it, after Play
