@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Barebones.MasterServer;
 using Barebones.Networking;
 using UnityEngine;
@@ -316,7 +317,7 @@ public class ClientFriendsController : MonoBehaviour
                     lobbyPanel = GameObject.Find("SpawnPoints").transform;
                 }
                 
-                lobbyPanel.Find(friend.Username).GetComponent<LobbyPlayer>().addFriendButton.SetInteractable(false);
+                lobbyPanel.GetComponentsInChildren<LobbyPlayer>(true).First(p => p.name == friend.Username).addFriendButton.SetInteractable(false);
             }
         }
 
@@ -339,10 +340,10 @@ public class ClientFriendsController : MonoBehaviour
             {
                 if (lobbyPanel == null)
                 {
-                    lobbyPanel = GameObject.Find("Podstavce").transform;
+                    lobbyPanel = GameObject.Find("SpawnPoints").transform;
                 }
 
-                lobbyPanel.Find(name).GetComponent<LobbyPlayer>().addFriendButton.SetInteractable(true);
+                lobbyPanel.GetComponentsInChildren<LobbyPlayer>(true).First(p => p.name == name).addFriendButton.SetInteractable(true);
             }
         }
         SetOnlineText();

@@ -100,4 +100,28 @@ public class ClientLobbyTests
             Master.Until(() => lobby.Members.Count == 1);
         }
     }
+
+    [Fact]
+    public void AMemberAddedAsAFriendInTheLobbyJoinsTheFriendsListAndLosesTheAddButton()
+    {
+        using (var cid = Player.LogIn("cCid").Listen(MsgOperationCode.FRIENDS_SEND_REQUEST))
+        using (Client.LogIn("cAnn"))
+        {
+            Client.Do("click " + Client.Menu + "MainPanel/Play");
+            Client.Do("click " + Client.Menu + "PlayPanel/Games/Create");
+            Client.Do("click " + Client.Menu + "CreateLobby/Window/Create");
+            Master.Until(() => Client.Shown(Lobby + "LobbyName") && Msf.Client.Lobbies.LastJoinedLobby != null);
+            Join(cid, Msf.Client.Lobbies.LastJoinedLobby.Id);
+            Master.Until(() => Client.Shown("SpawnPoints/Spot0/cCid"));
+
+            Client.Do("click SpawnPoints/Spot0/cCid/Popup/AddFriend");
+            Master.Until(() => cid.Pushed.Count == 1);
+            cid.Request(MessageHelper.Create(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, new FriendsPacket { Friend1 = "cAnn", Friend2 = "cCid" }));
+            Master.Until(() => Client.Text(Client.Menu + "Friends/Online") == "Friends (1/2)");
+            Assert.True(Client.Shown(Client.Menu + "Friends/List/cCid"));
+            var addFriend = Commands.Find("SpawnPoints/Spot0/cCid/Popup/AddFriend").GetComponent<OnPointerUp>();
+            Assert.Equal(addFriend.disabledColor, addFriend.GetComponent<UnityEngine.SpriteRenderer>().color);
+            Client.Do("click " + Lobby + "BackButton");
+        }
+    }
 }
