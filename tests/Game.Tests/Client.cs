@@ -88,7 +88,8 @@ public class Client : IDisposable
     /// <summary>Waits for a dialog with this text and clicks its button with this label.</summary>
     public static void Answer(string message, string button)
     {
-        Master.Until(() => Dialog == message);
+        try { Master.Until(() => Dialog == message); }
+        catch (Exception e) { throw new Exception("dialog: " + Dialog + ", loading: " + Loading, e); }
         Assert.True(Click(button), "no button " + button);
     }
 

@@ -263,7 +263,7 @@ namespace Barebones.MasterServer
                     AccountInfo = response.Deserialize(new AccountInfoPacket());
                     IsLoggedIn = true;
                     callback(AccountInfo, null);
-                    LoggedIn?.Invoke();
+                    Barebones.Utils.Listeners.Raise(LoggedIn);
                 });
             });
         }
@@ -273,7 +273,7 @@ namespace Barebones.MasterServer
             if (!IsLoggedIn) return;
             IsLoggedIn = false;
             AccountInfo = null;
-            LoggedOut?.Invoke();
+            Barebones.Utils.Listeners.Raise(LoggedOut);
         }
     }
 }

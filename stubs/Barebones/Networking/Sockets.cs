@@ -236,8 +236,8 @@ namespace Barebones.Networking
             var peer = new PeerTcp(client);
             Peer = peer;
             peer.MessageReceived += handlers.Dispatch;
-            peer.Disconnected += p => { if (Peer == p) Disconnected?.Invoke(); };
-            Connected?.Invoke();
+            peer.Disconnected += p => { if (Peer == p) Listeners.Raise(Disconnected); };
+            Listeners.Raise(Connected);
         }
 
         public void Disconnect()

@@ -23,4 +23,15 @@ namespace Barebones.Utils
             }
         }
     }
+
+    public static class Listeners
+    {
+        /// <summary>Calls each listener but those on engine objects destroyed already (left by an engine reset of the host).</summary>
+        public static void Raise(Action listeners)
+        {
+            if (listeners == null) return;
+            foreach (Action listener in listeners.GetInvocationList())
+                if (!(listener.Target is UnityEngine.Object o) || o) listener();
+        }
+    }
 }
