@@ -118,7 +118,7 @@ public class ClientLobbyTests
             Master.Until(() => cid.Pushed.Count == 1);
             cid.Request(MessageHelper.Create(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, new FriendsPacket { Friend1 = "cAnn", Friend2 = "cCid" }));
             Master.Until(() => Client.Text(Client.Menu + "Friends/Online") == "Friends (1/2)");
-            Assert.True(Client.Shown(Client.Menu + "Friends/List/cCid"));
+            Assert.Equal("cCid", Client.Text(Client.Menu + "Friends/List/cCid/Name"));
             var addFriend = Commands.Find("SpawnPoints/Spot0/cCid/Popup/AddFriend").GetComponent<OnPointerUp>();
             Assert.Equal(addFriend.disabledColor, addFriend.GetComponent<UnityEngine.SpriteRenderer>().color);
             Client.Do("click " + Lobby + "BackButton");
