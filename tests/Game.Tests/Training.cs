@@ -10,8 +10,8 @@ using Xunit.Abstractions;
 [assembly: TestCollectionOrderer("TrainingLast", "Game.Tests")]
 
 /// <summary>
-/// Runs the training collection last: its menu's objects stay subscribed to the framework's
-/// static connection events, so a menu built after it would hear them twice.
+/// Runs the training collection last: it resets the engine for a menu of its own (offline) and
+/// its levels replace the scene, so it comes after the tests sharing the master and its client.
 /// </summary>
 public class TrainingLast : ITestCollectionOrderer
 {
