@@ -4,8 +4,8 @@
  * reward, settings, quit window, map and hole pickers), the music player, the master-server client,
  * the ads and sign-in object, the menu camera, the lobby's spawn points and the UNET manager with
  * its client controller (a game server's details connect it).
- * A game's end loads "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop
- * the rebuilt duplicates. Each area has its own method, so later menu features add theirs beside.
+ * The client starts in the "Loading" scene, whose SceneLoader loads the menu. A game's end loads
+ * "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop the rebuilt duplicates. Each area has its own method, so later menu features add theirs beside.
  */
 using Barebones.MasterServer;
 using GooglePlayGames;
@@ -15,6 +15,7 @@ using UnityEngine.UI;
 public static class ClientScene
 {
     public const string Name = "NewMenu";
+    public const string Loading = "Loading";
 
     /// <summary>
     /// Registers the menu scene (the caller loads it) with the client's settings: the master's
@@ -25,6 +26,17 @@ public static class ClientScene
         PlayGamesPlatform.PlayerName = settings.Name;
         GameScene.Build();
         EngineHost.RegisterScene(Name, () => Build(settings));
+        EngineHost.RegisterScene(Loading, BuildLoading);
+    }
+
+    /// <summary>The client's first scene: SceneLoader shows its progress while it loads the menu.</summary>
+    private static void BuildLoading()
+    {
+        var canvas = Ui.Object("Canvas", null);
+        var loader = canvas.AddComponent<SceneLoader>();
+        Ui.Serialized(loader, "sceneName", Name);
+        Ui.Serialized(loader, "slider", Ui.Object("Progress", canvas.transform).AddComponent<Slider>());
+        Ui.Serialized(loader, "loadingCompletedText", Ui.Label("Percent", canvas.transform));
     }
 
     private static void Build(Settings settings)

@@ -149,8 +149,6 @@ public class Commands
         var button = go.GetComponent<Button>();
         if (button != null) state += button.interactable ? " <button>" : " <button disabled>";
         if (go.GetComponent<OnPointerUp>() != null) state += " <button>";
-        var image = go.GetComponent<Image>();
-        if (image != null && image.sprite != null) state += " {" + image.sprite.name + "}";
         output.WriteLine(new string(' ', depth * 2) + go.name + state);
         for (int i = 0; i < node.childCount; i++)
             Show(node.GetChild(i), depth + 1);

@@ -23,7 +23,7 @@ public static class Program
                 break;
             case "client":
                 ClientScene.Register(settings);
-                UnityEngine.SceneManagement.SceneManager.LoadScene(ClientScene.Name);
+                UnityEngine.SceneManagement.SceneManager.LoadScene(ClientScene.Loading);
                 break;
             case "gameserver":
                 // Its standard input is the master's: it reads none.

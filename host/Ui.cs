@@ -66,4 +66,10 @@ public static class Ui
     {
         return new Sprite { name = name };
     }
+
+    /// <summary>Sets a private [SerializeField] field, as the inspector does.</summary>
+    public static void Serialized(Component component, string field, object value)
+    {
+        component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
+    }
 }

@@ -230,7 +230,7 @@ namespace UnityEngine
             {
                 var oc = o - c; float bq = Vector3.Dot(oc, d), disc = bq * bq - (oc.sqrMagnitude - r * r);
                 if (disc < 0) return false;
-                float t = -bq - Mathf.Sqrt(disc); if (t < 0) t = -bq + Mathf.Sqrt(disc);
+                float t = -bq - Mathf.Sqrt(disc);  // an origin inside the collider gives no hit, as in Unity
                 if (t < 0 || t > max) return false;
                 var p = o + d * t; hit = new RaycastHit { point = p, normal = (p - c).normalized, distance = t, collider = col }; return true;
             }
@@ -246,7 +246,8 @@ namespace UnityEngine
                 tmax = Mathf.Min(tmax, t2);
                 if (tmin > tmax) return false;
             }
-            var n = -ld; if (axis >= 0) { n = Vector3.zero; n[axis] = sign; }
+            if (axis < 0) return false;  // the origin is inside the box
+            var n = Vector3.zero; n[axis] = sign;
             hit = new RaycastHit { point = o + d * tmin, normal = (q * n).normalized, distance = tmin, collider = col };
             return true;
         }

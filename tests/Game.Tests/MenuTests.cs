@@ -201,8 +201,8 @@ public class MenuTests : IDisposable
         Run(prefs, "click Canvas/Menu/MainPanel/Options\nclick Canvas/Menu/OptionsPanel/Controls/Next\n" +
             "type Canvas/Menu/OptionsPanel/Sensitivity 70\nclick Canvas/Menu/MainPanel/Sound\nclick Canvas/Menu/MainPanel/Music\nquit\n");
         var shown = Run(prefs, "wait 0.2\nshow Canvas/Menu/MainPanel\nclick Canvas/Menu/MainPanel/Options\nwait 0.2\nshow Canvas/Menu/OptionsPanel\nquit\n");
-        Assert.Matches("Sound .*{muted}", shown);
-        Assert.Matches("Music .*{muted}", shown);
+        Assert.Matches("Sound .*<muted>", shown);
+        Assert.Matches("Music .*<muted>", shown);
         Assert.Contains("Scheme \"Buttons\"", shown);
         Assert.Contains("Sensitivity [70]", shown);
         Assert.Contains("Value \"70\"", shown);
