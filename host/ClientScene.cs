@@ -146,7 +146,7 @@ public static class ClientScene
         for (int i = 0; i < 3; i++)
         {
             var map = Ui.Image("Map" + i, maps.mapParent);
-            map.sprite = new Sprite { name = "map" + i };
+            map.sprite = Ui.Placeholder("map" + i);
             int index = i;
             var button = map.gameObject.AddComponent<Button>();
             button.onClick.AddListener(() => maps.OnMapClickIndex(index));
@@ -160,8 +160,8 @@ public static class ClientScene
     private static Transform HolePicker(MenuPanelManager menu, MapManager maps)
     {
         var window = Ui.Window("HolePicker", menu.MenuParent.transform);
-        var full = new Sprite { name = "star" };
-        var empty = new Sprite { name = "empty" };
+        var full = Ui.Placeholder("star");
+        var empty = Ui.Placeholder("empty");
         for (int k = 1; k <= 19; k++)
         {
             var hole = Ui.Button(k < 19 ? "Hole" + k : "All", window, k < 19 ? "Hole " + k : "All");
@@ -351,8 +351,8 @@ public static class ClientScene
         var main = menu.MainPanel.transform;
         var sound = Ui.Button("Sound", main, "Sound").gameObject.AddComponent<SoundMute>();
         sound.buttonImage = sound.gameObject.AddComponent<Image>();
-        sound.mutedSprite = new Sprite { name = "muted" };
-        sound.unMutedSprite = new Sprite { name = "on" };
+        sound.mutedSprite = Ui.Placeholder("muted");
+        sound.unMutedSprite = Ui.Placeholder("on");
         sound.GetComponent<Button>().onClick.AddListener(sound.MuteSoundClick);
         var music = Ui.Button("Music", main, "Music").gameObject.AddComponent<MusicMute>();
         music.buttonImage = music.gameObject.AddComponent<Image>();

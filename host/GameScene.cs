@@ -217,9 +217,9 @@ public static class GameScene
         var stars = Group("EndStars", t, false);
         refs.endGameStarsPanelRef = stars;
         var starRow = Ui.Object("Stars", stars.transform);
-        starRow.AddComponent<Image>().sprite = new Sprite { name = "star" };
+        starRow.AddComponent<Image>().sprite = Ui.Placeholder("star");
         for (int i = 1; i <= 3; i++)
-            Ui.Object("Image", Ui.Object("Star" + i, starRow.transform, false).transform).AddComponent<Image>().sprite = new Sprite { name = "empty" };
+            Ui.Object("Image", Ui.Object("Star" + i, starRow.transform, false).transform).AddComponent<Image>().sprite = Ui.Placeholder("empty");
         refs.starsEndParentRef = starRow.transform;
         refs.strokesEndStarsTextRef = Ui.Label("Strokes", stars.transform);
         refs.fruitsEndStarsTextRef = Ui.Label("Fruits", stars.transform);
