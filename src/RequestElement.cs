@@ -70,7 +70,7 @@ public class RequestElement : MonoBehaviour {
                 return;
             }
 
-            Destroy(gameObject);
+            ClientFriendsController.singleton.RemoveRequest(username);
         });
     }
 }

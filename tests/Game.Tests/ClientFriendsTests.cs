@@ -60,6 +60,10 @@ public class ClientFriendsTests
             Client.Do("click " + Friends + "RequestList/cDan/Decline");
             Master.Until(() => !Client.Shown(Friends + "RequestList/cDan"));
             Assert.Equal(0L, Master.Sql("SELECT COUNT(*) FROM requests"));
+            Assert.Equal("Requests (0)", Client.Text(Friends + "Requests"));
+            Assert.False(Client.Shown(Friends + "RequestsBadge"));
+            dan.Request(MessageHelper.Create(MsgOperationCode.FRIENDS_SEND_REQUEST, new FriendsPacket { Friend1 = "cDan", Friend2 = "cAnn" }));
+            Master.Until(() => Client.Shown(Friends + "RequestList/cDan") && Client.Text(Friends + "Requests") == "Requests (1)");
 
             Client.Do("click " + Friends + "List/cCid");
             Client.Do("click " + Friends + "List/cCid/Buttons/Remove");
