@@ -476,6 +476,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
                 actualindex -= 1;
             }
         }
+        if (index < 0) return;
         playerScoreBoard.transform.SetSiblingIndex(index);
         RpcSetScoreboardSiblingIndex(index);
     }

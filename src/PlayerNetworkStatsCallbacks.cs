@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 /// <summary>
-/// The SyncListInt callbacks of PlayerNetworkStats: a changed entry updates the scoreboard and,
-/// for the hole being played, the stroke text; a stroke count set to minus the maximum means the
+/// The SyncListInt callbacks of PlayerNetworkStats: a changed entry updates the scoreboard (a
+/// changed total of the local player's ranks its row on the server) and, for the hole being
+/// played, the stroke text; a stroke count set to minus the maximum means the
 /// player ran out of strokes or of time.
 /// </summary>
 public partial class PlayerNetworkStats
@@ -16,6 +17,8 @@ public partial class PlayerNetworkStats
             return;
         playerScoreBoard.SetStrokesOnHoleIndex(index, Mathf.Abs(totalStrokes[index]));
         playerScoreBoard.SetTotalStrokes(totalStrokes[18]);
+        if (index == 18 && isLocalPlayer)
+            CmdFindScorePosition();
         if (index != actualHoleIndex || !(isLocalPlayer || isSpectated))
             return;
         UpdateActualStrokeText(Mathf.Abs(totalStrokes[index]).ToString());

@@ -24,8 +24,8 @@ public class MatchTests
 
     /// <summary>
     /// A player's two connections to its game server: the game server's socket (AssignedPort),
-    /// which gets "Start Game" and the game's end, and the UNET client (GamePort), which tells
-    /// the server what the client's player sets.
+    /// which gets "Start Game" and the game's end, and the UNET client (GamePort), which sends
+    /// the commands of the client's player.
     /// </summary>
     private class InGame : IDisposable
     {
@@ -40,10 +40,9 @@ public class MatchTests
             Socket.Connect(address, assignedPort);
             Master.Until(() => Socket.IsConnected);
             unet = new TcpClient(address, gamePort);
-            // What the client's player sets by its commands when it starts: its name and empty score lists.
-            var zeros = string.Join(",", Enumerable.Repeat(0, 19));
-            unet.GetStream().Write(Encoding.UTF8.GetBytes("PlayerNetworkStats playerName " + name + "\n"
-                + "PlayerNetworkStats totalStrokes " + zeros + "\nPlayerNetworkStats totalScore " + zeros + "\n"));
+            // Ready in the server's scene, then what the client's player commands when it starts: its name and score lists.
+            unet.GetStream().Write(Encoding.UTF8.GetBytes("ready\ncmd PlayerNetworkStats CmdPlayerNameUpdate " + name + "\n"
+                + "cmd PlayerNetworkStats CmdStrokeListCreate\ncmd PlayerNetworkStats CmdScoreListCreate\n"));
         }
 
         public bool Started => Messages.Any(m => m.OpCode == MsgOperationCode.GAME_SERVER_MESSAGE && m.AsString() == "Start Game");

@@ -1,4 +1,7 @@
-// Stand-in for Unity's UNET networking layer: the NetworkManager (host in one process, remote clients over loopback TCP).
+// Stand-in for Unity's UNET networking layer: the NetworkManager. A host is server and client in one process (commands and
+// RPCs are plain calls there). A remote client has one loopback TCP connection to the host's networkPort: the server sends
+// it its scene, a copy of every player (its own is its local player), the RPCs it calls and its changed sync values, and
+// the client sends its commands (see Replication).
 using System;
 using System.Collections.Concurrent;
 using System.Net;
@@ -18,7 +21,7 @@ namespace UnityEngine.Networking
         public static string networkSceneName = "";
 
         NetworkConnection clientConnection;
-        static int nextConnectionId = 1;
+        static int nextConnectionId = 1, nextNetId = 1;
         static readonly ConcurrentQueue<Action> mainThread = new ConcurrentQueue<Action>();
 
         public void StartHost()
@@ -51,8 +54,7 @@ namespace UnityEngine.Networking
                 try { conn.socket.Connect(address, port); }
                 catch (Exception) { Post(() => ClientClosed(conn)); return; }
                 Post(() => { if (clientConnection == conn) { ClientScene.connection = conn; OnClientConnect(conn); } });
-                // The server writes the name of its scene on connect and on each change; the client follows it.
-                ReadUntilClosed(conn.socket, name => Post(() => { if (clientConnection == conn) ClientChangeScene(name); }));
+                ReadUntilClosed(conn.socket, line => Post(() => { if (clientConnection == conn) ClientReceived(line.Split(' ')); }));
                 Post(() => ClientClosed(conn));
             });
         }
@@ -67,8 +69,16 @@ namespace UnityEngine.Networking
         {
             if (clientConnection == null) { ClientScene.ready = false; return; }
             clientConnection.socket.Close();
-            if (clientConnection.player != null) Destroy(clientConnection.player);
             clientConnection = ClientScene.connection = null;
+            DestroyCopies();
+        }
+
+        // A remote client's copies of the players go with its connection.
+        static void DestroyCopies()
+        {
+            ClientScene.ready = false;
+            foreach (var identity in NetworkIdentity.spawned.Values) if (identity) Destroy(identity.gameObject);
+            NetworkIdentity.spawned.Clear();
         }
 
         public void StopServer()
@@ -82,42 +92,63 @@ namespace UnityEngine.Networking
             }
             NetworkServer.connections.Clear();
             NetworkServer.localConnection = null;
+            NetworkIdentity.spawned.Clear();
         }
 
         public virtual void ServerChangeScene(string newSceneName)
         {
             ClientScene.ready = false;
-            if (NetworkServer.localConnection != null) NetworkServer.localConnection.isReady = false;
             SceneManager.sceneLoaded -= SceneLoaded;
             SceneManager.sceneLoaded += SceneLoaded;
             networkSceneName = newSceneName;
-            foreach (var conn in NetworkServer.connections) SendScene(conn);
+            // Every client loads the scene and is not ready until it says so.
+            foreach (var conn in NetworkServer.connections) { conn.isReady = false; conn.Send("scene " + Replication.Write(networkSceneName)); }
             SceneManager.LoadScene(newSceneName);
         }
 
-        static void SendScene(NetworkConnection conn)
+        // A remote client: a line from its server.
+        void ClientReceived(string[] words)
         {
-            if (conn.socket == null) return;
-            var line = System.Text.Encoding.UTF8.GetBytes(networkSceneName + "\n");
-            try { conn.socket.GetStream().Write(line, 0, line.Length); } catch (Exception) { }
+            var copy = words[0] == "scene" || words[0] == "destroy" ? null : Replication.Read("#" + words[1], typeof(GameObject)) as GameObject;
+            switch (words[0])
+            {
+                case "scene":
+                    ClientScene.ready = false;
+                    networkSceneName = Uri.UnescapeDataString(words[1]);
+                    SceneManager.sceneLoaded -= ClientSceneLoaded;
+                    SceneManager.sceneLoaded += ClientSceneLoaded;
+                    SceneManager.LoadScene(networkSceneName);
+                    break;
+                case "spawn": if (copy == null) Spawn(words); break;
+                case "var": Replication.Set(copy, words[2], words[3], words[4], true); break;
+                case "list": Replication.SetEntry(copy, words[2], words[3], int.Parse(words[4]), int.Parse(words[5])); break;
+                case "rpc": Replication.Invoke(copy, words, 2); break;
+                case "destroy": var gone = Replication.Read(words[1], typeof(GameObject)) as GameObject; if (gone != null) Destroy(gone); break;
+            }
         }
 
-        void ClientChangeScene(string name)
-        {
-            ClientScene.ready = true;
-            networkSceneName = name;
-            SceneManager.sceneLoaded -= ClientSceneLoaded;
-            SceneManager.sceneLoaded += ClientSceneLoaded;
-            SceneManager.LoadScene(name);
-        }
-
-        // The remote client's own player: its changes to its [SyncVar] fields are what its commands would tell the server.
+        // The remote client is ready in the loaded scene: the server then gives it its player and the copies of the others.
         void ClientSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             SceneManager.sceneLoaded -= ClientSceneLoaded;
-            var conn = ClientScene.connection;
-            if (conn == null || conn.player != null || !autoCreatePlayer || playerPrefab == null) return;
-            AddPlayer(conn);
+            if (ClientScene.connection == null) return;
+            ClientScene.ready = true;
+            ClientScene.connection.Send("ready");
+        }
+
+        // A remote client's copy of a player, with the state the server sent ("Behaviour field value" after its netId and owner flag).
+        void Spawn(string[] words)
+        {
+            var player = (GameObject)Instantiate(playerPrefab);
+            DontDestroyOnLoad(player);
+            var identity = player.GetComponent<NetworkIdentity>();
+            identity.netId = int.Parse(words[1]);
+            identity.isLocalPlayer = words[2] == "1";
+            NetworkIdentity.spawned[identity.netId] = identity;
+            for (int i = 3; i + 2 < words.Length; i += 3) Replication.Set(player, words[i], words[i + 1], words[i + 2], false);
+            if (!identity.isLocalPlayer) return;
+            clientConnection.player = player;
+            StartLocalPlayer(player);
         }
 
         public virtual void OnServerConnect(NetworkConnection conn) { }
@@ -127,7 +158,7 @@ namespace UnityEngine.Networking
 
         public virtual void OnServerDisconnect(NetworkConnection conn)
         {
-            if (conn.player != null) Destroy(conn.player);
+            if (conn.player != null) NetworkServer.Destroy(conn.player);
         }
 
         // The host's local client becomes ready in the loaded scene and gets its player.
@@ -140,25 +171,46 @@ namespace UnityEngine.Networking
             if (autoCreatePlayer && conn.player == null) AddPlayer(conn);
         }
 
+        // The server's player of a connection; the host's own is its local player.
         void AddPlayer(NetworkConnection conn)
         {
             var player = (GameObject)Instantiate(playerPrefab);
             DontDestroyOnLoad(player);
             conn.player = player;
-            if (conn != NetworkServer.localConnection && conn != ClientScene.connection) return;
-            SyncVars.Sent(conn);
+            var identity = player.GetComponent<NetworkIdentity>();
+            identity.owner = conn;
+            identity.netId = nextNetId++;
+            NetworkIdentity.spawned[identity.netId] = identity;
+            if (conn != NetworkServer.localConnection) return;
+            identity.isLocalPlayer = true;
+            StartLocalPlayer(player);
+        }
+
+        static void StartLocalPlayer(GameObject player)
+        {
             foreach (var behaviour in player.GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnStartLocalPlayer();
         }
 
         void ServerAccepted(TcpListener listener, TcpClient socket)
         {
             if (NetworkServer.listener != listener) { socket.Close(); return; }
-            var conn = new NetworkConnection(nextConnectionId++) { socket = socket, isReady = true };
+            var conn = new NetworkConnection(nextConnectionId++) { socket = socket };
             NetworkServer.connections.Add(conn);
             OnServerConnect(conn);
-            AddPlayer(conn);
-            SendScene(conn);
-            Run(() => { ReadUntilClosed(socket, line => Post(() => SyncVars.Received(conn, line))); Post(() => ServerClosed(conn)); });
+            conn.Send("scene " + Replication.Write(networkSceneName));
+            Run(() => { ReadUntilClosed(socket, line => Post(() => ServerReceived(conn, line.Split(' ')))); Post(() => ServerClosed(conn)); });
+        }
+
+        // A line from a remote client: it is ready in the scene (and gets its player), or a command on its player.
+        void ServerReceived(NetworkConnection conn, string[] words)
+        {
+            if (!NetworkServer.connections.Contains(conn)) return;
+            if (words[0] == "ready")
+            {
+                conn.isReady = true;
+                if (conn.player == null) AddPlayer(conn);
+            }
+            else if (words[0] == "cmd" && conn.player != null) Replication.Invoke(conn.player, words, 1);
         }
 
         void ServerClosed(NetworkConnection conn)
@@ -173,7 +225,7 @@ namespace UnityEngine.Networking
             if (clientConnection != conn) return;
             clientConnection = null;
             ClientScene.connection = null;
-            if (conn.player != null) Destroy(conn.player);
+            DestroyCopies();
             conn.socket.Close();
             OnClientDisconnect(conn);
         }
@@ -201,7 +253,7 @@ namespace UnityEngine.Networking
         {
             Action work;
             while (mainThread.TryDequeue(out work)) work();
-            if (ClientScene.connection != null) SyncVars.Send(ClientScene.connection);
+            if (NetworkServer.active) Replication.Send();
         }
 
         static void HookFrames()

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UNET networking layer: attributes, sync list, connection, identity and the static server/client-scene state.
+// Stand-in for Unity's UNET networking layer: attributes, sync list, identity, connection, the static server/client-scene state and NetworkBehaviour.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -14,7 +14,7 @@ namespace UnityEngine.Networking
     [AttributeUsage(AttributeTargets.Method)] public class ClientCallbackAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public class NetworkSettingsAttribute : Attribute { public int channel; public float sendInterval; }
 
-    // A plain list that reports every change to its Callback (host mode: nothing is sent).
+    // A plain list that reports every change to its Callback; a server's changed entries reach the clients' copies (Replication).
     [Serializable]
     public class SyncList<T>
     {
@@ -36,7 +36,14 @@ namespace UnityEngine.Networking
     public class NetworkReader { }
     public class NetworkWriter { }
 
-    public class NetworkIdentity : MonoBehaviour { }
+    // A spawned player is named by its netId on the server and on every client (0: not spawned).
+    public class NetworkIdentity : MonoBehaviour
+    {
+        internal int netId;
+        internal bool isLocalPlayer;
+        internal NetworkConnection owner;
+        internal static readonly Dictionary<int, NetworkIdentity> spawned = new Dictionary<int, NetworkIdentity>();
+    }
 
     public class NetworkConnection
     {
@@ -44,8 +51,16 @@ namespace UnityEngine.Networking
         public bool isReady;
         internal GameObject player;
         internal TcpClient socket;
-        internal readonly Dictionary<string, string> syncVarsSent = new Dictionary<string, string>();
+        // What this remote client got of each spawned object: netId -> "Behaviour field" -> value.
+        internal readonly Dictionary<int, Dictionary<string, string>> sent = new Dictionary<int, Dictionary<string, string>>();
         public NetworkConnection(int id) { connectionId = id; }
+
+        internal void Send(string lines)
+        {
+            if (socket == null) return;
+            var bytes = System.Text.Encoding.UTF8.GetBytes(lines + "\n");
+            try { socket.GetStream().Write(bytes, 0, bytes.Length); } catch (Exception) { }
+        }
     }
 
     public static class NetworkServer
@@ -55,18 +70,13 @@ namespace UnityEngine.Networking
         internal static NetworkConnection localConnection;
         internal static readonly List<NetworkConnection> connections = new List<NetworkConnection>();
 
-        public static void Destroy(GameObject go) { Object.Destroy(go); }
-
-        // The connection whose player is go or one of go's parents.
-        internal static NetworkConnection OwnerOf(Transform t)
+        // Removed here and on every client: a spawned player when the next frame finds it gone, a scene object by its path at once.
+        public static void Destroy(GameObject go)
         {
-            for (; t != null; t = t.parent)
-            {
-                foreach (var conn in connections)
-                    if (conn.player == t.gameObject) return conn;
-                if (ClientScene.connection != null && ClientScene.connection.player == t.gameObject) return ClientScene.connection;
-            }
-            return null;
+            var identity = go.GetComponent<NetworkIdentity>();
+            if (identity == null || identity.netId == 0)
+                foreach (var conn in connections) if (conn.isReady) conn.Send("destroy " + Replication.Write(go));
+            Object.Destroy(go);
         }
     }
 
@@ -81,11 +91,43 @@ namespace UnityEngine.Networking
     {
         public bool isServer { get { return NetworkServer.active; } }
         public bool isClient { get { return NetworkServer.localConnection != null || ClientScene.connection != null; } }
-        public bool isLocalPlayer { get { var c = NetworkServer.OwnerOf(transform); return c != null && (c == NetworkServer.localConnection || c == ClientScene.connection); } }
-        public NetworkConnection connectionToClient { get { return NetworkServer.OwnerOf(transform); } }
+        public bool isLocalPlayer { get { var identity = Identity; return identity != null && identity.isLocalPlayer; } }
+        public NetworkConnection connectionToClient { get { var identity = Identity; return identity != null ? identity.owner : null; } }
+
+        internal NetworkIdentity Identity
+        {
+            get
+            {
+                for (var t = transform; t != null; t = t.parent)
+                    if (t.GetComponent<NetworkIdentity>() != null) return t.GetComponent<NetworkIdentity>();
+                return null;
+            }
+        }
 
         public virtual void OnStartLocalPlayer() { }
         public virtual bool OnSerialize(NetworkWriter writer, bool forceAll) { return false; }
         public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
+
+        // The woven prologue of each [Command] method: a remote client sends the call on its own player to the server, where
+        // it runs on the server's copy; true when the method must not run here. On a host or server it is a plain call.
+        protected bool SendCommand(string method, object[] args)
+        {
+            if (NetworkServer.active || ClientScene.connection == null) return false;
+            if (isLocalPlayer) ClientScene.connection.Send("cmd " + Replication.Call(this, method, args));
+            else Debug.LogWarning("Trying to send command for object without authority: " + method);
+            return true;
+        }
+
+        // The woven prologue of each [ClientRpc] method: a server sends the call to every remote client that has this object;
+        // a host (a server with its own client) then runs it here too.
+        protected bool SendRpc(string method, object[] args)
+        {
+            if (!NetworkServer.active) return false;
+            var identity = Identity;
+            if (identity != null)
+                foreach (var conn in NetworkServer.connections)
+                    if (conn.sent.ContainsKey(identity.netId)) conn.Send("rpc " + identity.netId + " " + Replication.Call(this, method, args));
+            return NetworkServer.localConnection == null;
+        }
     }
 }
