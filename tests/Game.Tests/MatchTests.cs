@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -59,6 +60,69 @@ public class MatchTests
         {
             var details = QueueTests.Details(player);
             return new InGame(name, details.MachineId, details.AssignedPort, details.GamePort);
+        }
+    }
+
+    /// <summary>A client as its player starts it (`host client`), fed typed lines; what it prints is kept.</summary>
+    private class ClientProcess : IDisposable
+    {
+        private readonly Process process;
+        private readonly List<string> output = new List<string>();
+
+        public ClientProcess(string name)
+        {
+            var prefs = Path.Combine(Path.GetTempPath(), "minigolf-test-" + name + ".prefs");
+            File.Delete(prefs);
+            process = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "host"),
+                "client --master 127.0.0.1:" + Master.Port + " --name " + name + " --prefs " + prefs)
+                { RedirectStandardInput = true, RedirectStandardOutput = true });
+            process.OutputDataReceived += (sender, line) => { lock (output) output.Add(line.Data); };
+            process.BeginOutputReadLine();
+        }
+
+        public void Type(params string[] lines)
+        {
+            foreach (var line in lines)
+                process.StandardInput.WriteLine(line);
+        }
+
+        public bool Printed(string text)
+        {
+            lock (output) return output.Any(line => line != null && line.Contains(text));
+        }
+
+        /// <summary>Pulls the ball back from the screen's middle by this many pixels and lets go.</summary>
+        public void Shoot(int pull)
+        {
+            Type("touch began 960 540", "wait 0.1", "touch moved 960 " + (540 - pull), "wait 0.1", "touch ended 960 " + (540 - pull));
+        }
+
+        public void Dispose()
+        {
+            Type("quit");
+            if (!process.WaitForExit(5000))
+                process.Kill();
+        }
+    }
+
+    [Fact]
+    public void TwoClientsPlayADuelByStrokesAndTheOneWhoHolesInFewerWinsTheRating()
+    {
+        using (var ann = new ClientProcess("mAnn"))
+        using (var bob = new ClientProcess("mBob"))
+        {
+            Master.Until(() => ann.Printed("Logged in: mAnn") && bob.Printed("Logged in: mBob"), 30);
+            foreach (var client in new[] { ann, bob })
+                client.Type("click Canvas/Menu/MainPanel/Play", "click Canvas/Menu/PlayPanel/Duel", "click Canvas/Menu/Duel/Window/Play");
+            Master.Until(() => ann.Printed("Game started") && bob.Printed("Game started"), 60);
+            ann.Type("wait 1");
+            ann.Shoot(200);
+            bob.Shoot(20);
+            bob.Type("wait 5");
+            bob.Shoot(200);
+            Master.Until(() => (int)Master.Sql("SELECT total_games FROM users WHERE username = 'mBob'") == 1, 60);
+            Assert.Equal(1015, Master.Sql("SELECT elo1 FROM users WHERE username = 'mAnn'"));
+            Assert.Equal(985, Master.Sql("SELECT elo1 FROM users WHERE username = 'mBob'"));
         }
     }
 
