@@ -98,9 +98,9 @@ namespace UnityEngine.Networking
         {
             get
             {
-                for (var t = transform; t != null; t = t.parent)
-                    if (t.GetComponent<NetworkIdentity>() != null) return t.GetComponent<NetworkIdentity>();
-                return null;
+                NetworkIdentity identity = null;
+                for (var t = transform; t != null && identity == null; t = t.parent) identity = t.GetComponent<NetworkIdentity>();
+                return identity;
             }
         }
 

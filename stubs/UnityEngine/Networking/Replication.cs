@@ -14,16 +14,18 @@ namespace UnityEngine.Networking
         const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
         static readonly Dictionary<Type, FieldInfo[]> synced = new Dictionary<Type, FieldInfo[]>();
 
-        // The [SyncVar] fields and sync lists of each network behaviour of a spawned object, keyed "Behaviour field".
-        static IEnumerable<(string key, NetworkBehaviour behaviour, FieldInfo field)> State(GameObject go)
+        // The [SyncVar] fields and sync lists of each network behaviour of a spawned object, keyed "Behaviour field", with their values' text.
+        static List<(string key, bool list, string value)> State(GameObject go)
         {
+            var state = new List<(string, bool, string)>();
             foreach (var behaviour in go.GetComponentsInChildren<NetworkBehaviour>(true))
             {
                 var type = behaviour.GetType();
                 if (!synced.TryGetValue(type, out var fields))
                     synced[type] = fields = type.GetFields(Members).Where(f => f.FieldType == typeof(SyncListInt) || f.IsDefined(typeof(SyncVarAttribute))).ToArray();
-                foreach (var field in fields) yield return (type.Name + " " + field.Name, behaviour, field);
+                foreach (var field in fields) state.Add((type.Name + " " + field.Name, field.FieldType == typeof(SyncListInt), Text(field.GetValue(behaviour))));
             }
+            return state;
         }
 
         static string Text(object value)
@@ -121,6 +123,7 @@ namespace UnityEngine.Networking
                 foreach (var conn in NetworkServer.connections)
                     if (conn.sent.Remove(gone.Key)) conn.Send("destroy " + Write("#" + gone.Key));
             }
+            var states = NetworkIdentity.spawned.Values.ToDictionary(i => i.netId, i => State(i.gameObject));
             foreach (var conn in NetworkServer.connections.Where(c => c.socket != null))
             {
                 var lines = new List<string>();
@@ -131,18 +134,17 @@ namespace UnityEngine.Networking
                         if (!conn.isReady) continue;
                         conn.sent[identity.netId] = sent = new Dictionary<string, string>();
                         var spawn = "spawn " + identity.netId + " " + (identity.owner == conn ? 1 : 0);
-                        foreach (var (key, behaviour, field) in State(identity.gameObject))
-                            spawn += " " + key + " " + Uri.EscapeDataString(sent[key] = Text(field.GetValue(behaviour)));
+                        foreach (var (key, _, value) in states[identity.netId])
+                            spawn += " " + key + " " + Uri.EscapeDataString(sent[key] = value);
                         lines.Add(spawn);
                         continue;
                     }
-                    foreach (var (key, behaviour, field) in State(identity.gameObject))
+                    foreach (var (key, list, value) in states[identity.netId])
                     {
-                        var value = Text(field.GetValue(behaviour));
                         var old = sent[key];
                         if (value == old) continue;
                         sent[key] = value;
-                        if (field.FieldType != typeof(SyncListInt))
+                        if (!list)
                         {
                             lines.Add("var " + identity.netId + " " + key + " " + Uri.EscapeDataString(value));
                             continue;
