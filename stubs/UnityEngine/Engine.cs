@@ -315,7 +315,9 @@ namespace UnityEngine
                 Input.BeginFrame();
                 try { before?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
                 FlushPending();
-                foreach (var b in behaviours.ToArray()) if (b.live && !b.started && !b.destroyed) { b.started = true; Call(b, "Start"); }
+                // A behaviour whose GameObject is already queued for destruction never starts.
+                foreach (var b in behaviours.ToArray())
+                    if (b.live && !b.started && !b.destroyed && !destroyQueue.Contains(b.go)) { b.started = true; Call(b, "Start"); }
                 fixedAccum += Time.deltaTime;
                 for (int steps = 0; fixedAccum >= Time.fixedDeltaTime; steps++)
                 {

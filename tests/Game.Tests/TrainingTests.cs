@@ -1,3 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Barebones.MasterServer;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +39,38 @@ public class TrainingTests
             Client.Do("click Canvas/Menu/Challenge/Window/CloseButton");
             Client.Do("click Canvas/Menu/PlayPanel/BackButton");
         }
+    }
+
+    [Fact]
+    public void TheMenuBuiltAgainAfterAGameConnectsToTheNextGameServerOnce()
+    {
+        using (Training.Create()) { }
+        var listeners = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
+        var connections = new[] { new List<TcpClient>(), new List<TcpClient>() };
+        bool Accept()
+        {
+            for (int i = 0; i < 2; i++)
+                while (listeners[i].Pending())
+                    connections[i].Add(listeners[i].AcceptTcpClient());
+            return connections[0].Count > 0 && connections[1].Count > 0;
+        }
+        int Port(int i) => ((IPEndPoint)listeners[i].LocalEndpoint).Port;
+        foreach (var listener in listeners)
+            listener.Start();
+        // A lobby's game-server notice: the game server's socket (AssignedPort) and the UNET client (RoomPort).
+        MSFClientController.singleton.GoToStateConnectingToGameServer(new RoomAccessPacket { RoomIp = "127.0.0.1", AssignedPort = Port(0), RoomPort = Port(1) });
+        Master.Until(Accept);
+        Master.Frames(20);
+        Accept();
+        Assert.Equal(1, connections[1].Count);
+
+        // The game server goes down: the menu shows again, with the dialogs of a client that is offline.
+        foreach (var connection in connections[0].Concat(connections[1]))
+            connection.Close();
+        foreach (var listener in listeners)
+            listener.Stop();
+        Master.Until(() => Client.Dialog != null && Client.Shown("Canvas/Menu/MainPanel"));
+        new Client().Dispose();
     }
 
     [Fact]
