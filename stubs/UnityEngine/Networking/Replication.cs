@@ -123,8 +123,11 @@ namespace UnityEngine.Networking
                 foreach (var conn in NetworkServer.connections)
                     if (conn.sent.Remove(gone.Key)) conn.Send("destroy " + Write("#" + gone.Key));
             }
+            // A host without remote clients (a training) reads no state.
+            var remote = NetworkServer.connections.Where(c => c.socket != null).ToList();
+            if (remote.Count == 0) return;
             var states = NetworkIdentity.spawned.Values.ToDictionary(i => i.netId, i => State(i.gameObject));
-            foreach (var conn in NetworkServer.connections.Where(c => c.socket != null))
+            foreach (var conn in remote)
             {
                 var lines = new List<string>();
                 foreach (var identity in NetworkIdentity.spawned.Values.OrderBy(i => i.owner != conn).ThenBy(i => i.netId))
