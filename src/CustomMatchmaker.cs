@@ -136,7 +136,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
     {
         GameServerMatchCompletionPacket packet = message.Deserialize(new GameServerMatchCompletionPacket());
         Logger.Info(String.Format("GameServerMatchCompletion {0} {1}", packet.SpawnId, packet.Success));
-        if (matches.ContainsKey(packet.SpawnId))
+        if (matches.ContainsKey(packet.SpawnId) && matches[packet.SpawnId].GameServerPeer == message.Peer)
         {
             Match m = matches[packet.SpawnId];
             if (m.Type==0)
@@ -158,9 +158,10 @@ public class CustomMatchmaker : ServerModuleBehaviour
         GameServerMatchDetailsPacket data = message.Deserialize(new GameServerMatchDetailsPacket());
         Logger.Info(String.Format("RegisterGameServerDetails  SpawnId: {0}  MachineId: {1}  AssignedPort: {2}  SpawnCode: {3}  GameSecondaryPort: {4}",
             data.SpawnId, data.MachineId, data.AssignedPort, data.SpawnCode, data.GamePort));
-        if (matches.ContainsKey(data.SpawnId))
+        if (matches.ContainsKey(data.SpawnId) && matches[data.SpawnId].GameServerPeer == null && matches[data.SpawnId].SpawnCode == data.SpawnCode)
         {
             Match m = matches[data.SpawnId];
+            m.GameServerPeer = message.Peer;
             m.AssignedPort = data.AssignedPort;
             m.MachineId = data.MachineId;
             m.SpawnCode = data.SpawnCode;
@@ -172,7 +173,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
         }
         else
         {
-            Logger.Error("RegisterGameServerDetails: could not find match with spawnId = "+data.SpawnId);
+            Logger.Error("RegisterGameServerDetails: could not find an unregistered match with spawnId = "+data.SpawnId+" and its spawn code");
         }
     }
 
@@ -241,7 +242,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
             return ;
         }
 
-        Match m = new Match(spawnTask.SpawnId, usersInMatch);
+        Match m = new Match(spawnTask.SpawnId, usersInMatch) { SpawnCode = spawnTask.SpawnCode };
         matches.Add(m.SpawnId, m);
         if (GamesUnderwayChanged != null)
             GamesUnderwayChanged(matches.Count);
@@ -333,18 +334,18 @@ public class CustomMatchmaker : ServerModuleBehaviour
                     int dif = playersWaiting1[i + 1].Elo - playersWaiting1[i].Elo;
                     if (dif < minDiff)
                     {
-                        bestMmp1 = playersWaiting1[i + 1];
-                        bestMmp2 = playersWaiting1[i];                        
-                        if (!bestMmp1.Peer.IsConnected)
+                        if (!playersWaiting1[i + 1].Peer.IsConnected)
                         {
                             playersWaiting1.RemoveAt(i + 1);
                             continue;
                         }
-                        else if (!bestMmp2.Peer.IsConnected)
+                        else if (!playersWaiting1[i].Peer.IsConnected)
                         {
                             playersWaiting1.RemoveAt(i);
                             continue;
                         }                       
+                        bestMmp1 = playersWaiting1[i + 1];
+                        bestMmp2 = playersWaiting1[i];                        
                         minDiff = dif;
                     }
                 }
@@ -388,18 +389,18 @@ public class CustomMatchmaker : ServerModuleBehaviour
                     int dif = playersWaiting9[i + 1].Elo - playersWaiting9[i].Elo;
                     if (dif < minDiff)
                     {
-                        bestMmp1 = playersWaiting9[i + 1];
-                        bestMmp2 = playersWaiting9[i];
-                        if (!bestMmp1.Peer.IsConnected)
+                        if (!playersWaiting9[i + 1].Peer.IsConnected)
                         {
                             playersWaiting9.RemoveAt(i + 1);
                             continue;
                         }
-                        else if (!bestMmp2.Peer.IsConnected)
+                        else if (!playersWaiting9[i].Peer.IsConnected)
                         {
                             playersWaiting9.RemoveAt(i);
                             continue;
                         }
+                        bestMmp1 = playersWaiting9[i + 1];
+                        bestMmp2 = playersWaiting9[i];
                         minDiff = dif;
                     }
                 }
@@ -442,18 +443,18 @@ public class CustomMatchmaker : ServerModuleBehaviour
                     int dif = playersWaiting18[i + 1].Elo - playersWaiting18[i].Elo;
                     if (dif < minDiff)
                     {
-                        bestMmp1 = playersWaiting18[i + 1];
-                        bestMmp2 = playersWaiting18[i];
-                        if (!bestMmp1.Peer.IsConnected)
+                        if (!playersWaiting18[i + 1].Peer.IsConnected)
                         {
                             playersWaiting18.RemoveAt(i + 1);
                             continue;
                         }
-                        else if (!bestMmp2.Peer.IsConnected)
+                        else if (!playersWaiting18[i].Peer.IsConnected)
                         {
                             playersWaiting18.RemoveAt(i);
                             continue;
                         }                        
+                        bestMmp1 = playersWaiting18[i + 1];
+                        bestMmp2 = playersWaiting18[i];
                         minDiff = dif;
                     }
                 }
@@ -724,7 +725,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
             return false;
         }
 
-        Match m = new Match(spawnTask.SpawnId, usersInMatch);
+        Match m = new Match(spawnTask.SpawnId, usersInMatch) { SpawnCode = spawnTask.SpawnCode };
         matches.Add(m.SpawnId, m);
         if (GamesUnderwayChanged != null)
             GamesUnderwayChanged(matches.Count);
@@ -743,7 +744,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
             return false;
         }
 
-        Match m = new Match(spawnTask.SpawnId, usersInMatch);
+        Match m = new Match(spawnTask.SpawnId, usersInMatch) { SpawnCode = spawnTask.SpawnCode };
         matches.Add(m.SpawnId, m);
         if (GamesUnderwayChanged != null)
             GamesUnderwayChanged(matches.Count);
@@ -762,7 +763,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
             return false;
         }
 
-        Match m = new Match(spawnTask.SpawnId, usersInMatch);
+        Match m = new Match(spawnTask.SpawnId, usersInMatch) { SpawnCode = spawnTask.SpawnCode };
         matches.Add(m.SpawnId, m);
         if (GamesUnderwayChanged != null)
             GamesUnderwayChanged(matches.Count);

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using Barebones.Networking;
 
 /// <summary>
-/// A match the matchmaker spawned a game server for: its players and, once the game server has
-/// registered, where to reach it.
+/// A match the matchmaker spawned a game server for: its players, the spawn code the game server
+/// registers with and, once it has registered, its connection and where to reach it.
 /// </summary>
 public class Match
 {
@@ -14,6 +15,7 @@ public class Match
     public int GamePort;
     public MatchType Type;
     public QueueType QueueType;
+    public IPeer GameServerPeer;
 
     public Match(int spawnId, List<MatchmakerPlayer> players)
     {

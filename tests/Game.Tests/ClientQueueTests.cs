@@ -1,3 +1,4 @@
+using Barebones.MasterServer;
 using Barebones.Networking;
 using UnityEngine;
 using UnityEngine.UI;
@@ -62,7 +63,10 @@ public class ClientQueueTests
             Master.Until(() => Master.Spawns().Count == 1);
             Assert.Equal("9", Master.Spawns()[0][CustomSpawner.POCET_JAMIEK]);
 
-            using (var server = new Player())
+            // The master shares this process, where the game's scene would replace the master's
+            // scene: the client leaves the game server's details unread (MatchTests joins games).
+            Msf.Client.Connection.SetHandler((short)MatchmakingMessages.NotifyGameServerDetails, message => { });
+            using (var server = QueueTests.GameServer(Master.Spawns()[0], MatchType.Duel))
             {
                 server.Socket.SendMessage((short)MatchmakingMessages.NotifyOfGameCompletion, new GameServerMatchCompletionPacket
                     { SpawnId = int.Parse(Master.Spawns()[0]["msfSpawnId"]), Success = true, Winner = "cAnn" });

@@ -11,8 +11,11 @@ using Xunit;
 [Collection("master")]
 public class QueueTests
 {
+    private readonly Master master;
+
     public QueueTests(Master master)
     {
+        this.master = master;
         Master.ClearDatabase();
         Master.RecordSpawns();
     }
@@ -31,7 +34,7 @@ public class QueueTests
     }
 
     /// <summary>Registers as the spawned game server, as it does once it is up.</summary>
-    private static Player GameServer(Dictionary<string, string> spawn, MatchType type)
+    internal static Player GameServer(Dictionary<string, string> spawn, MatchType type)
     {
         var server = new Player();
         server.Socket.SendMessage((short)MatchmakingMessages.NotifyGameServerDetails, new GameServerMatchDetailsPacket
@@ -105,6 +108,37 @@ public class QueueTests
                 Leave(eve);
                 Leave(fay);
             }
+        }
+    }
+
+    [Fact]
+    public void ANearerPairWithADisconnectedPlayerGivesWayToTheNearestConnectedPair()
+    {
+        var matchmaker = master.Module<CustomMatchmaker>();
+        matchmaker.PlayersPerMatch = 10;
+        try
+        {
+            Queued("Cid", 1300).Dispose();
+            Master.Until(() => !master.Module<CustomAuthModule>().IsUserLoggedIn("Cid"));
+            using (var ann = Queued("Ann", 1000))
+            using (var ben = Queued("Ben", 1100))
+            using (var dan = Queued("Dan", 1310))
+            {
+                matchmaker.PlayersPerMatch = 2;
+                Master.Until(() => Master.Spawns().Count == 1);
+                using (GameServer(Master.Spawns()[0], MatchType.Duel))
+                {
+                    Details(ann);
+                    Details(ben);
+                    Master.Frames(20);
+                    Assert.Empty(dan.Pushed);
+                }
+                Leave(dan);
+            }
+        }
+        finally
+        {
+            matchmaker.PlayersPerMatch = 2;
         }
     }
 
