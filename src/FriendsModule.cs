@@ -91,6 +91,11 @@ public class FriendsModule : ServerModuleBehaviour
             message.Respond(ResponseStatus.Error);
             return;
         }
+        if (!IsSentBy(message, packet.Friend2))
+        {
+            message.Respond("You are not logged in as " + packet.Friend2, ResponseStatus.Unauthorized);
+            return;
+        }
         Database.RemoveRequest(packet.Friend1, packet.Friend2, (status) =>
         {
             if (status == ResponseStatus.Error)
@@ -118,6 +123,11 @@ public class FriendsModule : ServerModuleBehaviour
         {
             Logger.Error("packet or friend/s are NULL or empty");
             message.Respond(ResponseStatus.Error);
+            return;
+        }
+        if (!IsSentBy(message, packet.Friend2))
+        {
+            message.Respond("You are not logged in as " + packet.Friend2, ResponseStatus.Unauthorized);
             return;
         }
 
@@ -209,6 +219,11 @@ public class FriendsModule : ServerModuleBehaviour
             message.Respond(ResponseStatus.Error);
             return;
         }
+        if (!IsSentBy(message, packet.Friend1))
+        {
+            message.Respond("You are not logged in as " + packet.Friend1, ResponseStatus.Unauthorized);
+            return;
+        }
 
         // 1. zisti ci aspon jeden je nepresahol pocet pozvani ako FROM
 
@@ -295,6 +310,11 @@ public class FriendsModule : ServerModuleBehaviour
     {
         LobbyInvitePacket packet = message.Deserialize(new LobbyInvitePacket());
 
+        if (!IsSentBy(message, packet.UserFrom))
+        {
+            message.Respond("You are not logged in as " + packet.UserFrom, ResponseStatus.Unauthorized);
+            return;
+        }
         if (authModule.IsUserLoggedIn(packet.UserTo))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_PARTY_INVITE, packet);
@@ -313,6 +333,11 @@ public class FriendsModule : ServerModuleBehaviour
     {
         ChallengePacket packet = message.Deserialize(new ChallengePacket());
 
+        if (!IsSentBy(message, packet.UserFrom))
+        {
+            message.Respond("You are not logged in as " + packet.UserFrom, ResponseStatus.Unauthorized);
+            return;
+        }
         if (authModule.IsUserLoggedIn(packet.UserTo))
         {
             // poslem packet a informaciu klientovi koho chce pozvat, ten si otvori okno a caka
@@ -340,6 +365,11 @@ public class FriendsModule : ServerModuleBehaviour
             return;
         }
 
+        if (!IsSentBy(message, packet.UserFrom))
+        {
+            message.Respond("You are not logged in as " + packet.UserFrom, ResponseStatus.Unauthorized);
+            return;
+        }
         if (authModule.IsUserLoggedIn(packet.UserTo))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_CANCEL, packet);
@@ -359,6 +389,11 @@ public class FriendsModule : ServerModuleBehaviour
             return;
         }
 
+        if (!IsSentBy(message, packet.UserTo))
+        {
+            message.Respond("You are not logged in as " + packet.UserTo, ResponseStatus.Unauthorized);
+            return;
+        }
         if (authModule.IsUserLoggedIn(packet.UserFrom))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT, packet.UserTo);
@@ -388,6 +423,11 @@ public class FriendsModule : ServerModuleBehaviour
             return;
         }
 
+        if (!IsSentBy(message, packet.UserTo))
+        {
+            message.Respond("You are not logged in as " + packet.UserTo, ResponseStatus.Unauthorized);
+            return;
+        }
         if (authModule.IsUserLoggedIn(packet.UserFrom))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_DECLINE, packet.UserTo);
@@ -408,6 +448,11 @@ public class FriendsModule : ServerModuleBehaviour
         {
             Logger.Error("packet or friend/s are NULL or empty");
             message.Respond(ResponseStatus.Error);
+            return;
+        }
+        if (!IsSentBy(message, packet.Friend1))
+        {
+            message.Respond("You are not logged in as " + packet.Friend1, ResponseStatus.Unauthorized);
             return;
         }
         Database.RemoveFriends(packet.Friend1, packet.Friend2, (status) =>
@@ -444,6 +489,11 @@ public class FriendsModule : ServerModuleBehaviour
     {
         string user = message.AsString();
 
+        if (!IsSentBy(message, user))
+        {
+            message.Respond("You are not logged in as " + user, ResponseStatus.Unauthorized);
+            return;
+        }
         Database.GetFriendRequests(user, (requests) =>
         {
             if (requests == null)
@@ -475,6 +525,11 @@ public class FriendsModule : ServerModuleBehaviour
     {
         string user = message.AsString();
 
+        if (!IsSentBy(message, user))
+        {
+            message.Respond("You are not logged in as " + user, ResponseStatus.Unauthorized);
+            return;
+        }
         Database.GetFriends(user, (friends) =>
         {
             if (friends == null)
@@ -502,6 +557,11 @@ public class FriendsModule : ServerModuleBehaviour
     {
         var packet = message.Deserialize(new UserPacket());
 
+        if (!IsSentBy(message, packet.Username))
+        {
+            message.Respond("You are not logged in as " + packet.Username, ResponseStatus.Unauthorized);
+            return;
+        }
         authModule.GetLoggedInUser(packet.Username).Status = packet.Status;
 
         Database.GetFriends(packet.Username, friends =>
@@ -559,8 +619,17 @@ public class FriendsModule : ServerModuleBehaviour
                 return;
             }
 
-            NotifyAllFriendsStatus(account.Username, friends, FriendStatus.Online);
+            NotifyAllFriendsStatus(account.Username, friends, account.Status);
         });
+    }
+
+    /// <summary>
+    /// Whether the message comes from the peer logged in as this user
+    /// </summary>
+    private bool IsSentBy(IIncommingMessage message, string username)
+    {
+        var user = message.Peer.GetExtension<IUserExtension>();
+        return user != null && user.Username == username;
     }
 
     private void NotifyAllFriendsStatus(string user, List<string> friends, FriendStatus status)
