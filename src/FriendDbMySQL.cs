@@ -33,6 +33,7 @@ class FriendDbMySQL : IFriendsDatabase
                 if (count <= 0) {
                     myTrans.Rollback();
                     Logger.Error("Insert friend affected 0 or less rows");
+                    doneCallback.Invoke(ResponseStatus.Error);
                     return;
                 }
 
@@ -45,6 +46,7 @@ class FriendDbMySQL : IFriendsDatabase
                 if (count <= 0) {
                     myTrans.Rollback();
                     Logger.Error("Delete friend affected 0 or less rows");
+                    doneCallback.Invoke(ResponseStatus.Failed);
                     return;
                 }
 
@@ -61,6 +63,7 @@ class FriendDbMySQL : IFriendsDatabase
                     catch (MySqlException e2) {
                         Logger.Error(e2.ToString());
                     }
+                    doneCallback.Invoke(ResponseStatus.Failed);
                     return;
 
                 }
@@ -69,9 +72,11 @@ class FriendDbMySQL : IFriendsDatabase
                 }
                 catch (MySqlException e2) {
                     Logger.Error(e2.ToString());
+                    doneCallback.Invoke(ResponseStatus.Error);
                     return;
                 }
                 Logger.Error(e.ToString());    
+                doneCallback.Invoke(ResponseStatus.Error);
                 return;
             }
         }
@@ -131,6 +136,7 @@ class FriendDbMySQL : IFriendsDatabase
                 {
                     status = ResponseStatus.Error;
                     Logger.Error("MYSQL ExceptionNumber: " + e.Number + "\n" + e.StackTrace);
+                    doneCallback.Invoke(status);
                     return;
                 }
 

@@ -124,6 +124,27 @@ public class FriendsTests
     }
 
     [Fact]
+    public void AcceptingARequestOfAFriendAnswersThatTheyAreFriends()
+    {
+        using (var ann = Player.LogIn("Ann"))
+        using (var ben = Player.LogIn("Ben"))
+        {
+            ann.Request(Friends(MsgOperationCode.FRIENDS_SEND_REQUEST, "Ann", "Ben"));
+            ben.Request(Friends(MsgOperationCode.FRIENDS_SEND_REQUEST, "Ben", "Ann"));
+            ben.Request(Friends(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, "Ann", "Ben"));
+            Assert.Equal("You are already friends!",
+                ann.Request(Friends(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, "Ben", "Ann"), out var status).AsString());
+            Assert.Equal(ResponseStatus.Failed, status);
+
+            ann.Request(Friends(MsgOperationCode.FRIENDS_SEND_REQUEST, "Ann", "Ben"));
+            Assert.Equal("You are already friends!",
+                ben.Request(Friends(MsgOperationCode.FRIENDS_ACCEPT_REQUEST, "Ann", "Ben"), out status).AsString());
+            Assert.Equal(ResponseStatus.Failed, status);
+            Assert.Equal(1L, Master.Sql("SELECT COUNT(*) FROM friends"));
+        }
+    }
+
+    [Fact]
     public void FriendsHearOfLoginStatusChangesAndLogout()
     {
         Master.Sql("INSERT INTO users (username) VALUES ('Lea'), ('Max')");
