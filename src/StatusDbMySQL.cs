@@ -36,6 +36,7 @@ public class StatusDbMySQL : IStatusDatabase
                 if (!reader.HasRows)
                 {
                     Logs.Error("Tried to get status of server, but query returns 0 rows");
+                    callback.Invoke(serverStatus);
                     return;
                 }
 

@@ -46,6 +46,20 @@ public class LoginTests
     }
 
     [Fact]
+    public void WithoutAStatusRowPlayersAreLetIn()
+    {
+        Master.Sql("DELETE FROM status");
+        try
+        {
+            using (Player.LogIn("Dora")) { }
+        }
+        finally
+        {
+            Master.Sql("INSERT INTO status (status) VALUES (0)");
+        }
+    }
+
+    [Fact]
     public void GameServersLogInAsGuests()
     {
         using (var server = new Player())
