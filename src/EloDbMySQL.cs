@@ -165,14 +165,11 @@ internal class EloDbMySQL : IEloDatabase {
             using(MySqlCommand command = new MySqlCommand()) {
                 connection.Open();
                 command.Connection = connection;
-                // The rank comes from a MySQL session variable counted up once per row in sort
-                // order. Both statements run in one command, so the connection string must allow
-                // user variables, or the connector reads @row_number as a missing parameter.
-                // Players with equal ratings still get consecutive distinct ranks.
-                command.CommandText = "SET @row_number = 0;" +
-                "SELECT(@row_number:= @row_number + 1) AS rank, username, elo1 " +
+                // The rank is the row's number in rating order, counted by the server after the
+                // sort. Players with equal ratings still get consecutive distinct ranks.
+                command.CommandText = "SELECT ROW_NUMBER() OVER (ORDER BY elo1 DESC) AS `rank`, username, elo1 " +
                 "FROM users " +
-                "ORDER BY elo1 DESC LIMIT 10; ";
+                "ORDER BY `rank` LIMIT 10; ";
 
                 MySqlDataReader reader = command.ExecuteReader();
                 // An empty users table ends the method here without invoking the callback.
@@ -194,15 +191,11 @@ internal class EloDbMySQL : IEloDatabase {
 
                 reader.Close();
 
-                // The counter is reset again because the session variable persists on this
-                // connection; without the SET the ranks would continue from the top-ten query's
-                // last value. The inner query ranks every user and the outer one keeps just the
-                // caller's row, so a caller in 57th place gets rank 57.
-                command.CommandText = "SET @row_number = 0;" +
-                "SELECT* FROM " +
-                "(SELECT (@row_number:= @row_number + 1) AS rank, username, elo1 " +
-                "FROM users " +
-                "ORDER BY elo1 DESC) as subselect " +
+                // The inner query ranks every user and the outer one keeps just the caller's row,
+                // so a caller in 57th place gets rank 57.
+                command.CommandText = "SELECT* FROM " +
+                "(SELECT ROW_NUMBER() OVER (ORDER BY elo1 DESC) AS `rank`, username, elo1 " +
+                "FROM users) as subselect " +
                 "where subselect.username = @username;";
 
                 // Clearing leaves the reused command with exactly the one parameter this query
@@ -240,10 +233,9 @@ internal class EloDbMySQL : IEloDatabase {
             {
                 connection.Open();
                 command.Connection = connection;
-                command.CommandText = "SET @row_number = 0;" +
-                "SELECT(@row_number:= @row_number + 1) AS rank, username, elo18 " +
+                command.CommandText = "SELECT ROW_NUMBER() OVER (ORDER BY elo18 DESC) AS `rank`, username, elo18 " +
                 "FROM users " +
-                "ORDER BY elo18 DESC LIMIT 10; ";
+                "ORDER BY `rank` LIMIT 10; ";
 
                 MySqlDataReader reader = command.ExecuteReader();
                 if (!reader.HasRows) {
@@ -263,13 +255,10 @@ internal class EloDbMySQL : IEloDatabase {
 
                 reader.Close();
 
-                // Reset before ranking the whole table, for the same reason as in the one-hole
-                // version.
-                command.CommandText = "SET @row_number = 0;" +
-                "SELECT* FROM " +
-                "(SELECT (@row_number:= @row_number + 1) AS rank, username, elo18 " +
-                "FROM users " +
-                "ORDER BY elo18 DESC) as subselect " +
+                // Ranks the whole table, as in the one-hole version.
+                command.CommandText = "SELECT* FROM " +
+                "(SELECT ROW_NUMBER() OVER (ORDER BY elo18 DESC) AS `rank`, username, elo18 " +
+                "FROM users) as subselect " +
                 "where subselect.username = @username;";
 
                 command.Parameters.Clear();
@@ -304,10 +293,9 @@ internal class EloDbMySQL : IEloDatabase {
             {
                 connection.Open();
                 command.Connection = connection;
-                command.CommandText = "SET @row_number = 0;" +
-                "SELECT(@row_number:= @row_number + 1) AS rank, username, elo9 " +
+                command.CommandText = "SELECT ROW_NUMBER() OVER (ORDER BY elo9 DESC) AS `rank`, username, elo9 " +
                 "FROM users " +
-                "ORDER BY elo9 DESC LIMIT 10; ";
+                "ORDER BY `rank` LIMIT 10; ";
 
                 MySqlDataReader reader = command.ExecuteReader();
                 if (!reader.HasRows) {
@@ -327,11 +315,9 @@ internal class EloDbMySQL : IEloDatabase {
 
                 reader.Close();
 
-                command.CommandText = "SET @row_number = 0;" +
-                "SELECT* FROM " +
-                "(SELECT (@row_number:= @row_number + 1) AS rank, username, elo9 " +
-                "FROM users " +
-                "ORDER BY elo9 DESC) as subselect " +
+                command.CommandText = "SELECT* FROM " +
+                "(SELECT ROW_NUMBER() OVER (ORDER BY elo9 DESC) AS `rank`, username, elo9 " +
+                "FROM users) as subselect " +
                 "where subselect.username = @username;";
 
                 command.Parameters.Clear();

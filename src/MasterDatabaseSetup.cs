@@ -1,7 +1,6 @@
 /*
  * Builds the master server's database accessors from the connection string and registers them
- * with the framework, so the modules find them when the master starts. The connection string
- * must carry "Allow User Variables=True" for the leaderboard queries.
+ * with the framework, so the modules find them when the master starts.
  */
 using Barebones.MasterServer;
 using UnityEngine;
