@@ -98,13 +98,13 @@ public class UnetNetworkManager : NetworkManager {
     /// </summary>
     public void HostConnect(int port) {
         bool connected=false;
-        // Retries until StartHost stops throwing UnityException, moving up one port each time. For
-        // example, if 5000 fails once, hosting ends on 5001.
+        // Retries until StartHost starts a host (it returns null when the port cannot be listened
+        // on), moving up one port each time. For example, if 5000 fails once, hosting ends on 5001.
         while (connected==false) {
             try {
                 networkPort = port;
                 Logger.Info("NetworkManager HostConnect " + port);
-                StartHost();
+                if (StartHost() == null) throw new UnityException("StartHost failed on port " + port);
                 connected = true;
             } catch(UnityException e) {
                 Logger.Error($"Error while connecting host, old port: {networkPort}, new port: {networkPort + 1} \n{e.StackTrace}");

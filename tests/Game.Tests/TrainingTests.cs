@@ -74,6 +74,19 @@ public class TrainingTests
     }
 
     [Fact]
+    public void ATrainingWhosePortIsTakenHostsOnTheNextPort()
+    {
+        var taken = new TcpListener(IPAddress.Loopback, 5000);
+        try { taken.Start(); } catch (SocketException) { } // another program has it already
+        try
+        {
+            using (Training.Create())
+                Assert.NotEqual(5000, UnetNetworkManager.sSingleton.networkPort);
+        }
+        finally { taken.Stop(); }
+    }
+
+    [Fact]
     public void TheButtonsAimAndShootAndTheStrokeCounterAndScoreRowGrow()
     {
         using (Training.Create(controls: 1))

@@ -24,23 +24,26 @@ namespace UnityEngine.Networking
         static int nextConnectionId = 1, nextNetId = 1;
         static readonly ConcurrentQueue<Action> mainThread = new ConcurrentQueue<Action>();
 
-        public void StartHost()
+        // As in UNET, a port that cannot be listened on is logged and StartHost returns null.
+        public NetworkClient StartHost()
         {
-            StartServer();
+            if (!StartServer()) return null;
             var conn = NetworkServer.localConnection = new NetworkConnection(0);
             NetworkServer.connections.Add(conn);
             OnServerConnect(conn);
             OnClientConnect(conn);
+            return new NetworkClient();
         }
 
-        void StartServer()
+        bool StartServer()
         {
             var listener = new TcpListener(IPAddress.Loopback, networkPort);
             try { listener.Start(); }
-            catch (SocketException e) { throw new UnityException("Cannot listen on port " + networkPort + ": " + e.Message); }
+            catch (SocketException e) { Debug.LogError("StartServer listen failed on port " + networkPort + ": " + e.Message); return false; }
             NetworkServer.listener = listener;
             HookFrames();
             Run(() => { while (true) { var socket = listener.AcceptTcpClient(); Post(() => ServerAccepted(listener, socket)); } });
+            return true;
         }
 
         public void StartClient()

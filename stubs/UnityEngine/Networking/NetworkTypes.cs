@@ -1,4 +1,4 @@
-// Stand-in for Unity's UNET networking layer: attributes, sync list, identity, connection, the static server/client-scene state and NetworkBehaviour.
+// Stand-in for Unity's UNET networking layer: attributes, sync list, identity, client, connection, the static server/client-scene state and NetworkBehaviour.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -44,6 +44,9 @@ namespace UnityEngine.Networking
         internal NetworkConnection owner;
         internal static readonly Dictionary<int, NetworkIdentity> spawned = new Dictionary<int, NetworkIdentity>();
     }
+
+    // The local client StartHost returns.
+    public class NetworkClient { }
 
     public class NetworkConnection
     {
