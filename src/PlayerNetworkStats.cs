@@ -573,7 +573,8 @@ public partial class PlayerNetworkStats : NetworkBehaviour
 
     void OnDestroy()
     {
-        Destroy(playerScoreBoard);
+        if (playerScoreBoard != null)
+            Destroy(playerScoreBoard.gameObject);
     }
 
     #endregion COMMANDS

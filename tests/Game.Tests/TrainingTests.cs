@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Barebones.MasterServer;
 using UnityEngine;
 using Xunit;
@@ -84,6 +85,24 @@ public class TrainingTests
                 Assert.NotEqual(5000, UnetNetworkManager.sSingleton.networkPort);
         }
         finally { taken.Stop(); }
+    }
+
+    [Fact]
+    public void APlayerWhoLeavesTheHostTakesItsScoreRowAlong()
+    {
+        using (Training.Create())
+        {
+            var rows = Commands.Find(Gui + "ScoreRows").transform;
+            using (var other = new TcpClient("127.0.0.1", UnetNetworkManager.sSingleton.networkPort))
+            {
+                // Ready in the host's scene, then what its player commands when it starts.
+                other.GetStream().Write(Encoding.UTF8.GetBytes("ready\ncmd PlayerNetworkStats CmdPlayerNameUpdate kbx\n"
+                    + "cmd PlayerNetworkStats CmdStrokeListCreate\ncmd PlayerNetworkStats CmdScoreListCreate\n"));
+                Master.Until(() => rows.childCount == 2);
+            }
+            Master.Until(() => rows.childCount == 1);
+            Assert.Equal("Player", rows.GetChild(0).GetComponent<ScoreBoardElement>().usernameText.text);
+        }
     }
 
     [Fact]
