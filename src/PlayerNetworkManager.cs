@@ -653,8 +653,12 @@ public class PlayerNetworkManager : NetworkBehaviour
     }
 
     #region Server Command
+    // A client's ball picks up fruits: the server removes a fruit, never another's player or the course.
     [Command]
     public void CmdDestroyObject(GameObject go) {
+        if (go.tag != "Fruit") {
+            return;
+        }
         NetworkServer.Destroy(go);
     }
     #endregion
