@@ -464,8 +464,10 @@ public class PlayerNetworkManager : NetworkBehaviour
             actualSpectIndex = 0;
         }
 
-        spectatedPlayer.playerNetworkStats.SetSpectated(false);
-        spectatedPlayer.playerCamera.gameObject.SetActive(false);
+        if (spectatedPlayer != null) {
+            spectatedPlayer.playerNetworkStats.SetSpectated(false);
+            spectatedPlayer.playerCamera.gameObject.SetActive(false);
+        }
 
         spectatedPlayer = playersToSpectate[actualSpectIndex].GetComponent<PlayerNetworkManager>();
         spectatedPlayer.playerNetworkStats.SetSpectated(true);
@@ -496,8 +498,11 @@ public class PlayerNetworkManager : NetworkBehaviour
             actualSpectIndex = playersToSpectate.Count - 1;
         }
 
-        spectatedPlayer.playerNetworkStats.SetSpectated(false);
-        spectatedPlayer.playerCamera.gameObject.SetActive(false);
+        if (spectatedPlayer != null)
+        {
+            spectatedPlayer.playerNetworkStats.SetSpectated(false);
+            spectatedPlayer.playerCamera.gameObject.SetActive(false);
+        }
 
         spectatedPlayer = playersToSpectate[actualSpectIndex].GetComponent<PlayerNetworkManager>();
         spectatedPlayer.playerNetworkStats.SetSpectated(true);
