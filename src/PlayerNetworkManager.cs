@@ -610,7 +610,7 @@ public class PlayerNetworkManager : NetworkBehaviour
         GUIReferences.mainMenuEndButton.onClick.AddListener(MSFClientController.singleton.GameEndButtonClick);
       
         GUIReferences.panelManager.ShowWindowFade(GUIReferences.endGamePanel);
-        GUIReferences.bestEndText.text = CheckBestStrokes(strokes, completedHoles).ToString();
+        GUIReferences.bestEndText.text = CheckBestStrokes(strokes, completedHoles, disconnect).ToString();
         GUIReferences.strokesEndText.text = strokes.ToString();
         GUIReferences.fruitsEndText.text = fruits.ToString() + " + " + bonusFruits.ToString() + " (" + (fruits + bonusFruits) + ")";
 
@@ -629,13 +629,14 @@ public class PlayerNetworkManager : NetworkBehaviour
         CurrencyManager.instance.AddFruits(fruits);
     }
 
-    int CheckBestStrokes(int strokes, int completedHoles) {
+    // A game cut short (the opponent left) keeps the course's best as it was.
+    int CheckBestStrokes(int strokes, int completedHoles, bool disconnect) {
         int bestStrokes = -1;
         int actualRound = MapManager.singleton.currentlySelectedMap + 1;
         if (PlayerPrefs.HasKey(PlayerPrefsConstants.BEST_STROKES_LEVEL + actualRound))
         {
             bestStrokes = PlayerPrefs.GetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + actualRound);
-            if (strokes < bestStrokes)
+            if (strokes < bestStrokes && !disconnect)
             {
                 if (completedHoles == 18) {
                     ReklamySkript.instance.PosliSkore(strokes, actualRound);
@@ -645,7 +646,7 @@ public class PlayerNetworkManager : NetworkBehaviour
                 return strokes;
             }
         }
-        else
+        else if (!disconnect)
         {
             if (completedHoles == 18) {
                 ReklamySkript.instance.PosliSkore(strokes, actualRound);
