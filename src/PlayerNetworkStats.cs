@@ -112,8 +112,8 @@ public partial class PlayerNetworkStats : NetworkBehaviour
 
     private void ResetStrokesOnActualLevel()
     {
+        totalStrokes[18] -= Mathf.Abs(totalStrokes[actualHoleIndex]);
         totalStrokes[actualHoleIndex] = 0;
-        totalStrokes[18] = 0;
         CmdUpdateStrokeOnIndex(actualHoleIndex, totalStrokes[actualHoleIndex]);
         CmdUpdateStrokeOnIndex(18, totalStrokes[18]);
 
@@ -311,10 +311,10 @@ public partial class PlayerNetworkStats : NetworkBehaviour
 
     private void ResetFruitsOnActualLevel()
     {
+        totalScore[18] -= totalScore[actualHoleIndex];
         totalScore[actualHoleIndex] = 0;
-        totalScore[18] = 0;
         CmdUpdateScoreOnActualLevel(0);
-        CmdUpdateScoreOnIndex(18, 0);
+        CmdUpdateScoreOnIndex(18, totalScore[18]);
 
         playerScoreBoard.SetScoreOnHoleIndex(actualHoleIndex, totalScore[actualHoleIndex]);
         playerScoreBoard.SetTotalScore(totalScore[18]);
