@@ -39,7 +39,7 @@ public class FlagaSkript : MonoBehaviour {
 				}
 				//vzdenost hraca od vlajky
 				float distance = Vector3.Distance(polohaHracov[i].position, new Vector3(transform.position.x, 0, transform.position.z));
-				if(distance < 40f) {
+				if(distance < prelomovaVzdialenost) {
 					hore = true;
 					break;
 				}

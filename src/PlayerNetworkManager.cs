@@ -541,6 +541,7 @@ public class PlayerNetworkManager : NetworkBehaviour
         }
         GUIReferences.HideScoreboard();
 
+        GUIReferences.mainMenuEndStarsButton.onClick.RemoveListener(MSFClientController.singleton.TrainingEndButtonClick);
         GUIReferences.mainMenuEndStarsButton.onClick.AddListener(MSFClientController.singleton.TrainingEndButtonClick);
 
         GUIReferences.panelManager.ShowWindowFade(GUIReferences.endGameStarsPanel);

@@ -75,7 +75,8 @@ public class PlayerSyncPosition : NetworkBehaviour
     void SyncPositionValues(Vector3 latestPos)
     {
         syncPos = latestPos;
-        syncPosList.Add(syncPos);
+        if (useHistoricalLerping && !isLocalPlayer)
+            syncPosList.Add(syncPos);
     }
 
     void OrdinaryLerping()
@@ -99,6 +100,8 @@ public class PlayerSyncPosition : NetworkBehaviour
             if (Vector3.Distance(ballTransform.position, syncPos) > snapTreshold)
             {
                 ballTransform.position = syncPos;
+                // The positions before the latest one are behind the ball now
+                syncPosList.RemoveRange(0, syncPosList.Count - 1);
             }
             else
             {

@@ -101,6 +101,7 @@ public class PlayerSyncRotation : NetworkBehaviour
     void OnPlayerRotSynced(Vector3 latestPlayerRot)
     {
         syncPlayerRotation = latestPlayerRot;
-        syncPlayerRotList.Add(syncPlayerRotation);
+        if (useHistoricalInterpolation && !isLocalPlayer)
+            syncPlayerRotList.Add(syncPlayerRotation);
     }
 }

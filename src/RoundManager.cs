@@ -416,7 +416,7 @@ public class RoundManager : NetworkBehaviour
                 {
                     Debug.Log("duel | challenge");
                     numberOfHolesCompleted = (winner.actualHoleIndex - startHole + 1);
-                    points = (isWinner? (int) duelWinReward : 0) + numberOfHolesCompleted;
+                    points = isWinner? (int) duelWinReward : 0;
                     points += (int)(numberOfHolesCompleted * duelHoleCompletedReward); //10 points za odohratu jamku
                     points = (int)(points * 1.3f);
                 }

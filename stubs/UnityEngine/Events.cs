@@ -23,6 +23,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls.Add(call);
+        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke() => Fire(d => ((UnityAction)d)());
     }
     [Serializable]
