@@ -132,6 +132,7 @@ public class Kamera3DMenu : MonoBehaviour {
         LastRot = transform.rotation;
 
         animator.enabled = false;
+        goingBack = false;
         goingToLobby = true;
     }
 
@@ -139,11 +140,13 @@ public class Kamera3DMenu : MonoBehaviour {
     {
         // The camera returns to the pose saved by the last Go call; if no Go call was made,
         // LastPos is still the origin.
+        goingToLobby = false;
         goingBack = true;
     }
 
     public void BackFromShopPoistion()
     {
+        goingToShop = false;
         goingBack = true;
     }
 
@@ -153,6 +156,7 @@ public class Kamera3DMenu : MonoBehaviour {
         LastRot = transform.rotation;
 
         animator.enabled = false;
+        goingBack = false;
         goingToShop = true;
     }
 

@@ -79,6 +79,7 @@ public class MapManager : MonoBehaviour
     void LoadHolePickerImages()
     {
         hole = 1;
+        StopCoroutine("LoadResource");
 
         LoadHoleButtonImg();
         LoadClipAsync();

@@ -165,6 +165,7 @@ public class MenuPanelManager : MonoBehaviour
         currentActivePanel.SetActive (false);
         // MainPanel is left active so the menu reopens on it the next time ShowMenu runs.
         MainPanel.SetActive (true);
+        currentActivePanel = MainPanel;
         MenuParent.SetActive (false);
     }
     
@@ -175,6 +176,7 @@ public class MenuPanelManager : MonoBehaviour
         HideAllWindows();
         currentActivePanel.SetActive (false);
         MainPanel.SetActive(true);
+        currentActivePanel = MainPanel;
     }
 
 

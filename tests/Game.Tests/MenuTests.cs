@@ -157,6 +157,22 @@ public class MenuTests : IDisposable
         Assert.Equal(map.ToLower(), Commands.Find(Menu + "Challenge/Window/Map").GetComponent<Image>().sprite.name);
     }
 
+    /// <summary>Another map chosen while the hole picker's images of the last one still load: the load starts again for it alone.</summary>
+    [Fact]
+    public void ChoosingAnotherMapWhileTheHoleImagesLoadLoadsThemOnce()
+    {
+        Client.Do("click " + Menu + "MainPanel/Play");
+        Client.Do("click " + Menu + "PlayPanel/Training");
+        PickMap("Map1");
+        PickMap("Map2");
+        Master.Frames(25);
+        Assert.DoesNotContain("MapManager", Client.Text("Canvas/Errors"));
+        PickMap("Map0");
+        Master.Frames(25);
+        Close(Menu + "Challenge", "Window/CloseButton");
+        Close(Menu + "PlayPanel");
+    }
+
     private static string[] Stars(int hole)
     {
         return Array.ConvertAll(Commands.Find(Menu + "HolePicker/Window/Hole" + hole + "/Stars").GetComponentsInChildren<Image>(false), i => i.sprite.name);
@@ -172,6 +188,23 @@ public class MenuTests : IDisposable
         MenuPanelManager.singleton.ShowMenu();
         Master.Until(() => Client.Shown(Menu + "FruitsAnimation(Clone)"));
         Assert.Equal("+10", Client.Text(Menu + "FruitsAnimation(Clone)/Text"));
+    }
+
+    /// <summary>Back from the shop while the menu camera still travels there: it comes back to where it was and its animator runs again.</summary>
+    [Fact]
+    public void BackFromTheShopBeforeTheCameraArrivesReturnsIt()
+    {
+        var camera = Kamera3DMenu.singleton;
+        var start = camera.transform.position;
+        camera.shopPointForCamera.position = start + new Vector3(10, 0, 0);
+        camera.rychlostPrePoziciu = 0.5f;
+        OpenShop(0);
+        Assert.False(camera.animator.enabled);
+        Close(Menu + "ShopPanel");
+        Master.Until(() => camera.animator.enabled, 5);
+        Assert.True(Vector3.Distance(start, camera.transform.position) < 0.1f);
+        camera.rychlostPrePoziciu = 0;
+        camera.shopPointForCamera.position = start;
     }
 
     /// <summary>The friends header's arrow: collapsed hides the friends and request lists, expanded shows only the ones holding rows.</summary>
@@ -235,5 +268,30 @@ public class MenuTests : IDisposable
             Assert.True(process.WaitForExit(30000));
             return output;
         }
+    }
+}
+
+/// <summary>Escape on the main panel after the menu came back to it from the play panel: the quit window.</summary>
+[Collection("training")]
+public class MenuEscapeTests
+{
+    [Fact]
+    public void EscapeAfterATrainingOrTheQueuesSwitchToTheMainPanelOpensTheQuitWindow()
+    {
+        using (Training.Create()) { }
+        EscapeOpensTheQuitWindow();
+        Client.Do("click Canvas/Menu/MainPanel/Play");
+        // As entering the ranked queue does.
+        MenuPanelManager.singleton.SwitchToMainPanel();
+        EscapeOpensTheQuitWindow();
+    }
+
+    private static void EscapeOpensTheQuitWindow()
+    {
+        Client.Do("key Escape");
+        Master.Frames(3);
+        Assert.True(Client.Shown("Canvas/Menu/Quit"));
+        Client.Do("click Canvas/Menu/Quit/Window/CloseButton");
+        Master.Frames(2);
     }
 }
