@@ -47,6 +47,7 @@ public class MusicPlayer : MonoBehaviour
         actualIndex = Random.Range(0,pocetPesniciek);
         nextClip = (AudioClip) Resources.Load("Music/music" + actualIndex);
         
+        isSwitching = true;
         SwitchClip();
         
     }
@@ -65,12 +66,6 @@ public class MusicPlayer : MonoBehaviour
         // Got to end, play new clip, and fade if the previous existed
         if (nextClip != null)
         {
-            if (audioSource.clip != null)
-            {
-                // If changing unload in the background previous clip
-                audioSource.clip.UnloadAudioData();
-            }
-
                 StartCoroutine("FadeSwitch");
         }
 
@@ -103,6 +98,12 @@ public class MusicPlayer : MonoBehaviour
             // is 0.75.
             audioSource.volume = (time - totalTime) / time;
             yield return null;
+        }
+
+        if (audioSource.clip != null)
+        {
+            // If changing unload in the background previous clip
+            audioSource.clip.UnloadAudioData();
         }
 
         // Swap audio
