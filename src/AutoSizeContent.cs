@@ -38,7 +38,7 @@ public class AutoSizeContent : MonoBehaviour
 
         }
 
-        if (trans.childCount == 1)
+        if (trans.childCount > 0)
             newSize -= spacing;
 
         newSize += padding;

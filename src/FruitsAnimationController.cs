@@ -37,7 +37,7 @@ public class FruitsAnimationController : MonoBehaviour {
         
         text.text += number;
 
-        int count = GetFruitsCount(number); 
+        int count = GetFruitsCount(Mathf.Abs(number)); 
         if(cam == null)
             cam = Camera.main;
   

@@ -1,7 +1,7 @@
 /*
  * Shows the preview ball in the shop, and ShopManager sets the texture and colour of the ball and
  * of its LineRenderer trail. Only the newest instance is kept: Awake destroys any earlier one and
- * takes the static slot, and OnDestroy clears that slot.
+ * takes the static slot, and OnDestroy clears that slot while it still holds this ball.
  */
 using UnityEngine;
 
@@ -48,6 +48,6 @@ public class Menu3DShopBall : MonoBehaviour
 
     void OnDestroy()
     {
-        ball = null;
+        if (ball == this) ball = null;
     }
 }

@@ -29,6 +29,7 @@ public class ReklamySkript : MonoBehaviour
         {
             Debug.Log("uz existuje instancia");
             Destroy(gameObject);
+            return;
         }
         RequestInterstitial();
     }
