@@ -592,6 +592,11 @@ public class MSFClientController : MonoBehaviour {
 
         Logger.Error("Failed to connect to game server");
         clientState = ClientState.FailedToConnectToGameServer;
+        if (gameServerSocket != null) {
+            gameServerSocket.Connected -= GoToStateConnectedToGameServer;
+            gameServerSocket.Disconnected -= GoToStateDisconnectedFromGameServer;
+            gameServerSocket.Disconnect();
+        }
         gameServerSocket = null;
 
         MenuPanelManager.singleton.ShowMenu();

@@ -106,6 +106,29 @@ public class TrainingTests
     }
 
     [Fact]
+    public void AGameServerThatComesUpOnlyAfterTheConnectTimedOutIsNotConnectedTo()
+    {
+        Training.Menu();
+        new Client().Dispose();
+        var listeners = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
+        foreach (var listener in listeners)
+            listener.Start();
+        var ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+        foreach (var listener in listeners)
+            listener.Stop();
+        MSFClientController.singleton.GoToStateConnectingToGameServer(new RoomAccessPacket { RoomIp = "127.0.0.1", AssignedPort = ports[0], RoomPort = ports[1] });
+        Client.Answer("Failed to connect to game server", "Close");
+
+        // The game server's socket opens now: the client that gave up does not connect to it.
+        var server = new TcpListener(IPAddress.Loopback, ports[0]);
+        server.Start();
+        System.Threading.Thread.Sleep(1000);
+        bool connected = server.Pending();
+        server.Stop();
+        Assert.False(connected);
+    }
+
+    [Fact]
     public void TheButtonsAimAndShootAndTheStrokeCounterAndScoreRowGrow()
     {
         using (Training.Create(controls: 1))
