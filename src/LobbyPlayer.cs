@@ -185,6 +185,6 @@ public class LobbyPlayer : MonoBehaviour
 
 	void OnDestroy()
 	{
-		LobbyPlayerList.singleton.RemoveUser(RawData.Username);
+		LobbyPlayerList.singleton.RemoveUser(RawData.Username, this);
 	}
 }

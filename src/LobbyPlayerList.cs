@@ -1,5 +1,6 @@
 using Barebones.MasterServer;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -60,6 +61,8 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 		// If its current player prefab (base player instance) display him on the last position
 		if (!isCurrentPlayer)
 		{
+			while (Users.Values.Any(user => user.transform.parent == playerList.GetChild(positionIndex)))
+				positionIndex++;
 			parent = playerList.GetChild(positionIndex);
 			positionIndex++;
 		}
@@ -258,9 +261,9 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 		MSFClientController.singleton.GoToStateConnectingToGameServer(access);
 	}
 
-	public void RemoveUser(string username)
+	public void RemoveUser(string username, LobbyPlayer view)
 	{
-		if (!Users.ContainsKey(username))
+		if (!Users.ContainsKey(username) || Users[username] != view)
 			return;
 
 		Users.Remove(username);
@@ -323,7 +326,7 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 		// view of the user is destroyed
 		Users.Remove(member.Username);
 		view.DestroyMe();
-		positionIndex--; //vrati index aby prisiel dalsi hrac na spravne miesto
+		positionIndex = Mathf.Min(positionIndex, view.transform.parent.GetSiblingIndex()); //vrati index aby prisiel dalsi hrac na spravne miesto
 
 		chat.OnPlayerLeft(member.Username);
 	}

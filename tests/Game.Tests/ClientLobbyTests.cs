@@ -102,6 +102,40 @@ public class ClientLobbyTests
     }
 
     [Fact]
+    public void AfterARejoinByInviteALeavingMemberGoesAndTheNextTakesHisFreedSpot()
+    {
+        using (var bob = Player.LogIn("cBob"))
+        using (var cid = Player.LogIn("cCid"))
+        using (var dan = Player.LogIn("cDan"))
+        using (Client.LogIn("cAnn"))
+        {
+            Client.Do("click " + Client.Menu + "MainPanel/Play");
+            Client.Do("click " + Client.Menu + "PlayPanel/Games/Create");
+            Client.Do("click " + Client.Menu + "CreateLobby/Window/Create");
+            Master.Until(() => Client.Shown(Lobby + "LobbyName") && Msf.Client.Lobbies.LastJoinedLobby != null);
+            var joined = Msf.Client.Lobbies.LastJoinedLobby;
+            int id = joined.Id;
+            var bobs = Join(bob, id);
+            Join(cid, id);
+            Master.Until(() => Client.Shown("SpawnPoints/Spot0/cBob") && Client.Shown("SpawnPoints/Spot1/cCid"));
+
+            bob.Request(MessageHelper.Create(MsgOperationCode.FRIENDS_PARTY_INVITE,
+                new LobbyInvitePacket { UserFrom = "cBob", UserTo = "cAnn", LobbyID = id, LobbyName = "cAnn" }));
+            Master.Until(() => Client.Shown("Canvas/Popup/Lobby"));
+            Client.Do("click Canvas/Popup/Accept");
+            Master.Until(() => Msf.Client.Lobbies.LastJoinedLobby != joined);
+            Master.Frames(3);
+
+            bobs.Leave();
+            Master.Until(() => !Client.Shown("SpawnPoints/Spot0/cBob"));
+            Join(dan, id);
+            Master.Until(() => Client.Shown("SpawnPoints/Spot0/cDan"));
+            Assert.True(Client.Shown("SpawnPoints/Spot1/cCid"));
+            Client.Do("click " + Lobby + "BackButton");
+        }
+    }
+
+    [Fact]
     public void AMemberAddedAsAFriendInTheLobbyJoinsTheFriendsListAndLosesTheAddButton()
     {
         using (var cid = Player.LogIn("cCid").Listen(MsgOperationCode.FRIENDS_SEND_REQUEST))
