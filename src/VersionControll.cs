@@ -1,3 +1,4 @@
+using System.Globalization;
 using Barebones.MasterServer;
 using Barebones.Networking;
 
@@ -20,6 +21,6 @@ public class VersionControll : ServerModuleBehaviour
 
     void HandleVersionCheck(IIncommingMessage message)
     {
-        message.Respond(version.ToString(), ResponseStatus.Success);
+        message.Respond(version.ToString(CultureInfo.InvariantCulture), ResponseStatus.Success);
     }
 }

@@ -56,6 +56,25 @@ public class ClientLoginTests
     }
 
     [Fact]
+    public void InACommaDecimalLocaleTheMastersVersionMatchesAndNoDialogOpens()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            using (Client.LogIn("cGus"))
+            {
+                Master.Frames(10);
+                Assert.Null(Client.Dialog);
+            }
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public void AnUnreachableMasterOffersRetryAndPlayOfflineWhichDisablesTheOnlineButtons()
     {
         using (Client.Start("cBen", Master.Port + 1))
