@@ -25,6 +25,7 @@ public class ServerListUI : MonoBehaviour
     public void Start()
     {
         instance = this;
+        Msf.Client.Connection.Connected += OnConnectedToMaster;
 
         if (createWindow == null)
             createWindow = MSFClientController.singleton.createWindow;

@@ -102,6 +102,29 @@ public class ClientLobbyTests
     }
 
     [Fact]
+    public void TheGameListOpenedOfflineFillsOnceTheClientIsOnline()
+    {
+        using (var bob = Player.LogIn("cBob"))
+        {
+            JoinedLobby lobby = null;
+            new MsfLobbiesClient(bob.Socket).CreateAndJoin("Classic", new Dictionary<string, string>
+            {
+                { MsfDictKeys.LobbyName, "glob" }, { CustomSpawner.LEVEL, "0" }, { CustomSpawner.IS_RANDOM, "False" }
+            }, (joined, error) => lobby = joined);
+            Master.Until(() => lobby != null);
+            Client.Offline();
+            Client.Do("click " + Client.Menu + "MainPanel/Play");
+            Client.Answer("No connection!", "Close");
+            Master.Frames(3);
+            using (Client.LogIn("cAnn"))
+            {
+                Master.Until(() => Client.Shown(Client.Menu + "PlayPanel/Games/List/glob"));
+                Client.Do("click " + Client.Menu + "PlayPanel/BackButton");
+            }
+        }
+    }
+
+    [Fact]
     public void AfterARejoinByInviteALeavingMemberGoesAndTheNextTakesHisFreedSpot()
     {
         using (var bob = Player.LogIn("cBob"))
