@@ -174,7 +174,7 @@ public class FriendElement : MonoBehaviour
         {
             selfIndex = transform.GetSiblingIndex();
             Transform listView = transform.parent;
-            selfIndex = selfIndex != 0 ? (selfIndex - 1) : selfIndex;
+            selfIndex--;
 
             while (selfIndex >= 0 && listView.GetChild(selfIndex).GetComponent<FriendElement>().username.CompareTo(username) > 0)
             {

@@ -138,8 +138,7 @@ public class LobbyPlayer : MonoBehaviour
 		masterIcon.SetActive(isMaster);
 
 		// toaster buttons for master
-		if (enableKick)
-			removePlayerButton.SetInteractable(enableKick);
+		removePlayerButton.SetInteractable(enableKick);
 	}
 
 	public void OnKickClick()

@@ -262,6 +262,7 @@ public class MSFClientController : MonoBehaviour {
                     OnEnableMainPanel.skript.PresmerujNaGoolePlayGames();
                     GoToStateLoggingIn();
                 }, true, "Retry", GoToStateLoggingIn));
+            return;
         }
 
         backgroundEnumerator = CoroutineUtils.StartWaiting(LoginTimeout, () => GoToStateFailedToLogIn("Login on server failed"));

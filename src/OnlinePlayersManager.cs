@@ -50,11 +50,13 @@ public class OnlinePlayersManager : MonoBehaviour
 			if (status != ResponseStatus.Success)
 			{
 				Debug.LogError(GetType() + " | Response from server was not success");
+				ShowLoading(false);
 				return;
 			}
 			if (response == null)
 			{
 				Debug.LogError(GetType() + " | Response from server was null");
+				ShowLoading(false);
 				return;
 			}
 			var userPackets = new System.Collections.Generic.List<UserPacket>().FromBytes(response.AsBytes());
@@ -89,7 +91,7 @@ public class OnlinePlayersManager : MonoBehaviour
 			{
 				var img = go.transform.GetChild(0).GetComponent<Image>();
 				var c = img.color;
-				c.a += 20;
+				c.a += 20 / 255f;
 				img.color = c;
 			}
 		}

@@ -183,6 +183,8 @@ public class PopupPanelManager : MonoBehaviour
 
     private void OnAcceptClick()
     {
+        if (data == null)
+            return;
         if (data.AcceptAction != null)
             data.AcceptAction();
         AfterClick();
@@ -190,6 +192,8 @@ public class PopupPanelManager : MonoBehaviour
 
     private void OnDeclineClick()
     {
+        if (data == null)
+            return;
         if (data.DeclineAction != null)
             data.DeclineAction();
         AfterClick();
@@ -197,6 +201,7 @@ public class PopupPanelManager : MonoBehaviour
 
     private void AfterClick()
     {
+        data = null;
         Close();
     }
 

@@ -161,7 +161,7 @@ public class StatisticsManager : MonoBehaviour
 				Image panelBackground = playerObject.GetComponent<Image>();
 				
 				Color tempColor = panelBackground.color;
-				tempColor.a += 20;
+				tempColor.a += 20 / 255f;
 				panelBackground.color = tempColor;
 			}
 
