@@ -188,17 +188,22 @@ public class GameServer : MonoBehaviour
         gameServerState = GameServerState.GameEnded;
         Logger.Info("Game ended, success: " + success + ", winner: " + winner + ", message: " + message);
         var endPacket = new GameEndPacket { Success = success, Winner = winner, Message = message };
-        foreach (var peer in clients)
-            peer.SendMessage(MessageHelper.Create(MsgOperationCode.GAME_SERVER_GAME_END, endPacket));
-        if (Msf.Connection.IsConnected)
+        // The players' results (RpcGameCompleted) left this frame on the game's connection, which keeps no order with
+        // this socket: a moment for them to arrive before the players are sent to the menu and the host stops.
+        StartCoroutine(CoroutineUtils.StartWaiting(1f, () =>
         {
-            var completion = new GameServerMatchCompletionPacket { SpawnId = details.SpawnId, Success = success, Winner = winner };
-            Msf.Connection.SendMessage(Msf.Create.Message((short)MatchmakingMessages.NotifyOfGameCompletion, completion));
-        }
-        if (GameEnded != null)
-            GameEnded();
-        // A moment for the messages to leave before the process quits.
-        StartCoroutine(CoroutineUtils.StartWaiting(1f, GoToState_Stop));
+            foreach (var peer in clients)
+                peer.SendMessage(MessageHelper.Create(MsgOperationCode.GAME_SERVER_GAME_END, endPacket));
+            if (Msf.Connection.IsConnected)
+            {
+                var completion = new GameServerMatchCompletionPacket { SpawnId = details.SpawnId, Success = success, Winner = winner };
+                Msf.Connection.SendMessage(Msf.Create.Message((short)MatchmakingMessages.NotifyOfGameCompletion, completion));
+            }
+            if (GameEnded != null)
+                GameEnded();
+        }));
+        // A moment more for the messages to leave before the process quits.
+        StartCoroutine(CoroutineUtils.StartWaiting(2f, GoToState_Stop));
     }
 
     void GoToState_DisconnectedFromMaster()

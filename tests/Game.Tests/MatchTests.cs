@@ -68,10 +68,12 @@ public class MatchTests
     {
         private readonly Process process;
         private readonly List<string> output = new List<string>();
+        /// <summary>The client's PlayerPrefs file.</summary>
+        public readonly string Prefs;
 
         public ClientProcess(string name)
         {
-            var prefs = Path.Combine(Path.GetTempPath(), "minigolf-test-" + name + ".prefs");
+            var prefs = Prefs = Path.Combine(Path.GetTempPath(), "minigolf-test-" + name + ".prefs");
             File.Delete(prefs);
             process = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "host"),
                 "client --master 127.0.0.1:" + Master.Port + " --name " + name + " --prefs " + prefs)
@@ -123,6 +125,9 @@ public class MatchTests
             Master.Until(() => (int)Master.Sql("SELECT total_games FROM users WHERE username = 'mBob'") == 1, 60);
             Assert.Equal(1015, Master.Sql("SELECT elo1 FROM users WHERE username = 'mAnn'"));
             Assert.Equal(985, Master.Sql("SELECT elo1 FROM users WHERE username = 'mBob'"));
+            // Both players' results came before the menu: the winner's fruits (100, and the win's 20 with 30 % on top) and
+            // the loser's best strokes on the course.
+            Master.Until(() => File.ReadAllText(ann.Prefs).Contains("fruits=126") && File.ReadAllText(bob.Prefs).Contains("bestStrokesLevel1=2"));
         }
     }
 
