@@ -91,11 +91,8 @@ public class FriendsModule : ServerModuleBehaviour
             message.Respond(ResponseStatus.Error);
             return;
         }
-        if (!IsSentBy(message, packet.Friend2))
-        {
-            message.Respond("You are not logged in as " + packet.Friend2, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.Friend2))
             return;
-        }
         Database.RemoveRequest(packet.Friend1, packet.Friend2, (status) =>
         {
             if (status == ResponseStatus.Error)
@@ -125,11 +122,8 @@ public class FriendsModule : ServerModuleBehaviour
             message.Respond(ResponseStatus.Error);
             return;
         }
-        if (!IsSentBy(message, packet.Friend2))
-        {
-            message.Respond("You are not logged in as " + packet.Friend2, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.Friend2))
             return;
-        }
 
         // zisti ci aspon jeden nemoze nahodou prijat dalsich friendov
 
@@ -219,11 +213,8 @@ public class FriendsModule : ServerModuleBehaviour
             message.Respond(ResponseStatus.Error);
             return;
         }
-        if (!IsSentBy(message, packet.Friend1))
-        {
-            message.Respond("You are not logged in as " + packet.Friend1, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.Friend1))
             return;
-        }
 
         // 1. zisti ci aspon jeden je nepresahol pocet pozvani ako FROM
 
@@ -310,11 +301,8 @@ public class FriendsModule : ServerModuleBehaviour
     {
         LobbyInvitePacket packet = message.Deserialize(new LobbyInvitePacket());
 
-        if (!IsSentBy(message, packet.UserFrom))
-        {
-            message.Respond("You are not logged in as " + packet.UserFrom, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.UserFrom))
             return;
-        }
         if (authModule.IsUserLoggedIn(packet.UserTo))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_PARTY_INVITE, packet);
@@ -333,11 +321,8 @@ public class FriendsModule : ServerModuleBehaviour
     {
         ChallengePacket packet = message.Deserialize(new ChallengePacket());
 
-        if (!IsSentBy(message, packet.UserFrom))
-        {
-            message.Respond("You are not logged in as " + packet.UserFrom, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.UserFrom))
             return;
-        }
         if (authModule.IsUserLoggedIn(packet.UserTo))
         {
             // poslem packet a informaciu klientovi koho chce pozvat, ten si otvori okno a caka
@@ -365,11 +350,8 @@ public class FriendsModule : ServerModuleBehaviour
             return;
         }
 
-        if (!IsSentBy(message, packet.UserFrom))
-        {
-            message.Respond("You are not logged in as " + packet.UserFrom, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.UserFrom))
             return;
-        }
         if (authModule.IsUserLoggedIn(packet.UserTo))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_CANCEL, packet);
@@ -389,11 +371,8 @@ public class FriendsModule : ServerModuleBehaviour
             return;
         }
 
-        if (!IsSentBy(message, packet.UserTo))
-        {
-            message.Respond("You are not logged in as " + packet.UserTo, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.UserTo))
             return;
-        }
         if (authModule.IsUserLoggedIn(packet.UserFrom))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT, packet.UserTo);
@@ -423,11 +402,8 @@ public class FriendsModule : ServerModuleBehaviour
             return;
         }
 
-        if (!IsSentBy(message, packet.UserTo))
-        {
-            message.Respond("You are not logged in as " + packet.UserTo, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.UserTo))
             return;
-        }
         if (authModule.IsUserLoggedIn(packet.UserFrom))
         {
             var response = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_DECLINE, packet.UserTo);
@@ -450,11 +426,8 @@ public class FriendsModule : ServerModuleBehaviour
             message.Respond(ResponseStatus.Error);
             return;
         }
-        if (!IsSentBy(message, packet.Friend1))
-        {
-            message.Respond("You are not logged in as " + packet.Friend1, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.Friend1))
             return;
-        }
         Database.RemoveFriends(packet.Friend1, packet.Friend2, (status) =>
         {
             if (status == ResponseStatus.Error)
@@ -489,11 +462,8 @@ public class FriendsModule : ServerModuleBehaviour
     {
         string user = message.AsString();
 
-        if (!IsSentBy(message, user))
-        {
-            message.Respond("You are not logged in as " + user, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, user))
             return;
-        }
         Database.GetFriendRequests(user, (requests) =>
         {
             if (requests == null)
@@ -525,11 +495,8 @@ public class FriendsModule : ServerModuleBehaviour
     {
         string user = message.AsString();
 
-        if (!IsSentBy(message, user))
-        {
-            message.Respond("You are not logged in as " + user, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, user))
             return;
-        }
         Database.GetFriends(user, (friends) =>
         {
             if (friends == null)
@@ -557,11 +524,8 @@ public class FriendsModule : ServerModuleBehaviour
     {
         var packet = message.Deserialize(new UserPacket());
 
-        if (!IsSentBy(message, packet.Username))
-        {
-            message.Respond("You are not logged in as " + packet.Username, ResponseStatus.Unauthorized);
+        if (RefuseUnlessSentBy(message, packet.Username))
             return;
-        }
         authModule.GetLoggedInUser(packet.Username).Status = packet.Status;
 
         Database.GetFriends(packet.Username, friends =>
@@ -624,12 +588,15 @@ public class FriendsModule : ServerModuleBehaviour
     }
 
     /// <summary>
-    /// Whether the message comes from the peer logged in as this user
+    /// Answers Unauthorized and returns true unless the message comes from the peer logged in as this user
     /// </summary>
-    private bool IsSentBy(IIncommingMessage message, string username)
+    private bool RefuseUnlessSentBy(IIncommingMessage message, string username)
     {
         var user = message.Peer.GetExtension<IUserExtension>();
-        return user != null && user.Username == username;
+        if (user != null && user.Username == username)
+            return false;
+        message.Respond("You are not logged in as " + username, ResponseStatus.Unauthorized);
+        return true;
     }
 
     private void NotifyAllFriendsStatus(string user, List<string> friends, FriendStatus status)
