@@ -26,14 +26,14 @@ public class Menu3DShopBall : MonoBehaviour
         ShopManager.singleton.SetupBall(this);
     }
 
-    public void SetTrailTexture(Texture text)
+    public void SetTrailTexture(Texture texture)
     {
-        lr.material.mainTexture = text;
+        lr.material.mainTexture = texture;
     }
 
-    public void SetBallTexture(Texture text)
+    public void SetBallTexture(Texture texture)
     {
-        gameObject.GetComponent<Renderer>().material.mainTexture = text;
+        gameObject.GetComponent<Renderer>().material.mainTexture = texture;
     }
 
     internal void SetBallColor(Color c)

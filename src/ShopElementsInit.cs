@@ -129,10 +129,10 @@ public class ShopElementsInit : MonoBehaviour
         if(isBall)
         {
             currentBall = this;
-            int siblingInex = transform.GetSiblingIndex();
-            LobbyInfo.SetBallIndex(siblingInex);
+            int siblingIndex = transform.GetSiblingIndex();
+            LobbyInfo.SetBallIndex(siblingIndex);
 
-            transform.parent.GetComponent<SideScrollView>().SelectItem(siblingInex);
+            transform.parent.GetComponent<SideScrollView>().SelectItem(siblingIndex);
 
             if(Menu3DShopBall.ball == null)
             {
@@ -146,10 +146,10 @@ public class ShopElementsInit : MonoBehaviour
         else
         {
             currentTrail = this;
-            int siblingInex = transform.GetSiblingIndex();
-            LobbyInfo.SetTrailIndex(siblingInex);
+            int siblingIndex = transform.GetSiblingIndex();
+            LobbyInfo.SetTrailIndex(siblingIndex);
 
-            transform.parent.GetComponent<SideScrollView>().SelectItem(siblingInex);
+            transform.parent.GetComponent<SideScrollView>().SelectItem(siblingIndex);
 
             if(Menu3DShopBall.ball == null)
             {
@@ -265,12 +265,12 @@ public class ShopElementsInit : MonoBehaviour
         }
 
         // The texture is chosen by the GameObject name here, not by the stringName field.
-        string stringName = this.name;
+        string objectName = this.name;
         Texture texture = null;
 
         //defaultBall, colorBallRed, colorBallBlue, colorBallGreen, colorBallPurple, colorBallYellow
-        if(stringName == "defaultBall" || stringName == "colorBallRed" || stringName == "colorBallBlue"
-            || stringName == "colorBallGreen" || stringName == "colorBallPurple" || stringName == "colorBallYellow")
+        if(objectName == "defaultBall" || objectName == "colorBallRed" || objectName == "colorBallBlue"
+            || objectName == "colorBallGreen" || objectName == "colorBallPurple" || objectName == "colorBallYellow")
         {
             // Plain-color balls get no texture, so only the color is applied.
             texture = null;
@@ -279,7 +279,7 @@ public class ShopElementsInit : MonoBehaviour
         {
             // Other balls load from Resources with a 0 suffix: a ball named X loads
             // playerTextures/X0, and a missing asset gives null.
-            texture = (Texture)Resources.Load("playerTextures/" + stringName + "0", typeof(Texture));
+            texture = (Texture)Resources.Load("playerTextures/" + objectName + "0", typeof(Texture));
         }
         
         return texture;
