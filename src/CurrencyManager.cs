@@ -71,13 +71,13 @@ public class CurrencyManager : MonoBehaviour
 
     public bool OdpocitajOvocie(int pocet)
     {
-        int prec = PlayerPrefs.GetInt(PlayerPrefsConstants.FRUITS, 0);
+        int balance = PlayerPrefs.GetInt(PlayerPrefsConstants.FRUITS, 0);
 
-        if (prec - pocet >= 0)
+        if (balance - pocet >= 0)
         {
-            prec -= pocet;
-            PlayerPrefs.SetInt(PlayerPrefsConstants.FRUITS, prec);
-            fruitsText.text = prec.ToString();
+            balance -= pocet;
+            PlayerPrefs.SetInt(PlayerPrefsConstants.FRUITS, balance);
+            fruitsText.text = balance.ToString();
             AnimateIfPossible(-pocet);
             return true;
         }

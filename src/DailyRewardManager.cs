@@ -21,10 +21,10 @@ public class DailyRewardManager : MonoBehaviour
         if (PlayerPrefs.HasKey(PlayerPrefsConstants.LAST_DAY))
         {
 
-            string key = PlayerPrefs.GetString(PlayerPrefsConstants.LAST_DAY);
+            string lastDay = PlayerPrefs.GetString(PlayerPrefsConstants.LAST_DAY);
 
 
-            var oldDate = Convert.ToDateTime(key);
+            var oldDate = Convert.ToDateTime(lastDay);
             var nowDate = DateTime.Now;
 
             var result = nowDate.Subtract(oldDate);
@@ -71,10 +71,10 @@ public class DailyRewardManager : MonoBehaviour
 
         int currency = PlayerPrefs.GetInt(PlayerPrefsConstants.FRUITS);
 
-        int x = progress;
-        if (x > 5) x = 5;
+        int day = progress;
+        if (day > 5) day = 5;
 
-        currency += rewards[x - 1];
+        currency += rewards[day - 1];
 
         PlayerPrefs.SetInt(PlayerPrefsConstants.FRUITS, currency);
 
