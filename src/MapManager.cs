@@ -82,7 +82,7 @@ public class MapManager : MonoBehaviour
         StopCoroutine("LoadResource");
 
         LoadHoleButtonImg();
-        LoadClipAsync();
+        LoadHoleSpriteAsync();
     }
 
     void LoadHoleButtonImg()
@@ -98,7 +98,7 @@ public class MapManager : MonoBehaviour
             holePickersBtn[i].GetComponent<Image>().sprite = sprite;
     }
 
-    void LoadClipAsync()
+    void LoadHoleSpriteAsync()
     {
         if (hole <= 19)
             StartCoroutine("LoadResource");
@@ -126,7 +126,7 @@ public class MapManager : MonoBehaviour
         }
 
         hole++;
-        LoadClipAsync();
+        LoadHoleSpriteAsync();
     }
 
     public void SetPocetJamiek(int pocet)
