@@ -48,8 +48,8 @@ public class CameraFollow : MonoBehaviour
     public void CameraRotation(float xvalue, float yvalue)
     {
 
-        float xValue = xvalue * Mathf.Deg2Rad * CameraSensitivityControl.GetSetnsitivity();
-        float yValue = yvalue * Mathf.Deg2Rad * CameraSensitivityControl.GetSetnsitivity();
+        float xValue = xvalue * Mathf.Deg2Rad * CameraSensitivityControl.GetSensitivity();
+        float yValue = yvalue * Mathf.Deg2Rad * CameraSensitivityControl.GetSensitivity();
 
         transform.RotateAround(ball.position, transform.up, -xValue);
         RotateYWithCheck(yValue);

@@ -34,7 +34,7 @@ public class CameraSensitivityControl : MonoBehaviour
         }
 
     }
-    public static float GetSetnsitivity()
+    public static float GetSensitivity()
     {
         return sensitivity / 10;
     }
