@@ -17,7 +17,7 @@ public class LeaderboardPacketTests
         };
 
         byte[] data = boards.Select(l => l as ISerializablePacket).ToBytes();
-        var response = new IncommingMessage(9, data, null);
+        var response = new IncommingMessage(MsgOperationCode.LEADERBOARD, data, null);
         var read = response.DeserializeList<LeaderboardPacket>(() => new LeaderboardPacket()).ToList();
 
         Assert.Equal(3, read.Count);
@@ -44,7 +44,7 @@ public class LeaderboardTests
             Master.Sql("INSERT INTO users SET username = @name, elo1 = @elo, elo9 = @elo9", ("@name", "p" + i), ("@elo", 2000 - i * 10), ("@elo9", 1000 + i));
         using (var caller = Player.LogIn("p12"))
         {
-            var reply = caller.Request(MessageHelper.Create((short)9, "p12"));
+            var reply = caller.Request(MessageHelper.Create(MsgOperationCode.LEADERBOARD, "p12"));
             var boards = reply.DeserializeList<LeaderboardPacket>(() => new LeaderboardPacket()).ToList();
 
             Assert.Equal(3, boards.Count);

@@ -148,7 +148,7 @@ public class MatchTests
             Assert.Equal(985, Master.Sql("SELECT elo1 FROM users WHERE username = 'Ivy'"));
             Assert.Equal(1, Master.Sql("SELECT won_games FROM users WHERE username = 'Jon'"));
             Assert.Equal(1, Master.Sql("SELECT total_games FROM users WHERE username = 'Ivy'"));
-            Assert.Equal(985, ivy.Received(8, () => new EloRatingPacket())[0].Elo1);
+            Assert.Equal(985, ivy.Received(MsgOperationCode.ELO_RATING_UPDATE, () => new EloRatingPacket())[0].Elo1);
         }
     }
 

@@ -23,7 +23,7 @@ public class QueueTests
     internal static Player Queued(string name, int elo1, QueueType queue = QueueType.OneHole)
     {
         Master.Sql("INSERT INTO users SET username = @name, elo1 = @elo", ("@name", name), ("@elo", elo1));
-        var player = Player.LogIn(name).Listen((short)MatchmakingMessages.NotifyGameServerDetails, 8);
+        var player = Player.LogIn(name).Listen((short)MatchmakingMessages.NotifyGameServerDetails, MsgOperationCode.ELO_RATING_UPDATE);
         Assert.Equal("Ok", player.Request(MessageHelper.Create((short)MatchmakingMessages.RequestStartGame, queue.ToString())).AsString());
         return player;
     }
@@ -176,7 +176,7 @@ public class QueueTests
             Assert.Equal(jonRating, Master.Sql($"SELECT {column} FROM users WHERE username = 'Jon'"));
             Assert.Equal(ivyWins, Master.Sql("SELECT won_games FROM users WHERE username = 'Ivy'"));
             Assert.Equal(1, Master.Sql("SELECT total_games FROM users WHERE username = 'Jon'"));
-            var told = ivy.Received(8, () => new EloRatingPacket())[0];
+            var told = ivy.Received(MsgOperationCode.ELO_RATING_UPDATE, () => new EloRatingPacket())[0];
             Assert.Equal(queue == QueueType.OneHole ? told.Elo1 : told.Elo18, ivyRating);
         }
     }
