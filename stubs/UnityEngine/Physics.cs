@@ -142,17 +142,17 @@ namespace UnityEngine
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    Rigidbody ra = bodies[i], rbb = bodies[j];
-                    if ((ra == null && rbb == null) || (ra != null && ra == rbb) || reach[i].Item2 < 0 || reach[j].Item2 < 0) continue;
+                    Rigidbody bodyA = bodies[i], bodyB = bodies[j];
+                    if ((bodyA == null && bodyB == null) || (bodyA != null && bodyA == bodyB) || reach[i].Item2 < 0 || reach[j].Item2 < 0) continue;
                     if ((reach[i].p - reach[j].p).magnitude > reach[i].Item2 + reach[j].Item2 + 1f) continue;
                     int la = a.gameObject.layer, lb = b.gameObject.layer;
                     if (ignored.Contains((Math.Min(la, lb), Math.Max(la, lb))) || !Overlap(a, b, out var normal, out var depth)) continue;  // normal points from b to a
                     if (a.isTrigger || b.isTrigger) { nowTriggers.Add((a, b)); continue; }
-                    bool da = ra != null && a.IsSphere, db = rbb != null && b.IsSphere;
+                    bool da = bodyA != null && a.IsSphere, db = bodyB != null && b.IsSphere;
                     if (!da && !db) continue;
                     float bounce = Mathf.Max(a.material.bounciness, b.material.bounciness), share = da && db ? 0.5f : 1f;
-                    if (da) Resolve(ra, normal, depth * share, bounce);
-                    if (db) Resolve(rbb, -normal, depth * share, bounce);
+                    if (da) Resolve(bodyA, normal, depth * share, bounce);
+                    if (db) Resolve(bodyB, -normal, depth * share, bounce);
                     var point = b.ClosestPoint(a.ClosestPoint(b.transform.position));
                     nowContacts[(a, b)] = new[]
                     {

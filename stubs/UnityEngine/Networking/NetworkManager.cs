@@ -142,7 +142,7 @@ namespace UnityEngine.Networking
         // A remote client's copy of a player, with the state the server sent ("Behaviour field value" after its netId and owner flag).
         void Spawn(string[] words)
         {
-            var player = (GameObject)Instantiate(playerPrefab);
+            var player = Instantiate(playerPrefab);
             DontDestroyOnLoad(player);
             var identity = player.GetComponent<NetworkIdentity>();
             identity.netId = int.Parse(words[1]);
@@ -177,7 +177,7 @@ namespace UnityEngine.Networking
         // The server's player of a connection; the host's own is its local player.
         void AddPlayer(NetworkConnection conn)
         {
-            var player = (GameObject)Instantiate(playerPrefab);
+            var player = Instantiate(playerPrefab);
             DontDestroyOnLoad(player);
             conn.player = player;
             var identity = player.GetComponent<NetworkIdentity>();
