@@ -5,7 +5,7 @@
  * the ads and sign-in object, the menu camera, the lobby's spawn points and the UNET manager with
  * its client controller (a game server's details connect it).
  * The client starts in the "Loading" scene, whose SceneLoader loads the menu. A game's end loads
- * "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop the rebuilt duplicates. Each area has its own method, so later menu features add theirs beside.
+ * "NewMenu" again: the DontDestroyOnLoad singletons keep their objects and drop the rebuilt duplicates. Each area has its own method.
  */
 using Barebones.MasterServer;
 using GooglePlayGames;

@@ -182,7 +182,7 @@ namespace Barebones.MasterServer
     {
         /// <summary>The program to start (the host); no spawning while it is unset.</summary>
         public static string SpawnCommand;
-        /// <summary>Arguments put before the spawn arguments (e.g. "Host.dll gameserver").</summary>
+        /// <summary>Arguments put before the spawn arguments (e.g. "host.dll gameserver").</summary>
         public static string SpawnCommandArgs = "";
         /// <summary>The address spawned game servers use for the master and announce to clients.</summary>
         public static string MachineIp = "127.0.0.1";
