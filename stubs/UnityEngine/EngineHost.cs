@@ -18,9 +18,9 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) => Engine.scenes[name] = build;
         public static string PlayerPrefsPath { get => path; set { path = value; PlayerPrefs.Unload(); } }
         static string path = "player.prefs";
-        // Input.GetKeyDown(key) is true in the next frame.
         // Runs a typed click or text as the frame's input handling would (objects made wake at once, scene loads wait for the frame's end).
         public static void Act(Action action) => Engine.Act(action);
+        // Input.GetKeyDown(key) is true in the next frame.
         public static void PressKey(KeyCode key) => Input.Press(key);
         public static void SetTouches(Touch[] touches) => Input.SetTouches(touches);
         // Destroys all objects and clears scene, time, input and coroutine state (between tests); registered scenes stay.

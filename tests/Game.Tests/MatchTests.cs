@@ -10,8 +10,8 @@ using Barebones.Networking;
 using Xunit;
 
 /// <summary>
-/// Online matches on real game servers: the spawner starts the built `host gameserver` as the
-/// master started as README says does, and the players reach it as the client does.
+/// Online matches on real game servers: the spawner starts the built `host gameserver` as it does
+/// for a master started as README says, and the players reach it as the client does.
 /// </summary>
 [Collection("master")]
 public class MatchTests
