@@ -531,8 +531,8 @@ public class CustomMatchmaker : ServerModuleBehaviour
 
         lock (playersWaiting1)
         {
-            var obj = ContainsPlayer(player.Username, player.Elo,playersWaiting1);
-            if (obj < 0)
+            var index = ContainsPlayer(player.Username, player.Elo,playersWaiting1);
+            if (index < 0)
             {
                 AddPlayerTo(player, playersWaiting1);
                 addedPlayer = true;
@@ -549,8 +549,8 @@ public class CustomMatchmaker : ServerModuleBehaviour
 
         lock (playersWaiting9)
         {
-            var obj = ContainsPlayer(player.Username, player.Elo, playersWaiting9);
-            if (obj < 0)
+            var index = ContainsPlayer(player.Username, player.Elo, playersWaiting9);
+            if (index < 0)
             {
                 AddPlayerTo(player, playersWaiting9);
                 addedPlayer = true;
@@ -568,8 +568,8 @@ public class CustomMatchmaker : ServerModuleBehaviour
 
         lock (playersWaiting18)
         {
-            var obj = ContainsPlayer(player.Username, player.Elo, playersWaiting18);
-            if (obj < 0)
+            var index = ContainsPlayer(player.Username, player.Elo, playersWaiting18);
+            if (index < 0)
             {
                 AddPlayerTo(player, playersWaiting18);
                 addedPlayer = true;
