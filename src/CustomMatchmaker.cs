@@ -104,7 +104,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
 
         if (server.GetModule<LobbiesModule>() != null)
             AddProvider(server.GetModule<LobbiesModule>());
-        server.SetHandler((short) 32023, HandleFindGames);
+        server.SetHandler(MsfOpCodes.FindGames, HandleFindGames);
 
         Logger.LogLevel = LogLevel;
         playersWaiting1 = new List<MatchmakerPlayer>();
@@ -139,7 +139,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
         if (matches.ContainsKey(packet.SpawnId) && matches[packet.SpawnId].GameServerPeer == message.Peer)
         {
             Match m = matches[packet.SpawnId];
-            if (m.Type==0)
+            if (m.Type == MatchType.Duel)
             {
                 eloRatingModule.HandleEndOfDuel(m, packet.Winner);
             }

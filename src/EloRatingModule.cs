@@ -32,7 +32,7 @@ public class EloRatingModule : ServerModuleBehaviour {
         
         // Message code 9 is routed to the leaderboard handler; the request body is the asking
         // player's username.
-        server.SetHandler((short)9, HandleTopPlayersRequest);
+        server.SetHandler(MsgOperationCode.LEADERBOARD, HandleTopPlayersRequest);
     }
 
     /// <summary>
@@ -252,7 +252,7 @@ public class EloRatingModule : ServerModuleBehaviour {
             // Once that player's row is saved, message code 8 carries the same packet to that
             // player's connection.
             db.UpdateUserElo(details, () => {
-                IMessage msg = Msf.Create.Message((short)8, details);
+                IMessage msg = Msf.Create.Message(MsgOperationCode.ELO_RATING_UPDATE, details);
                 p.Peer.SendMessage(msg, DeliveryMethod.ReliableSequenced);
             });
             

@@ -17,7 +17,7 @@ public class LobbyFactoriesSetup : MonoBehaviour
         var lobbiesModule = FindObjectOfType<LobbiesModule>();
         if (_lobbyFactory == null)
             _lobbyFactory = LobbyFactories.Classic;
-        lobbiesModule.AddFactory(new LobbyFactoryAnonymous("Classic", lobbiesModule, _lobbyFactory));
+        lobbiesModule.AddFactory(new LobbyFactoryAnonymous(LobbyFactories.CLASSIC_LOBBY, lobbiesModule, _lobbyFactory));
         FindObjectOfType<MasterServerBehaviour>().SetHandler(MsgOperationCode.LOBBY_KICK_MEMBER, message =>
         {
             var packet = message.Deserialize(new LobbyKickMemberPacket());
