@@ -23,6 +23,6 @@ public class CustomBaseLobby : BaseLobby
 
     public void OnMemberKick(LobbyKickMemberPacket packet)
     {
-        Broadcast(Barebones.Networking.MessageHelper.Create((short)MsgOperationCode.LOBBY_KICK_MEMBER,packet));
+        Broadcast(Barebones.Networking.MessageHelper.Create(MsgOperationCode.LOBBY_KICK_MEMBER,packet));
     }
 }
