@@ -93,26 +93,26 @@ public class EloRatingModule : ServerModuleBehaviour {
         bool foundWinner = false;
 
         if(winner == "-1") {
-            string pro = GetRatingPropertyKey(match.QueueType);
-            if(pro == null) {
+            string propertyKey = GetRatingPropertyKey(match.QueueType);
+            if(propertyKey == null) {
                 Logger.Error("Property key for update elo is NULL");
                 return;
             }
 
-            UpdateScoresNoWinner(match.Players, pro);
+            UpdateScoresNoWinner(match.Players, propertyKey);
             return;
         }
 
         for(int i = 0; i < match.Players.Count; i++) {
             if(match.Players[i].Username == winner) {
                 foundWinner = true;
-                string pro = GetRatingPropertyKey(match.QueueType);
-                if(pro == null) {
+                string propertyKey = GetRatingPropertyKey(match.QueueType);
+                if(propertyKey == null) {
                     Logger.Error("Property key for update elo is NULL");
                     return;
                 }
 
-                UpdateScores(i, match.Players, pro);
+                UpdateScores(i, match.Players, propertyKey);
                 break;
             }
         }
