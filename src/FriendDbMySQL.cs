@@ -182,7 +182,6 @@ class FriendDbMySQL : IFriendsDatabase
             while (Datareader.Read())
             {
                 string friendfrom = Datareader["friendfrom"].ToString();
-                string friendto = Datareader["friendto"].ToString();
                 list.Add(friendfrom);
             }
 

@@ -506,14 +506,14 @@ public class FriendsModule : ServerModuleBehaviour
                 return;
             }
 
-            var onlineUsers = new List<UserPacket>();
+            var users = new List<UserPacket>();
 
             foreach (var friend in friends)
             {
-                onlineUsers.Add(new UserPacket() { Username = friend, Status = (!authModule.IsUserLoggedIn(friend)) ? FriendStatus.Offline : authModule.GetLoggedInUser(friend).Status });
+                users.Add(new UserPacket() { Username = friend, Status = (!authModule.IsUserLoggedIn(friend)) ? FriendStatus.Offline : authModule.GetLoggedInUser(friend).Status });
             }
 
-            message.Respond(onlineUsers.ToBytes(), ResponseStatus.Success);
+            message.Respond(users.ToBytes(), ResponseStatus.Success);
 
         });
 
