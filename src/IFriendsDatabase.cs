@@ -9,7 +9,7 @@ using Barebones.Networking;
 
 /// <summary>
 /// 定义友谊系统相关的数据库方法，
-/// 子类 <see cref="FriendsDatabaseLogic"/>
+/// 子类 <see cref="FriendDbMySQL"/>
 /// </summary>
 public interface IFriendsDatabase
 {

@@ -16,7 +16,7 @@ public class VersionControll : ServerModuleBehaviour
         if (Msf.Args.IsProvided(Msf.Args.Names.Version))
             version = Msf.Args.GwfVersion;
 
-        server.SetHandler((short)MsgOperationCode.VERSION_CHECK, HandleVersionCheck);
+        server.SetHandler(MsgOperationCode.VERSION_CHECK, HandleVersionCheck);
     }
 
     void HandleVersionCheck(IIncommingMessage message)
