@@ -111,20 +111,20 @@ public class ClientFriendsController : MonoBehaviour
     {
         var username = ReklamySkript.uzivatelskeMeno;
 
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHANGE_STATUS, OnFriendStatusChanged);
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_REQUEST_ACCEPTED, OnAddFriend);
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_REMOVE, OnRemoveFriend);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_CHANGE_STATUS, OnFriendStatusChanged);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_REQUEST_ACCEPTED, OnAddFriend);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_REMOVE, OnRemoveFriend);
 
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_PARTY_INVITE, OnLobbyInvite);
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_SEND_REQUEST, OnFriendRequest);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_PARTY_INVITE, OnLobbyInvite);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_SEND_REQUEST, OnFriendRequest);
 
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE,OnChallengeReceived);
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT,OnChallengeAccepted);
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE_DECLINE,OnChallengeDeclined);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_CHALLENGE,OnChallengeReceived);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT,OnChallengeAccepted);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_CHALLENGE_DECLINE,OnChallengeDeclined);
 
-        Msf.Connection.SetHandler((short)MsgOperationCode.FRIENDS_CHALLENGE_CANCEL, OnChallengeCanceled);
+        Msf.Connection.SetHandler(MsgOperationCode.FRIENDS_CHALLENGE_CANCEL, OnChallengeCanceled);
 
-        var msg = Msf.Create.Message((short)MsgOperationCode.FRIENDS_REQUEST_LIST, username);
+        var msg = Msf.Create.Message(MsgOperationCode.FRIENDS_REQUEST_LIST, username);
         Msf.Client.Connection.SendMessage(msg, (status, response) =>
         {
             if (status != ResponseStatus.Success)
@@ -139,7 +139,7 @@ public class ClientFriendsController : MonoBehaviour
             InitializeFriendList(friends, username);
         });
 
-        msg = Msf.Create.Message((short)MsgOperationCode.FRIENDS_REQUEST_INVITES, username);
+        msg = Msf.Create.Message(MsgOperationCode.FRIENDS_REQUEST_INVITES, username);
         Msf.Client.Connection.SendMessage(msg, (status, response) =>
         {
             if (status != ResponseStatus.Success)
@@ -410,7 +410,7 @@ public class ClientFriendsController : MonoBehaviour
             Friend2 = username
         };
 
-        var msg = Msf.Create.Message((short)MsgOperationCode.FRIENDS_SEND_REQUEST, packet);
+        var msg = Msf.Create.Message(MsgOperationCode.FRIENDS_SEND_REQUEST, packet);
         Msf.Client.Connection.SendMessage(msg, (status, response) =>
         {
             if (status != ResponseStatus.Success)

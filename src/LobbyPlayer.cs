@@ -149,7 +149,7 @@ public class LobbyPlayer : MonoBehaviour
 			MemberName = RawData.Username
 		};
 
-		Msf.Client.Connection.SendMessage(MessageHelper.Create((short) MsgOperationCode.LOBBY_KICK_MEMBER, packet), (status, response) =>
+		Msf.Client.Connection.SendMessage(MessageHelper.Create(MsgOperationCode.LOBBY_KICK_MEMBER, packet), (status, response) =>
 		{
 			if (status != ResponseStatus.Success)
 			{

@@ -352,7 +352,7 @@ public class MSFClientController : MonoBehaviour {
         Logger.Info(string.Format("Logged in: {0}", username));
         LobbyInfo.SetPreferences();
         Msf.Client.Connection.SetHandler((short)MatchmakingMessages.NotifyGameServerDetails, OnGameServerMatchDetails);
-        Msf.Client.Connection.SetHandler((short)MsgOperationCode.ELO_RATING_UPDATE, OnEloRatingUpdated);
+        Msf.Client.Connection.SetHandler(MsgOperationCode.ELO_RATING_UPDATE, OnEloRatingUpdated);
 
         var dict = Msf.Client.Auth.AccountInfo.Properties;
         statsManager.SetPlayerStats(
@@ -681,8 +681,8 @@ public class MSFClientController : MonoBehaviour {
 
         gameServerSocket.Connected += GoToStateConnectedToGameServer;
         gameServerSocket.Disconnected += GoToStateDisconnectedFromGameServer;
-        gameServerSocket.SetHandler(new PacketHandler((int)MsgOperationCode.GAME_SERVER_MESSAGE, HandleGameServerMessage));
-		gameServerSocket.SetHandler(new PacketHandler((int)MsgOperationCode.GAME_SERVER_GAME_END, HandleGameEnd));
+        gameServerSocket.SetHandler(new PacketHandler(MsgOperationCode.GAME_SERVER_MESSAGE, HandleGameServerMessage));
+		gameServerSocket.SetHandler(new PacketHandler(MsgOperationCode.GAME_SERVER_GAME_END, HandleGameEnd));
     }
 
 	private void HandleGameEnd (IIncommingMessage message) {
@@ -770,7 +770,7 @@ public class MSFClientController : MonoBehaviour {
         packet.MapIndex = MapManager.singleton.currentlySelectedMap;
         packet.PocetJamiek = MapManager.singleton.pocetJamiek;
 
-        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHALLENGE, packet);
+        var message = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError("Something went wrong. Can't challenge friend, try again later"));
@@ -798,7 +798,7 @@ public class MSFClientController : MonoBehaviour {
     }
 
     void StartChallenge(ChallengePacket packet) {
-        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT, packet);
+        var message = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_ACCEPT, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.AsString()));
@@ -822,7 +822,7 @@ public class MSFClientController : MonoBehaviour {
     }
 
     public void DeclineChallenge( ChallengePacket packet) {
-        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHALLENGE_DECLINE, packet);
+        var message = Msf.Create.Message(MsgOperationCode.FRIENDS_CHALLENGE_DECLINE, packet);
         Msf.Client.Connection.SendMessage(message, (status, response) => {
             if (status != ResponseStatus.Success) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.AsString()));
@@ -845,7 +845,7 @@ public class MSFClientController : MonoBehaviour {
         userPacket.Username = Msf.Client.Auth.AccountInfo.Username;
         userPacket.Status = status;
 
-        var message = Msf.Create.Message((short)MsgOperationCode.FRIENDS_CHANGE_STATUS, userPacket);
+        var message = Msf.Create.Message(MsgOperationCode.FRIENDS_CHANGE_STATUS, userPacket);
         Msf.Client.Connection.SendMessage(message, (responseStatus, response) => {
             if (responseStatus != ResponseStatus.Success && response != null) {
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError(response.ToString()));
