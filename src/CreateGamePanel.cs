@@ -5,8 +5,6 @@ using UnityEngine.UI;
 
 public class CreateGamePanel : MonoBehaviour
 {
-    private const short CancelChallengeOpCode = 22;
-
     public Text Title;
 
 	public WaitingPanel waitingPanel;
@@ -59,7 +57,7 @@ public class CreateGamePanel : MonoBehaviour
 	public void CancelChallenge ()
 	{
 		// Request cancelation of the challenge
-		var msg = Msf.Create.Message (CancelChallengeOpCode, packet);
+		var msg = Msf.Create.Message (MsgOperationCode.FRIENDS_CHALLENGE_CANCEL, packet);
 
 		Msf.Client.Connection.SendMessage (msg, (status, response) =>
 		{

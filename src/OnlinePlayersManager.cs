@@ -44,8 +44,8 @@ public class OnlinePlayersManager : MonoBehaviour
 		}
 		ShowLoading(true);
 		ShowNoPlayers(false);
-		var msgg = Msf.Create.Message(23, Msf.Client.Auth.AccountInfo.Username);
-		Msf.Client.Connection.SendMessage(msgg, (status, response) =>
+		var msg = Msf.Create.Message(MsgOperationCode.FRIENDS_REQUEST_ONLINE_USERS, Msf.Client.Auth.AccountInfo.Username);
+		Msf.Client.Connection.SendMessage(msg, (status, response) =>
 		{
 			if (status != ResponseStatus.Success)
 			{

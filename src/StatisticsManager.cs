@@ -73,7 +73,7 @@ public class StatisticsManager : MonoBehaviour
 
 		// The same user name is compared against leaderboard entries in FillTable to highlight the
 		// player's own row.
-		Barebones.Networking.IMessage toSend = Barebones.Networking.MessageHelper.Create((short)9, ReklamySkript.uzivatelskeMeno);
+		Barebones.Networking.IMessage toSend = Barebones.Networking.MessageHelper.Create(MsgOperationCode.LEADERBOARD, ReklamySkript.uzivatelskeMeno);
 		Barebones.MasterServer.Msf.Client.Connection.SendMessage(toSend, (status, response) =>
 			{
 				if (status != Barebones.Networking.ResponseStatus.Success)
