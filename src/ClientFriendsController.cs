@@ -149,9 +149,9 @@ public class ClientFriendsController : MonoBehaviour
             }
 
             //Pokud se nam vratily data ze serveru
-            var friends = new List<string>().FromBytes(response.AsBytes());
+            var senders = new List<string>().FromBytes(response.AsBytes());
             //Nacist data z nasi odpovedi
-            InitializeRequestsList(friends, username);
+            InitializeRequestsList(senders, username);
         });
     }
 
@@ -220,13 +220,13 @@ public class ClientFriendsController : MonoBehaviour
     }
 
     //Pri nacitani
-    private void InitializeRequestsList(List<string> friends, string username)
+    private void InitializeRequestsList(List<string> senders, string username)
     {
         ClearRequestsList();
 
-        foreach (var friend in friends)
+        foreach (var sender in senders)
         {
-            AddRequest(friend);
+            AddRequest(sender);
         }
 
         SetRequestsText();

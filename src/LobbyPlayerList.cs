@@ -126,8 +126,8 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 		});
 
 		// Create view for each member
-		foreach (var team in lobby.Members)
-			Users.Add(team.Key, CreateUserView(team.Value));
+		foreach (var member in lobby.Members)
+			Users.Add(member.Key, CreateUserView(member.Value));
 
 		// Look for ready status
 		if (lobby.Members.ContainsKey(CurrentUser))

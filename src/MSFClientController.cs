@@ -90,9 +90,9 @@ public class MSFClientController : MonoBehaviour {
         SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
-    private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        if (arg0.name == "NewMenu" && gameEnded)
+        if (scene.name == "NewMenu" && gameEnded)
         {
             FinishPromise();
             gameEnded = false;
