@@ -1,7 +1,5 @@
 /// <summary>
-/// The project's own message codes, kept in 7..99 apart from the framework's codes. 7, 8, 9, 22
-/// and 23 are fixed by literals elsewhere (version check, elo update, leaderboard, challenge
-/// cancel, online users).
+/// The project's own message codes, kept in 7..99 apart from the framework's codes.
 /// </summary>
 public static class MsgOperationCode
 {

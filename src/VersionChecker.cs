@@ -11,11 +11,9 @@ using UnityEngine;
 
 public class VersionChecker : MonoBehaviour
 {
-    private const short GetVersionOpCode = 7;
-
     public static void Check()
     {
-        Msf.Client.Connection.SendMessage(GetVersionOpCode, (status,message) =>
+        Msf.Client.Connection.SendMessage(MsgOperationCode.VERSION_CHECK, (status,message) =>
         {
             if(status == ResponseStatus.Success)
             {
