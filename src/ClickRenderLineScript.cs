@@ -196,22 +196,21 @@ public class ClickRenderLineScript : MonoBehaviour
                     currentTouchPos = touch.position;
                     if (ControlsController.actualControlsIndex == 0 && wasDraged)
                     {
-                        var t = (Vector2) Camera.main.WorldToScreenPoint(startPos);
-                        var p = new Vector2(currentTouchPos.x, currentTouchPos.y);
-                        var pyri = p - t;
+                        var ballScreenPos = (Vector2) Camera.main.WorldToScreenPoint(startPos);
+                        var direction = currentTouchPos - ballScreenPos;
 
-                        radiany = Mathf.Atan2(pyri.y, pyri.x);
+                        radiany = Mathf.Atan2(direction.y, direction.x);
                         var radian = radiany;
 
                         radiany += (Mathf.PI / 180f) * cameraFollowScript.stupne + polPi;
                         Debug.Log(radiany);
-                        pyri = new Vector2(Mathf.Cos(radiany),
+                        direction = new Vector2(Mathf.Cos(radiany),
                             Mathf.Sin(radiany));
 
                         screenDistance = Vector2.Distance(mainCamera.WorldToScreenPoint(startPos), currentTouchPos);
                         screenDistance = Mathf.Clamp(screenDistance, 0, maxClamp);
                         screenDistance = screenDistance / forceDivider;
-                        var pos = new Vector3(pyri.x * screenDistance, 0, pyri.y * screenDistance);
+                        var pos = new Vector3(direction.x * screenDistance, 0, direction.y * screenDistance);
                         endPosition = -pos;
 
                         PrepocitajEndLajny(new Vector2(Mathf.Cos(radian),
@@ -321,9 +320,8 @@ public class ClickRenderLineScript : MonoBehaviour
         lineRenderer.positionCount = 2;
 
         var pozicia = startPos + endLajny;
-        float f = radiany;
 
-        var offset = new Vector3(-Mathf.Cos(f), 0, -Mathf.Sin(f));
+        var offset = new Vector3(-Mathf.Cos(radiany), 0, -Mathf.Sin(radiany));
 
         lineRenderer.SetPositions(new Vector3[] {startPos  + offset, pozicia + offset});
 
@@ -370,9 +368,9 @@ public class ClickRenderLineScript : MonoBehaviour
         float f = (Mathf.Atan2(poziciaButtonControls.y, poziciaButtonControls.x) -
                    (Mathf.PI / 180f) * cameraFollowScript.stupne - polPi);
        
-        var pyri = new Vector2(Mathf.Cos(f), Mathf.Sin(f));
+        var direction = new Vector2(Mathf.Cos(f), Mathf.Sin(f));
 
-        PrepocitajEndLajnyButtons(pyri);
+        PrepocitajEndLajnyButtons(direction);
     }
 
     private void ResetControls()
@@ -383,14 +381,14 @@ public class ClickRenderLineScript : MonoBehaviour
         float f = (Mathf.Atan2(poziciaButtonControls.y, poziciaButtonControls.x));
         float uhol = f + ((Mathf.PI / 180f) * cameraFollowScript.stupne + polPi);
 
-        var pyri = new Vector2(Mathf.Cos(uhol), Mathf.Sin(uhol));
+        var direction = new Vector2(Mathf.Cos(uhol), Mathf.Sin(uhol));
 
       // different from point-and-shoot
         screenDistance = 0.65f * (maxClamp / forceDivider);
       
-        var pos = new Vector3(pyri.x * screenDistance, 0, pyri.y * screenDistance);
+        var pos = new Vector3(direction.x * screenDistance, 0, direction.y * screenDistance);
         endPosition = pos;
-        poziciaButtonControls = pyri;
+        poziciaButtonControls = direction;
         PrepocitajEndLajnyButtons(new Vector2(Mathf.Cos(f), Mathf.Sin(f)));
     }
 
@@ -405,10 +403,10 @@ public class ClickRenderLineScript : MonoBehaviour
         startPos = GetStartPos();
 
         var f = Mathf.Atan2(poziciaButtonControls.y, poziciaButtonControls.x);
-        var pyri = new Vector2(Mathf.Cos(f), Mathf.Sin(f));
-        var pos = new Vector3(pyri.x * screenDistance, 0, pyri.y * screenDistance);
+        var direction = new Vector2(Mathf.Cos(f), Mathf.Sin(f));
+        var pos = new Vector3(direction.x * screenDistance, 0, direction.y * screenDistance);
         endPosition = pos;
-        poziciaButtonControls = pyri;
+        poziciaButtonControls = direction;
         f -= (Mathf.PI / 180f) * cameraFollowScript.stupne + polPi;
         
         PrepocitajEndLajnyButtons(new Vector2(Mathf.Cos(f), Mathf.Sin(f)));
@@ -429,10 +427,10 @@ public class ClickRenderLineScript : MonoBehaviour
 
         mnozstvo = Mathf.Clamp(mnozstvo, -20, 20);
 
-        var radius = Mathf.Atan2(poziciaButtonControls.y, poziciaButtonControls.x);
-        radius += (Mathf.PI / 180f) * mnozstvo;
+        var uhol = Mathf.Atan2(poziciaButtonControls.y, poziciaButtonControls.x);
+        uhol += (Mathf.PI / 180f) * mnozstvo;
 
-        poziciaButtonControls = new Vector2(Mathf.Cos(radius), Mathf.Sin(radius));
+        poziciaButtonControls = new Vector2(Mathf.Cos(uhol), Mathf.Sin(uhol));
         endPosition = poziciaButtonControls;
 
         UpdateLineEnd();
