@@ -66,9 +66,8 @@ public class CameraFollow : MonoBehaviour
     {
         Vector3 starting = transform.position;
         transform.RotateAround(ball.position, transform.right, rotation);
-        Vector3 ballPos = ball.position;
-        float distance = Vector2.Distance(new Vector2(ballPos.x, ball.position.z), new Vector2(transform.position.x, transform.position.z));
-        if (distance < 3)
+        float horizontalDistance = Vector2.Distance(new Vector2(ball.position.x, ball.position.z), new Vector2(transform.position.x, transform.position.z));
+        if (horizontalDistance < 3)
         {
             transform.position = starting;
         }
