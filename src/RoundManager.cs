@@ -305,8 +305,8 @@ public class RoundManager : NetworkBehaviour
             {
                 PlayerPrefs.SetInt("Level" + level + "_Hole" + startHole, starsToReward);
             }
-            int points2 = winner.totalScore[18];
-            players[0].GameCompletedStars(winner.totalStrokes[18], reward, points2, starsToReward);
+            int score = winner.totalScore[18];
+            players[0].GameCompletedStars(winner.totalStrokes[18], reward, score, starsToReward);
             return winner.playerName;
         }
         for (int i = 0; i < players.Count; i++)
@@ -454,7 +454,7 @@ public class RoundManager : NetworkBehaviour
         }
         if (players.Count == 1)
         {
-            players[0].RpcShowEndRoundVypis(0);
+            players[0].RpcShowEndRoundVypis((int)EndRoundVypis.Won);
             return;
         }
         int player1Strokes = -2;
@@ -481,26 +481,26 @@ public class RoundManager : NetworkBehaviour
         //0-win, 1-lose, 2-draw
         if (nobodyCompletedRound)
         {
-            players[0].RpcShowEndRoundVypis(1);
-            players[1].RpcShowEndRoundVypis(1);
+            players[0].RpcShowEndRoundVypis((int)EndRoundVypis.Lose);
+            players[1].RpcShowEndRoundVypis((int)EndRoundVypis.Lose);
         }
         else if (player2Strokes < player1Strokes)
         {
             //player2 vyhral
-            players[0].RpcShowEndRoundVypis(1);
-            players[1].RpcShowEndRoundVypis(0);
+            players[0].RpcShowEndRoundVypis((int)EndRoundVypis.Lose);
+            players[1].RpcShowEndRoundVypis((int)EndRoundVypis.Won);
         }
         else if (player2Strokes == player1Strokes)
         {
             //remiza
-            players[0].RpcShowEndRoundVypis(2);
-            players[1].RpcShowEndRoundVypis(2);
+            players[0].RpcShowEndRoundVypis((int)EndRoundVypis.Tied);
+            players[1].RpcShowEndRoundVypis((int)EndRoundVypis.Tied);
         }
         else
         {
             //player1 vyhral
-            players[0].RpcShowEndRoundVypis(0);
-            players[1].RpcShowEndRoundVypis(1);
+            players[0].RpcShowEndRoundVypis((int)EndRoundVypis.Won);
+            players[1].RpcShowEndRoundVypis((int)EndRoundVypis.Lose);
         }
     }
 
@@ -509,10 +509,10 @@ public class RoundManager : NetworkBehaviour
     {
         gameEnded = true;
         players[0].RpcUpdateRoundTime(-1);
-        string output = GameCompletedSetOnAllPlayers(disconnect);
+        string winnerName = GameCompletedSetOnAllPlayers(disconnect);
         if (matchType != MatchType.Training)
         {
-            gameServer.GoToState_GameEnded(true, output, null);
+            gameServer.GoToState_GameEnded(true, winnerName, null);
         }
     }
 
@@ -527,8 +527,8 @@ public class RoundManager : NetworkBehaviour
         else
         {
             var stats = players[0].GetComponent<PlayerNetworkStats>();
-            int hackedHole = stats.actualHoleIndex + 2;
-            UnetNetworkManager.sSingleton.ServerChangeScene("Level" + level + "_Hole" + hackedHole);
+            int nextHole = stats.actualHoleIndex + 2;
+            UnetNetworkManager.sSingleton.ServerChangeScene("Level" + level + "_Hole" + nextHole);
             players[0].RoundStart(stats.actualHoleIndex - startHole + 1);
         }
     }
