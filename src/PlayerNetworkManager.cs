@@ -417,7 +417,7 @@ public class PlayerNetworkManager : NetworkBehaviour
         playerCamera.gameObject.SetActive(false);
         spectatedPlayer.playerNetworkStats.SetSpectated(true);
         spectatedPlayer.playerCamera.gameObject.SetActive(true);
-        SceneCameraScript.SetLastPlayerCamera(spectatedPlayer.GetComponent<PlayerNetworkManager>().playerCamera.gameObject);
+        SceneCameraScript.SetLastPlayerCamera(spectatedPlayer.playerCamera.gameObject);
         GUIReferences.spectatePanel.SetActive(true);
         GUIReferences.spectatePanel.GetComponentInChildren<Text>().text = spectatedPlayer.name;
 
@@ -633,26 +633,26 @@ public class PlayerNetworkManager : NetworkBehaviour
     // A game cut short (the opponent left) keeps the course's best as it was.
     int CheckBestStrokes(int strokes, int completedHoles, bool disconnect) {
         int bestStrokes = -1;
-        int actualRound = MapManager.singleton.currentlySelectedMap + 1;
-        if (PlayerPrefs.HasKey(PlayerPrefsConstants.BEST_STROKES_LEVEL + actualRound))
+        int level = MapManager.singleton.currentlySelectedMap + 1;
+        if (PlayerPrefs.HasKey(PlayerPrefsConstants.BEST_STROKES_LEVEL + level))
         {
-            bestStrokes = PlayerPrefs.GetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + actualRound);
+            bestStrokes = PlayerPrefs.GetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + level);
             if (strokes < bestStrokes && !disconnect)
             {
                 if (completedHoles == 18) {
-                    ReklamySkript.instance.PosliSkore(strokes, actualRound);
+                    ReklamySkript.instance.PosliSkore(strokes, level);
                  }
         
-                PlayerPrefs.SetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + actualRound, strokes);
+                PlayerPrefs.SetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + level, strokes);
                 return strokes;
             }
         }
         else if (!disconnect)
         {
             if (completedHoles == 18) {
-                ReklamySkript.instance.PosliSkore(strokes, actualRound);
+                ReklamySkript.instance.PosliSkore(strokes, level);
             }
-            PlayerPrefs.SetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + actualRound, strokes);
+            PlayerPrefs.SetInt(PlayerPrefsConstants.BEST_STROKES_LEVEL + level, strokes);
             return strokes;
         }
         
