@@ -196,7 +196,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
         if (index != 18 && value >= RoundManager.singleton.maxStrokesPerRound)
         {
             totalStrokes[18] += maxStrokes - totalStrokes[index];
-            value = -(RoundManager.singleton.maxStrokesPerRound + 1);
+            value = -maxStrokes;
             //give points for death
         }
         else
@@ -412,14 +412,12 @@ public partial class PlayerNetworkStats : NetworkBehaviour
         int index = -1;
         int actualindex = playerScoreBoard.transform.GetSiblingIndex();
         actualindex -= 1;
-        int score = 0;
         // 1
         while (actualindex >= 0)
         {
             int playerStrokes = totalStrokes[18];
             int compareScore = playersScoreBoardParent.transform.GetChild(actualindex).GetComponent<ScoreBoardElement>().GetTotalStrokes();
-            score = compareScore;
-            if (playerStrokes < compareScore || score == 0)
+            if (playerStrokes < compareScore || compareScore == 0)
             {             
                 index = actualindex;
                 actualindex -= 1;
@@ -437,8 +435,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
             {
                 int playerStrokes = totalStrokes[18];
                 int compareScore = playersScoreBoardParent.transform.GetChild(actualindex).GetComponent<ScoreBoardElement>().GetTotalStrokes();
-                score = compareScore;
-                if (playerStrokes > compareScore && score != 0)
+                if (playerStrokes > compareScore && compareScore != 0)
                 {                
                     index = actualindex;
                     actualindex += 1;
