@@ -12,8 +12,8 @@ public class SceneCameraScript: MonoBehaviour {
     public Button sceneCameraOn;
     public Button sceneCameraOff;
 
-    Vector2 lastPos = Vector3.zero;
-    Vector2 newPos;
+    Vector2 touchPos = Vector3.zero;
+    Vector2 previousTouchPos;
     Vector3 newCameraPos;
 
     public BoxCollider ohranicujuciCollider;
@@ -93,12 +93,12 @@ public class SceneCameraScript: MonoBehaviour {
         if (Input.touches.Length == 1) { //gestá pre jeden prst, iba na posun kamery po mape
             foreach (Touch t in Input.touches) { //v tomto cykle len pre istotu, fakt len prvy touch
                 if (t.phase == TouchPhase.Began) { //zaznam pozicie pri stlaceni
-                    newPos = t.position;
+                    previousTouchPos = t.position;
                 } else if (t.phase == TouchPhase.Moved) { //ak pohne, vypocita novu pozicu
 
-                    lastPos = t.position;
+                    touchPos = t.position;
 
-                    newCameraPos = new Vector3((newPos - lastPos).x * moveSpeed, 0f, (newPos - lastPos).y * moveSpeed);
+                    newCameraPos = new Vector3((previousTouchPos - touchPos).x * moveSpeed, 0f, (previousTouchPos - touchPos).y * moveSpeed);
 
 					RepositionPositionImage();
 
@@ -114,7 +114,7 @@ public class SceneCameraScript: MonoBehaviour {
 						}
 					}
 
-					newPos = lastPos; //ulozi sa pozicia pred presunom
+					previousTouchPos = touchPos; //ulozi sa pozicia pred presunom
                 }
             }
         } else if (Input.touches.Length == 2) { //gestá pre dva prsty, na zoom
