@@ -8,7 +8,7 @@ public class NastavenieHraca : MonoBehaviour
     public void Awake()
     {
         
-        var hra = gameObject.GetComponent<Rigidbody>();
-        hra.collisionDetectionMode = CollisionDetectionMode.Continuous;
+        var rb = gameObject.GetComponent<Rigidbody>();
+        rb.collisionDetectionMode = CollisionDetectionMode.Continuous;
     }
 }
