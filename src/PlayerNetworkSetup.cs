@@ -40,8 +40,7 @@ public class PlayerNetworkSetup : NetworkBehaviour {
     }
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool dirty = false;
-        return dirty;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

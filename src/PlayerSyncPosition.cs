@@ -165,8 +165,8 @@ public class PlayerSyncPosition : NetworkBehaviour
 
     void ResetBallVelocity()
     {
-        ballTransform.transform.GetComponent<Rigidbody>().velocity = Vector3.zero;
-        ballTransform.transform.GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
+        ballTransform.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        ballTransform.GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
     }
 
     public void NewHoleStarted()

@@ -36,7 +36,7 @@ public class PowerBarFillControl : MonoBehaviour {
 
 	public static float GetFillAmmount()
 	{
-		Vector2 mousePosition = (Vector2)Input.mousePosition;
+		Vector2 mousePosition = Input.mousePosition;
 		float xRight = mousePosition.x - corners[0].x;
 		float ammount = xRight / rectTrans.rect.width;
 		if (ammount < 0.01f)

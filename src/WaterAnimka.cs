@@ -28,7 +28,6 @@ public class WaterAnimka : MonoBehaviour
     {
         mesh = GetComponent<MeshFilter>().mesh;
         var vertices = mesh.vertices;
-        var normals = mesh.normals;
         for (var i = 0; i < vertices.Length; i++)
         {
             vertices[i].y = 1f;
