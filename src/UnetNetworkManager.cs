@@ -109,7 +109,7 @@ public class UnetNetworkManager : NetworkManager {
             } catch(UnityException e) {
                 Logger.Error($"Error while connecting host, old port: {networkPort}, new port: {networkPort + 1} \n{e.StackTrace}");
                 port = networkPort + 1;
-                connected = false;;
+                connected = false;
             }
         }
     }
@@ -170,7 +170,7 @@ public class UnetNetworkManager : NetworkManager {
         {
             // A null or empty name falls back to level0_Hole1, which matches the level 0 and start
             // hole 1 set below.
-            sceneName = $"level0_Hole1";
+            sceneName = "level0_Hole1";
         }
         ServerChangeScene(sceneName);
 
