@@ -19,12 +19,12 @@ namespace UnityEngine
     public class Font : Object { public Material material = new Material(); }
     public class Texture : Object { }
     public class Sprite : Object { }
-    public class Mesh : Object { public Vector3[] vertices = new Vector3[0], normals = new Vector3[0]; }
+    public class Mesh : Object { public Vector3[] vertices = new Vector3[0]; }
     public sealed class MeshFilter : Component
     {
         Mesh m; [System.NonSerialized] bool own;
         // Reading mesh gives this filter its own copy, as in Unity.
-        public Mesh mesh { get { if (!own) { m = m == null ? new Mesh() : new Mesh { vertices = m.vertices, normals = m.normals }; own = true; } return m; } set { m = value; own = true; } }
+        public Mesh mesh { get { if (!own) { m = m == null ? new Mesh() : new Mesh { vertices = m.vertices }; own = true; } return m; } set { m = value; own = true; } }
     }
 
     public class Renderer : Component
